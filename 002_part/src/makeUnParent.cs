@@ -1,0 +1,42 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class makeUnParent : MonoBehaviour
+{
+    public bool unParent;
+
+    public makeUnParent()
+    {
+        this.unParent = true;
+    }
+
+    public virtual void Start()
+    {
+    }
+
+    public virtual void Update()
+    {
+        if (this.unParent)
+        {
+            MonoBehaviour.print("ley");
+            // Find returns null until the wrapper exists, which skips this frame.
+            var gameObject = GameObject.Find("[]Comet Wrapper(Clone)");
+            if (gameObject != null)
+            {
+                // Detaching first makes "Joints" a root object, so the later Find("Joints")
+                // resolves to this group by its bare name before it is reparented under the
+                // wrapper.
+                GameObject.Find("cometObject.Version1/Joints").transform.parent = null;
+                MonoBehaviour.print("unparented");
+                GameObject.Find("Joints").transform.parent = GameObject.Find("[]Comet Wrapper(Clone)").transform;
+                (((Renderer)(UnityEngine.Object)(GameObject.Find("Joints/joint31Sphere1").GetComponent(typeof(Renderer))))).enabled = false;
+                (((Renderer)(UnityEngine.Object)(GameObject.Find("Joints/joint39Sphere1").GetComponent(typeof(Renderer))))).enabled = false;
+                (((Renderer)(UnityEngine.Object)(GameObject.Find("Joints/joint46Sphere1").GetComponent(typeof(Renderer))))).enabled = false;
+                // Cleared only after the comet is found, so every frame before that keeps
+                // searching by name.
+                this.unParent = false;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Marker perk with no behaviour of its own beyond PerkBase.
+/// </summary>
+public class Fertility : PerkBase
+{
+	public Fertility()
+	{
+	}
+}

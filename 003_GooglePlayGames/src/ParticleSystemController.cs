@@ -1,0 +1,30 @@
+using UnityEngine;
+
+/// <summary>
+/// Switches emission on every listed particle system.
+/// </summary>
+public class ParticleSystemController : ExtendedMonoBehaviour {
+  
+  public ParticleSystem[] particleSystems;
+
+
+  // Disables emitting particles.
+  void Stop() {
+    if (particleSystems != null) {
+      for (int i=0; i<particleSystems.Length; i++) {
+        particleSystems[i].enableEmission = false;
+      }
+    }
+  }
+  
+  // Emits another particle.
+  void EmitParticle() {
+    if (particleSystems != null) {
+      for (int i=0; i<particleSystems.Length; i++) {
+        // Off then on in the same frame toggles emission state; a null list does nothing.
+        particleSystems[i].enableEmission = false;
+        particleSystems[i].enableEmission = true;
+      }
+    }
+  }
+}
