@@ -44,7 +44,7 @@ public class AutoPilot : MonoBehaviour {
 	public void ActivateAutoPilot() {
 		OuterComet.instance.ToggleIsTrigger(true);
 		// The meaning of these arguments depends on the spawn manager.
-		GalvoTix.Spawn.ChangeParameters(0,0,95,10,0,0,5,0,0,.35f,10);
+		GalvoTix.Spawn.ChangeParameters(0,0,95,10,0,0,5,0,0,.35f,10,false);
 		_lerpMoveSpeed=_minLerpMoveSpeed;
 		_isAutoPilotActive=true;
 		StartCoroutine("Controller");

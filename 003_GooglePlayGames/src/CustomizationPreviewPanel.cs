@@ -392,7 +392,7 @@ public class CustomizationPreviewPanel : BasePanel
 			
 			_styleCount = System.Enum.GetNames(typeof(CustomizationManager.ThemePack)).Length - 1;
 
-			if (GalvoTix.Customize.LatestPlanetPackLoaded == CustomizationManager.ThemePack.NONE)
+			if (GalvoTix.Customize.LatestPlanetPackLoaded == CustomizationManager.ThemePack.None)
 			{
 			    _currentStyleIndex = (int)GalvoTix.Customize.CurrentThemePack;
 			}

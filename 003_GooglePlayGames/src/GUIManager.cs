@@ -192,13 +192,13 @@ public class GUIManager : StateMachineBase
 
                     if (GalvoTix.instance.PreviousState == GalvoTix.States.Objectives)
                     {
-                        panelManager.GetPanel((int)UIPanelManager.PanelName.Objective).GetComponent<ObjectivesPanel>().SmoothDismiss();
+                        panelManager.GetPanel((int)UIPanelManager.PanelName.Objective).GetComponent<ObjectivesPanel>().SmoothDismiss((int)UIPanelManager.PanelName.MainMenu);
                     }
                     else if (GalvoTix.instance.PreviousState == GalvoTix.States.Secrets)
                     {
 						// The Secrets panel is dismissed through an ObjectivesPanel component,
 						// while SmoothBringIn in the Secrets case uses SecretsPanel.
-						panelManager.GetPanel((int)UIPanelManager.PanelName.Secrets).GetComponent<ObjectivesPanel>().SmoothDismiss();
+						panelManager.GetPanel((int)UIPanelManager.PanelName.Secrets).GetComponent<ObjectivesPanel>().SmoothDismiss((int)UIPanelManager.PanelName.MainMenu);
                     }
                     else if (panelManager.CurrentPanel != panelManager.GetPanel((int)UIPanelManager.PanelName.MainMenu))
                     {

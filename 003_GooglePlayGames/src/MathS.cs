@@ -83,3 +83,36 @@ public static class Vector3Extensions
         v.y = (cos * ty) + (sin * tx);
     }
 }
+
+/// <summary>
+/// Garbage-free lerps; Lerp, Vector3Lerp and ColorLerp clamp t to [0, 1] like their Unity
+/// counterparts, LerpUnclamped does not.
+/// </summary>
+public static class MathS
+{
+    public static float Lerp(float from, float to, float t)
+    {
+        if (t < 0f) t = 0f;
+        else if (t > 1f) t = 1f;
+        return from + (to - from) * t;
+    }
+
+    public static float LerpUnclamped(float from, float to, float t)
+    {
+        return from + (to - from) * t;
+    }
+
+    public static Vector3 Vector3Lerp(Vector3 from, Vector3 to, float t)
+    {
+        if (t < 0f) t = 0f;
+        else if (t > 1f) t = 1f;
+        return new Vector3(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t, from.z + (to.z - from.z) * t);
+    }
+
+    public static Color ColorLerp(Color from, Color to, float t)
+    {
+        if (t < 0f) t = 0f;
+        else if (t > 1f) t = 1f;
+        return new Color(from.r + (to.r - from.r) * t, from.g + (to.g - from.g) * t, from.b + (to.b - from.b) * t, from.a + (to.a - from.a) * t);
+    }
+}

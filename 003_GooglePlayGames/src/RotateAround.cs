@@ -14,6 +14,6 @@ public class RotateAround : ExtendedMonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		_transform.Rotate (_transform.up,150 * Time.deltaTime,Space.World);
+		_transform.Rotate (_transform.up,150 * Time.deltaTime,UnityEngine.Space.World);
 	}
 }

@@ -71,7 +71,7 @@ public class SettingsPanel : BasePanel
         int count = 0;
         foreach (LanguageManager.Languages lang in System.Enum.GetValues(typeof(LanguageManager.Languages)))
         {
-            if (lang == LanguageManager.Languages.NONE)
+            if (lang == LanguageManager.Languages.None)
                 continue;
 
             langState.SetStateLabel(count, GalvoTix.Language.GetTranslation(lang.ToString()));
@@ -97,7 +97,7 @@ public class SettingsPanel : BasePanel
                 _isReturned = false;
                 // Coming from Start would send Back to the start state, so Main Menu is used in
                 // that case.
-                _backAddress = GalvoTix.instance.PreviousState == GalvoTix.States.Start ? GalvoTix.States.MainMenu : GalvoTix.instance.PreviousState;
+                _backAddress = GalvoTix.instance.PreviousState == GalvoTix.States.InitialLoading ? GalvoTix.States.MainMenu : GalvoTix.instance.PreviousState;
             }
 
             PlayTransitionSound();

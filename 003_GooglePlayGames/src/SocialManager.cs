@@ -1,6 +1,4 @@
 using System;
-using GalvoTix;
-using GalvoTix.GUI;
 using UnityEngine;
 
 /// <summary>
@@ -43,19 +41,19 @@ public class SocialManager : MonoBehaviour
 
     public void ShowConnectingDialog()
     {
-        PopUp.Show(Language.GetTranslation("connecting"), null, null);
+        GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("connecting"), null, null);
     }
 
     public void CloseDialog()
     {
-        PopUp.Close();
+        GalvoTix.GUI.PopUp.Close();
     }
 
     public void ShowFailedDialog()
     {
         CloseDialog();
-        PopUp.Show(Language.GetTranslation("connectionFailed"),
-            Language.GetTranslation("connectionFailedDesc"), "OK");
+        GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("connectionFailed"),
+            GalvoTix.Language.GetTranslation("connectionFailedDesc"), "OK", null);
     }
 
  
@@ -95,8 +93,8 @@ public class SocialManager : MonoBehaviour
         if(!isAppRated && UnityEngine.Random.Range(0.0f,1.0f) < 0.25f || isAppRated && UnityEngine.Random.Range(0.0f,1.0f) < 0.1f)
         {
             _onRateClosed = onRateClosed;
-            PopUp.Show(Language.GetTranslation("rateTitle"),Language.GetTranslation("rateDesc"),
-                Language.GetTranslation("rateYes"), ":(", RateUsDialog);
+            GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("rateTitle"),GalvoTix.Language.GetTranslation("rateDesc"),
+                GalvoTix.Language.GetTranslation("rateYes"), ":(", RateUsDialog);
         }
     }
 
@@ -112,7 +110,7 @@ public class SocialManager : MonoBehaviour
                     if (_onRateClosed != null)
                         _onRateClosed(false);
 
-                    PopUp.Close();
+                    GalvoTix.GUI.PopUp.Close();
                     break;
                 case "Button Yes":
                     if (_onRateClosed != null)
@@ -122,7 +120,7 @@ public class SocialManager : MonoBehaviour
 
                     // Set before opening the store so later prompts use the lower 10% rate.
                     isAppRated = true;
-                    PopUp.Close();
+                    GalvoTix.GUI.PopUp.Close();
                     Application.OpenURL("market://details?id=com.DorvoVan.SaveTheComet1");
                     break;
                             

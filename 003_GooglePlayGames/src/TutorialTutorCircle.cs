@@ -360,7 +360,7 @@ public class TutorialTutorCircle : MonoBehaviour
     {
         if (rotate != 0)
         {
-            _outerCircle.Rotate(_transform.up, rotate*Time.deltaTime, Space.World);
+            _outerCircle.Rotate(_transform.up, rotate*Time.deltaTime, UnityEngine.Space.World);
         }
     }
 }

@@ -1,0 +1,140 @@
+// Stands in for EZ GUI's input side: IUIObject, POINTER_INFO, the input/value delegates and UIManager, which delivers taps.
+using UnityEngine;
+
+/// <summary>Anything that takes pointer input (controls, slider knobs).</summary>
+public interface IUIObject
+{
+	GameObject gameObject { get; }
+	Transform transform { get; }
+}
+
+/// <summary>What an input delegate is told about one pointer event.</summary>
+public struct POINTER_INFO
+{
+	public enum INPUT_EVENT { NO_CHANGE, PRESS, RELEASE, TAP, MOVE, MOVE_OFF, RELEASE_OFF, DRAG }
+
+	public INPUT_EVENT evt;
+	/// <summary>hitInfo.transform is the object that was hit (a control, or a slider's knob).</summary>
+	public RaycastHit hitInfo;
+}
+
+public delegate void EZInputDelegate(ref POINTER_INFO ptr);
+
+public delegate void EZValueChangedDelegate(IUIObject obj);
+
+/// <summary>One camera that UI input is cast from; only objects on layers in mask can be hit.</summary>
+[System.Serializable]
+public class EZCameraSettings
+{
+	public Camera camera;
+	public int mask = -1;
+}
+
+/// <summary>
+/// The UI input hub. There is no pointer raycasting: Tap(target) delivers a TAP to the control on target, as a
+/// touch released on it would.
+/// </summary>
+public class UIManager : MonoBehaviour
+{
+	private static UIManager s_instance;
+
+	/// <summary>While set, no control receives input.</summary>
+	public bool blockInput;
+
+	public EZCameraSettings[] uiCameras = { new EZCameraSettings() };
+
+	public static UIManager instance
+	{
+		get
+		{
+			if (s_instance == null)
+				s_instance = (UIManager)FindObjectOfType(typeof(UIManager));
+			return s_instance;
+		}
+	}
+
+	protected virtual void Awake()
+	{
+		s_instance = this;
+		SetupPointers();
+	}
+
+	/// <summary>Binds each camera setting without a camera to this object's camera or the main camera.</summary>
+	public void SetupPointers()
+	{
+		for (int i = 0; i < uiCameras.Length; i++)
+		{
+			if (uiCameras[i].camera == null)
+				uiCameras[i].camera = GetComponent<Camera>() != null ? GetComponent<Camera>() : Camera.main;
+		}
+	}
+
+	/// <summary>
+	/// Taps the control on target (a knob's tap goes to its slider): toggles advance first, then the control's input
+	/// delegates get a TAP whose hitInfo.transform is target. False when input is blocked, target is inactive, on a
+	/// layer no UI camera sees, or carries no enabled, shown control.
+	/// </summary>
+	public bool Tap(GameObject target)
+	{
+		if (blockInput || target == null || !target.activeInHierarchy)
+			return false;
+		AutoSpriteControlBase control = target.GetComponent<AutoSpriteControlBase>();
+		UIScrollKnob knob = target.GetComponent<UIScrollKnob>();
+		if (control == null && knob != null)
+			control = knob.Slider;
+		if (control == null || !control.enabled || control.IsHidden || !Sees(control.gameObject.layer))
+			return false;
+		POINTER_INFO ptr = new POINTER_INFO();
+		ptr.evt = POINTER_INFO.INPUT_EVENT.TAP;
+		RaycastHit hit = new RaycastHit();
+		hit.transform = target.transform;
+		hit.point = target.transform.position;
+		ptr.hitInfo = hit;
+		control.OnInput(ref ptr);
+		return true;
+	}
+
+	private bool Sees(int layer)
+	{
+		if (uiCameras == null || uiCameras.Length == 0)
+			return true;
+		for (int i = 0; i < uiCameras.Length; i++)
+		{
+			if ((uiCameras[i].mask & (1 << layer)) != 0)
+				return true;
+		}
+		return false;
+	}
+}
+
+/// <summary>Hidden and clipped state that UI elements inherit from the controls and list items above them.</summary>
+internal static class EZHide
+{
+	/// <summary>True when t or an object above it carries a hidden control or list item, or a clipped list item whose rect misses worldRect.</summary>
+	internal static bool ByParents(Transform t, Rect worldRect)
+	{
+		for (Transform p = t; p != null; p = p.parent)
+		{
+			AutoSpriteControlBase control = p.GetComponent<AutoSpriteControlBase>();
+			if (control != null && control.hidden)
+				return true;
+			UIListItemContainer item = p.GetComponent<UIListItemContainer>();
+			if (item != null && (item.IsHidden || item.Clipped && !Overlaps(item.ClippingRect, worldRect)))
+				return true;
+		}
+		return false;
+	}
+
+	internal static bool Overlaps(Rect a, Rect b)
+	{
+		return a.xMin <= b.xMax && b.xMin <= a.xMax && a.yMin <= b.yMax && b.yMin <= a.yMax;
+	}
+
+	/// <summary>The world-space bounds (x/y) of a rect given in t's local space.</summary>
+	internal static Rect ToWorld(Transform t, Rect local)
+	{
+		Vector3 a = t.TransformPoint(new Vector3(local.xMin, local.yMin, 0f));
+		Vector3 b = t.TransformPoint(new Vector3(local.xMax, local.yMax, 0f));
+		return new Rect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Abs(a.x - b.x), Mathf.Abs(a.y - b.y));
+	}
+}
