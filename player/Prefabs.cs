@@ -5,10 +5,12 @@ using UnityEngine;
 
 public static partial class Prefabs
 {
-    /// <summary>Layer of the objects the player drags, pushes and collides with.</summary>
-    public const int GameplayLayer = 9;
-    /// <summary>Layer of the touch areas (InputManager checks layers 9 and 20).</summary>
-    public const int TouchLayer = 20;
+    /// <summary>Layer of the spawnables' bodies: the default one, as the spawner's free-spot check (mask 9 =
+    /// layers 0 and 3) must see them by tag.</summary>
+    public const int GameplayLayer = 0;
+    /// <summary>Layer of what a touch, a push and the shock wave find (touch areas, asteroids): 9, the one layer
+    /// that InputManager/AutoPilot (9 and 20) and MosesOfTheUniverse (9 only) all read.</summary>
+    public const int TouchLayer = 9;
     /// <summary>Layer the UI camera draws.</summary>
     public const int UILayer = 14;
 
@@ -342,7 +344,7 @@ public static partial class Prefabs
             float angle = i * 60f * Mathf.Deg2Rad;
             var rock = Make.Obj("Asteroid " + i, field.transform, new Vector3(Mathf.Cos(angle) * 1.5f, 0f, Mathf.Sin(angle) * 1.5f));
             rock.tag = "Asteroid";
-            rock.layer = GameplayLayer;
+            rock.layer = TouchLayer;
             rock.transform.localScale = Vector3.one * 0.5f;
             Make.Model(rock);
             Make.Sphere(rock, 0.5f);

@@ -142,7 +142,7 @@ public static partial class Prefabs
         var animations = new[]
         {
             Transition("CrashFromLeft", Anim(AnimType.Translate, Mode.FromTo, Vector3.zero, Vector3.zero, 0.4f, 0f, EZAnimation.EASING_TYPE.QuadraticOut)),
-            Transition("PushFromLeft", Anim(AnimType.Translate, Mode.FromTo, Vector3.zero, Vector3.zero, 0.4f, 0f, EZAnimation.EASING_TYPE.QuadraticIn)),
+            Transition("PushFromLeft", Anim(AnimType.Translate, Mode.FromTo, Vector3.zero, Vector3.zero, 0.4f, 0f, EZAnimation.EASING_TYPE.Linear)),
             Transition("CrashFromTop", Anim(AnimType.Translate, Mode.FromTo, Vector3.zero, Vector3.zero, 0.4f, 0f, EZAnimation.EASING_TYPE.QuadraticOut)),
             Transition("PushFromTop", Fade(0f, 0.3f), Anim(AnimType.Translate, Mode.FromTo, Vector3.zero, Vector3.zero, 0.3f)),
             Transition("Reset", Anim(AnimType.Translate, Mode.To, Vector3.zero, Vector3.zero, 0f), Fade(1f, 0f)),
@@ -154,7 +154,7 @@ public static partial class Prefabs
         // FadeIn goes from transparent to opaque.
         animations[5].animParams[0].color = new Color(1f, 1f, 1f, 0f);
         animations[5].animParams[0].color2 = Color.white;
-        var text = Text2DObject(Make.Obj("Tutorial Text", tutorialManager), animations, Text2D.PoolMethod.Hide, 0.7f);
+        var text = Text2DObject(Make.Obj("Tutorial Text", tutorialManager), animations, Text2D.PoolMethod.None, 0.7f);
         text.transform.GetChild(0).GetComponent<SpriteText>().Hide(true);
 
         var arrowPanel = Make.Obj("TutorialArrow", tutorialManager);

@@ -10,8 +10,9 @@ public static class SceneWorld
     /// Builds the main scene and wakes it the way Unity loads a scene: every object is already active
     /// when the first Awake runs, and GalvoTix wakes first (its Awake reads Camera.main and the managers
     /// under it; the managers', the HUD's and the main camera's Awake/OnEnable read GalvoTix.instance).
-    /// The roots are built under one inactive holder and woken together in this order:
-    /// "[]GalvoTix", "Main Camera", the UI roots, the splash objects. The holder then lets them go.
+    /// The roots are built under one inactive holder. Activating the holder wakes its SceneLoad, which
+    /// lets the roots go one by one in this order: "[]GalvoTix", "Main Camera", the UI roots, the splash
+    /// objects. Each root wakes as it reaches the top, while the roots still held are active for lookups.
     /// </summary>
     public static void Build()
     {
@@ -39,9 +40,12 @@ public static class SceneWorld
 
         roots.AddRange(BuildSplash(holder.transform));
 
+        // The pool's start list, with the UI half's "Achievement Popup".
+        Prefabs.Pool(SceneUI.AchievementPopupPrefab, 3);
+        roots[0].GetComponentsInChildren<PoolManager>(true)[0].buffers = Prefabs.PoolBuffers();
+
+        holder.AddComponent<SceneLoad>();
         holder.SetActive(true);
-        foreach (var go in roots)
-            go.transform.SetParent(null, true);
         Object.DestroyImmediate(holder);
     }
 
@@ -84,7 +88,7 @@ public static class SceneWorld
             g.asteroidBonusPerAsteroid = 0;
         });
         Make.Disabled<AudioManager>(Make.Obj("Audio Manager", t), a => a.titleMusics = Art.Clips("Title Music 1", "Title Music 2"));
-        Make.Disabled<PoolManager>(Make.Obj("Pool Manager", t), p => p.buffers = Prefabs.PoolBuffers());
+        Make.Disabled<PoolManager>(Make.Obj("Pool Manager", t));
         Make.Disabled<EffectManager>(Make.Obj("Effect Manager", t));
         Make.Disabled<PopupManager>(Make.Obj("Popup Manager", t));
         Make.Disabled<ScoreManager>(Make.Obj("Score Manager", t));
@@ -201,5 +205,19 @@ public static class SceneWorld
         Make.Add<GUITexture>(splash, g => g.texture = Art.Texture("Splash", 512, 256));
         Make.Add<DrawSplashScreen>(splash);
         return new[] { background, color, splash };
+    }
+}
+
+/// <summary>Wakes the main scene's roots: lets each go to the top of the hierarchy in turn (it wakes there), while the
+/// ones still held stay active, so every object can be found from the first Awake on.</summary>
+public class SceneLoad : MonoBehaviour
+{
+    void Awake()
+    {
+        var roots = new List<Transform>();
+        foreach (Transform child in transform)
+            roots.Add(child);
+        foreach (var root in roots)
+            root.SetParent(null, true);
     }
 }

@@ -12,7 +12,6 @@ public class DynamicFontSizeSpriteText : SpriteText
 
 	public float MaxWidthSingleLine
 	{
-		get { return _maxWidthSingleLine; }
 		set
 		{
 			_maxWidthSingleLine = value;

@@ -66,7 +66,7 @@ public class SettingsPanel : BasePanel
         UIStateToggleBtn langState = _transform.FindChild("Group/Game/Language/Language Control").GetComponent<UIStateToggleBtn>();
         langState.AddInputDelegate(OnPressDelegate);
 
-        // Enum values other than NONE fill toggle states in declaration order, so the toggle needs
+        // Enum values other than None fill toggle states in declaration order, so the toggle needs
         // at least one state per language and state names match enum names for the parse on tap.
         int count = 0;
         foreach (LanguageManager.Languages lang in System.Enum.GetValues(typeof(LanguageManager.Languages)))

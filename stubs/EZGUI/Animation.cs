@@ -14,7 +14,7 @@ public class EZAnimation
 	/// <summary>Wait only takes time; Translate/Scale/Rotate tween localPosition/localScale/localEulerAngles; the fades tween SpriteText colours.</summary>
 	public enum ANIM_TYPE { Wait, Translate, Scale, Rotate, FadeText, FadeTextAlpha, FadeMaterial }
 
-	public enum EASING_TYPE { Linear, QuadraticIn, QuadraticOut, CubicInOut, QuarticOut, QuinticIn, SinusIn, SinusOut, ExponentialIn, ExponentialOut, BackOut }
+	public enum EASING_TYPE { Linear, QuadraticOut, CubicInOut, QuarticOut, QuinticIn, SinusIn, SinusOut, ExponentialIn, ExponentialOut, BackOut }
 
 	public delegate float Interpolator(float time, float start, float delta, float duration);
 
@@ -161,7 +161,6 @@ public class EZAnimation
 	{
 		switch (easing)
 		{
-			case EASING_TYPE.QuadraticIn: return quadraticIn;
 			case EASING_TYPE.QuadraticOut: return quadraticOut;
 			case EASING_TYPE.CubicInOut: return cubicInOut;
 			case EASING_TYPE.QuarticOut: return quarticOut;
@@ -178,8 +177,6 @@ public class EZAnimation
 	// Easing curves: value at time t of a change from start by delta over duration. None clamps t, so the curves
 	// continue past duration.
 	public static float linear(float t, float start, float delta, float duration) => delta * t / duration + start;
-
-	public static float quadraticIn(float t, float start, float delta, float duration) => delta * (t /= duration) * t + start;
 
 	public static float quadraticOut(float t, float start, float delta, float duration) => -delta * (t /= duration) * (t - 2f) + start;
 

@@ -23,24 +23,19 @@ public abstract class AutoSpriteControlBase : MonoBehaviour, IUIObject
 		inputDelegate = del;
 	}
 
-	/// <summary>The label: the SpriteText on the child "control_text" or on this object; setting it creates "control_text" if neither exists.</summary>
-	public virtual string Text
+	/// <summary>Sets the label: the SpriteText on the child "control_text" or on this object ("control_text" is created if neither exists).</summary>
+	public string Text
 	{
-		get
-		{
-			SpriteText label = Label(false);
-			return label != null ? label.Text : string.Empty;
-		}
-		set { Label(true).Text = value; }
+		set { Label().Text = value; }
 	}
 
-	protected SpriteText Label(bool create)
+	private SpriteText Label()
 	{
 		Transform child = transform.FindChild("control_text");
 		SpriteText label = child != null ? child.GetComponent<SpriteText>() : null;
 		if (label == null)
 			label = GetComponent<SpriteText>();
-		if (label == null && create)
+		if (label == null)
 		{
 			GameObject go = new GameObject("control_text");
 			go.layer = gameObject.layer;

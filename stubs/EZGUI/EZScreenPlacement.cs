@@ -40,7 +40,7 @@ public class EZScreenPlacement : MonoBehaviour
 	}
 
 	/// <summary>Moves the object to screenPos (nothing happens without a camera).</summary>
-	public void PositionOnScreen()
+	private void PositionOnScreen()
 	{
 		Camera cam = renderCamera;
 		if (cam == null && UIManager.instance != null && UIManager.instance.uiCameras.Length > 0)

@@ -51,7 +51,7 @@ public class UIPanel : MonoBehaviour
 
 	/// <summary>
 	/// Stops the running transition and starts the one for mode. Bring-in modes activate the panel; dismiss modes
-	/// deactivate it when the transition ends. The immediate modes play no transition.
+	/// deactivate it when the transition ends. SHOW_IMMEDIATE plays no transition.
 	/// </summary>
 	public void StartTransition(UIPanelManager.SHOW_MODE mode)
 	{
@@ -59,15 +59,11 @@ public class UIPanel : MonoBehaviour
 		if (_current != null)
 			_current.StopSafe(false);
 		_current = null;
-		_dismissing = mode == UIPanelManager.SHOW_MODE.DismissForward || mode == UIPanelManager.SHOW_MODE.DismissBack || mode == UIPanelManager.SHOW_MODE.DISMISS_IMMEDIATE;
+		_dismissing = mode == UIPanelManager.SHOW_MODE.DismissForward || mode == UIPanelManager.SHOW_MODE.DismissBack;
 		if (!_dismissing)
 			gameObject.SetActive(true);
-		if (mode == UIPanelManager.SHOW_MODE.SHOW_IMMEDIATE || mode == UIPanelManager.SHOW_MODE.DISMISS_IMMEDIATE)
-		{
-			if (_dismissing)
-				gameObject.SetActive(false);
+		if (mode == UIPanelManager.SHOW_MODE.SHOW_IMMEDIATE)
 			return;
-		}
 		_current = transitions.list[(int)mode];
 		_current.ownerEnd = OnTransitionEnd;
 		_current.Start();
@@ -93,11 +89,11 @@ public class UIPanelManager : MonoBehaviour
 		DismissForward,
 		DismissBack,
 		SHOW_IMMEDIATE,
-		DISMISS_IMMEDIATE,
 		BRING_IN_FORWARD = BringInForward
 	}
 
-	public enum MENU_DIRECTION { Forwards, Backwards, Left }
+	/// <summary>The direction the menu moves; every direction plays the forward transitions.</summary>
+	public enum MENU_DIRECTION { Forwards, Left }
 
 	/// <summary>The game's panels, by their index among the manager's panels.</summary>
 	public enum PanelName { Objective, Settings, Stats, Info, Leaderboard, Secrets, Store, CustomizationPreview, OneShot, MainMenu, GameOver, Pause, Achievement }
@@ -136,7 +132,7 @@ public class UIPanelManager : MonoBehaviour
 		if (_current != null && _current != panel)
 			Dismiss(direction);
 		_current = panel;
-		panel.StartTransition(direction == MENU_DIRECTION.Backwards ? SHOW_MODE.BringInBack : SHOW_MODE.BringInForward);
+		panel.StartTransition(SHOW_MODE.BringInForward);
 	}
 
 	public void Dismiss()
@@ -148,7 +144,7 @@ public class UIPanelManager : MonoBehaviour
 	public void Dismiss(MENU_DIRECTION direction)
 	{
 		if (_current != null)
-			_current.StartTransition(direction == MENU_DIRECTION.Backwards ? SHOW_MODE.DismissBack : SHOW_MODE.DismissForward);
+			_current.StartTransition(SHOW_MODE.DismissForward);
 		_current = null;
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public int cullingMask = -1, eventMask = -1;
         public Rect rect = new Rect(0f, 0f, 1f, 1f);
         public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
         private float _aspect = -1f;
 
         public float pixelWidth { get { return rect.width * Screen.width; } }
@@ -20,7 +19,6 @@ namespace UnityEngine
         public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight); } }
         /// <summary>Width over height of the camera's screen rect, unless set.</summary>
         public float aspect { get { return _aspect > 0f ? _aspect : pixelHeight > 0f ? pixelWidth / pixelHeight : 1f; } set { _aspect = value; } }
-        public void ResetAspect() { _aspect = -1f; }
 
         private static IEnumerable<Camera> Live()
         {
@@ -32,7 +30,6 @@ namespace UnityEngine
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
         public static Camera main { get { foreach (var c in Live()) if (c.CompareTag("MainCamera")) return c; return null; } }
         public static Camera[] allCameras { get { return new List<Camera>(Live()).ToArray(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
         public static Camera current { get { return null; } } // nothing renders
 
         // half extents of the view at camera-space depth z

@@ -199,7 +199,7 @@ namespace UnityEngine
             return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len2);
         }
 
-        /// <summary>Distance between two shapes (negative when they overlap), with the closest points (pa on a, pb on b).</summary>
+        /// <summary>Gap between two shapes (negative when they overlap), the normal from a to b and a contact point.</summary>
         internal static float Distance(Shape sa, Shape sb, out Vector3 normal, out Vector3 point)
         {
             if (sa.box && sb.box) return BoxBox(sa, sb, out normal, out point);
@@ -282,22 +282,30 @@ namespace UnityEngine
             var all = AllColliders();
             var bodies = new Rigidbody[all.Count];
             var shapes = new Shape[all.Count];
-            var boxes = new Bounds[all.Count];
-            for (int i = 0; i < all.Count; i++) { bodies[i] = all[i].attachedRigidbody; shapes[i] = all[i].GetShape(); boxes[i] = shapes[i].Bounds(); }
+            var box = new float[all.Count * 6]; // min xyz, max xyz, widened by the contact offset
+            for (int i = 0; i < all.Count; i++)
+            {
+                bodies[i] = all[i].attachedRigidbody; shapes[i] = all[i].GetShape();
+                Bounds b = shapes[i].Bounds(); Vector3 lo = b.min, hi = b.max;
+                box[i * 6] = lo.x - ContactOffset; box[i * 6 + 1] = lo.y - ContactOffset; box[i * 6 + 2] = lo.z - ContactOffset;
+                box[i * 6 + 3] = hi.x + ContactOffset; box[i * 6 + 4] = hi.y + ContactOffset; box[i * 6 + 5] = hi.z + ContactOffset;
+            }
             var triggers = new HashSet<(Collider, Collider)>();
             var touching = new HashSet<(Collider, Collider)>();
             var events = new List<Action>();
             for (int i = 0; i < all.Count; i++)
             {
-                if (bodies[i] == null) continue;
+                if (ReferenceEquals(bodies[i], null)) continue;
+                int bi = i * 6;
                 for (int j = 0; j < all.Count; j++)
                 {
-                    if (j == i || (bodies[j] != null && j < i) || bodies[i] == bodies[j]) continue;
+                    int bj = j * 6;
+                    if (box[bi] > box[bj + 3] || box[bj] > box[bi + 3] || box[bi + 1] > box[bj + 4] || box[bj + 1] > box[bi + 4] || box[bi + 2] > box[bj + 5] || box[bj + 2] > box[bi + 5]) continue;
+                    if (j == i || (!ReferenceEquals(bodies[j], null) && j < i) || ReferenceEquals(bodies[i], bodies[j])) continue;
                     Collider a = all[i], b = all[j];
                     Rigidbody ra = bodies[i], rb = bodies[j];
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && ra.isKinematic && (rb == null || rb.isKinematic)) continue;
-                    if (!Near(boxes[i], boxes[j])) continue;
                     Vector3 n, p;
                     float dist = Distance(shapes[i], shapes[j], out n, out p);
                     var key = a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
@@ -325,12 +333,6 @@ namespace UnityEngine
                 { var k = key; events.Add(() => { Send(k.Item1, "OnTriggerExit", k.Item2); Send(k.Item2, "OnTriggerExit", k.Item1); }); }
             _triggers = triggers; _touching = touching;
             foreach (var e in events) e();
-        }
-
-        private static bool Near(Bounds a, Bounds b)
-        {
-            Vector3 d = a.center - b.center, e = (a.size + b.size) * 0.5f + Vector3.one * ContactOffset;
-            return Mathf.Abs(d.x) <= e.x && Mathf.Abs(d.y) <= e.y && Mathf.Abs(d.z) <= e.z;
         }
 
         private static float At(Vector3 v, int k) { return k == 0 ? v.x : k == 1 ? v.y : v.z; }

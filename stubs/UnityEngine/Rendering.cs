@@ -25,7 +25,6 @@ namespace UnityEngine
             _props = new Dictionary<string, object>(source._props);
         }
         private T Get<T>(string property, T otherwise) { object v; return _props.TryGetValue(property, out v) && v is T ? (T)v : otherwise; }
-        public bool HasProperty(string property) { return _props.ContainsKey(property); }
         public void SetTexture(string property, Texture texture) { _props[property] = texture; }
         public Texture GetTexture(string property) { return Get<Texture>(property, null); }
         public void SetFloat(string property, float value) { _props[property] = value; }
@@ -78,7 +77,6 @@ namespace UnityEngine
             set { _colors = new Color[value == null ? 0 : value.Length]; for (int i = 0; i < _colors.Length; i++) _colors[i] = value[i]; }
         }
         public int[] triangles { get { return Copy(_triangles); } set { _triangles = Copy(value); } }
-        public int vertexCount { get { return _vertices.Length; } }
 
         public void Clear() { _vertices = new Vector3[0]; _normals = new Vector3[0]; _uv = new Vector2[0]; _colors = new Color[0]; _triangles = new int[0]; }
         public void MarkDynamic() { }
