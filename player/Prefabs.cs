@@ -517,15 +517,44 @@ public static partial class Prefabs
         Pool(bomb, 6);
     }
 
-    /// <summary>The pooled one-shot effects: explosions of what breaks and the perk effects that follow the comet.</summary>
+    /// <summary>The pooled one-shot effects: explosions of what breaks (a random blast sound each) and the perk
+    /// effects that follow the comet. The comet's explosion also flashes an irregular atlas animation.</summary>
     static void BuildEffects()
     {
         foreach (var name in new[] { "Explosion.Planet", "Explosion.Special", "Explosion.Meteor", "Explosion.Asteroid", "Explosion.Moon", "Explosion.Comet" })
-            Pool(Effect(name, 1.5f), 3);
+        {
+            var explosion = Effect(name, 1.5f);
+            Make.Add<RandomSoundEffect>(explosion, s =>
+            {
+                s.soundEffect = Art.Clips(name + " 1", name + " 2", name + " 3");
+                s.randomizePitch = true;
+            });
+            if (name == "Explosion.Comet")
+            {
+                var flash = Make.Obj("Flash", explosion.transform);
+                Make.Quad(flash);
+                Make.Add<IrregularAtlasReader>(flash, a =>
+                {
+                    a.framePerSecond = 12f;
+                    a.loopCount = 0;
+                    a.animationLenght = 4;
+                    a.autoPlay = true;
+                    a.destroyInTheEnd = false;
+                    a.frames = new IrregularAtlasReader.Frame[4];
+                    for (int i = 0; i < 4; i++)
+                        a.frames[i] = new IrregularAtlasReader.Frame { uvs = AtlasFrames(4)[i].uvs, scale = Vector3.one * (1f + i * 0.5f) };
+                });
+            }
+            Pool(explosion, 3);
+        }
         foreach (var name in new[] { "Effect.Pickup", "Effect.SonicWave", "Effect.Ouroburos" })
         {
             var effect = Effect(name, 2f);
             Make.Add<SnapToGameObject>(effect);
+            if (name == "Effect.Pickup")
+                Make.Add<SequentialSoundEffect>(effect, s => s.soundEffect = Art.Clips("Pickup 1", "Pickup 2", "Pickup 3"));
+            else
+                Make.Add<RandomPitchSoundEffect>(effect, s => { s.soundEffect = Art.Clip(name); s.minPitch = 0.9f; s.maxPitch = 1.1f; });
             if (name == "Effect.SonicWave")
                 Make.Add<MoveForward>(effect);
             Pool(effect, 2);
@@ -537,14 +566,6 @@ public static partial class Prefabs
         var effect = Make.Prefab(name, null, 0);
         Make.Particles(effect, duration, false);
         Make.Add<ParticlePool>(effect);
-        Make.Add<RandomPitchSoundEffect>(effect, s =>
-        {
-            s.autoPlay = true;
-            s.onlyIfPlaying = true;
-            s.soundEffect = Art.Clip(name);
-            s.minPitch = 0.9f;
-            s.maxPitch = 1.1f;
-        });
         return effect;
     }
 

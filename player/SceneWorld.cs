@@ -119,7 +119,9 @@ public static class SceneWorld
         block.layer = 14;
         Make.Box(block, new Vector3(10000f, 10000f, 1f)).enabled = false;
         var selection = Make.Obj("Selection", input.transform, new Vector3(0f, 5f, 0f));
-        Make.Model(Make.Obj("Circle", selection.transform));
+        var circle = Make.Obj("Circle", selection.transform);
+        Make.Quad(circle);
+        Make.Add<SetVertexColors>(circle, v => v.color = new Color32(255, 255, 255, 160));
         Make.Disabled<InputManager>(input, i => i.inputSound = Art.Clip("Input"));
 
         Make.Disabled<MapManager>(Make.Obj("Map Manager", t), m =>

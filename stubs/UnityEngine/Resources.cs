@@ -20,11 +20,14 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>();
         private static string _dataRoot;
 
-        /// <summary>The folder whose files Load reads ("&lt;repo&gt;/003_GooglePlayGames/Resources" unless set).</summary>
+        /// <summary>The folder whose files Load reads ("&lt;repo&gt;/003_GooglePlayGames/Resources", or the copy the build puts
+        /// beside the assemblies, unless set).</summary>
         public static string DataRoot
         {
             get
             {
+                if (_dataRoot == null && Directory.Exists(Path.Combine(AppContext.BaseDirectory, "Resources")))
+                    _dataRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
                 if (_dataRoot == null)
                     for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
                     {
