@@ -196,16 +196,15 @@ public static partial class Prefabs
     {
         foreach (var pack in ThemePacks)
         {
-            for (int t = 0; t < Themes.Length; t++)
+            foreach (var theme in Themes)
             {
-                string theme = Themes[t];
                 string folder = "Prefabs/Theme/" + pack + " Pack/" + theme + " Theme/" + theme;
                 var prefabs = new[]
                 {
-                    AsteroidField(folder + ".Asteroid", t),
-                    GenericPlanet(folder + ".Generic0", 1.2f, t),
-                    GenericPlanet(folder + ".Generic1", 1.5f, t),
-                    GenericPlanet(folder + ".Generic2", 1.8f, t),
+                    AsteroidField(folder + ".Asteroid"),
+                    GenericPlanet(folder + ".Generic0", 1.2f),
+                    GenericPlanet(folder + ".Generic1", 1.5f),
+                    GenericPlanet(folder + ".Generic2", 1.8f),
                     SpecialPlanet(folder + ".Special", pack, theme),
                     Meteor(folder + ".Meteor"),
                 };
@@ -254,10 +253,12 @@ public static partial class Prefabs
         return planet;
     }
 
-    static GameObject GenericPlanet(string path, float scale, int theme)
+    static GameObject GenericPlanet(string path, float scale)
     {
         var planet = Make.ResourcePrefab(path, "GenericPlanet", GameplayLayer);
         PlanetBody(planet, scale, Resource.Resources.Low, true);
+        // The tutorial's Combo step waits for its first planet to come within this squared distance of the comet.
+        Make.Add<AutoPoolByDistance>(planet, a => a.distance = 900f);
         Make.Add<GenericPlanet>(planet, p => Destructible(p, 1, 1, "Explosion.Planet", 4f, 30f, 10f));
         return planet;
     }
@@ -335,7 +336,7 @@ public static partial class Prefabs
     }
 
     /// <summary>A field of asteroids (tag "AsteroidArea"); every child is an Asteroid (tag "Asteroid").</summary>
-    static GameObject AsteroidField(string path, int theme)
+    static GameObject AsteroidField(string path)
     {
         var field = Make.ResourcePrefab(path, "AsteroidArea", GameplayLayer);
         Make.Sphere(field, 3f, true);
@@ -440,7 +441,9 @@ public static partial class Prefabs
             Make.Add<Pickup>(pickup, p =>
             {
                 p.arrowType = kind;
-                p.maxArrowDistance = 400f;
+                // A squared distance (arrow range; x1.25 is the pool range ahead, x0.35 behind): pickups
+                // spawn some 28 units ahead and up to 32 to the side, so ~50 units of arrow range.
+                p.maxArrowDistance = 2500f;
                 p.textTranslationKey = "";
                 p.textColor = colors[n];
             });

@@ -162,11 +162,17 @@ public static partial class Prefabs
         Make.Add<UIPanel>(arrowPanel);
         var arrow = Make.Obj("Arrow", arrowPanel.transform);
         arrow.layer = UILayer;
+        // "Loop" pulses the arrow; ShowTextWithArrow mirrors the scale of that transition's first animation.
         Make.Add<UIStateToggleBtn>(arrow, b =>
         {
-            b.states = new[] { new ToggleStateInfo("Left"), new ToggleStateInfo("Right") };
+            b.states = new[] { new ToggleStateInfo("Loop") };
+            b.transitions = new[] { new EZTransitionList(Transition("Loop", Anim(AnimType.Scale, Mode.FromTo, V(1f), V(1.15f), 0.4f))) };
             b.GetComponent<MeshRenderer>().sharedMaterial = Art.Material("Tutorial Arrow");
         });
+        // The arrow's label, anchored and filled by ShowTextWithArrow.
+        var arrowLabel = Make.Obj("Text", arrowPanel.transform);
+        arrowLabel.layer = UILayer;
+        Make.Add<SpriteText>(arrowLabel, s => s.characterSize = 0.4f);
     }
 
     // ------------------------------------------------------------------ markers

@@ -110,8 +110,41 @@ public static class PlayerHost
             {
                 if (text.IsHidden || string.IsNullOrEmpty(text.Text))
                     continue;
-                output.WriteLine(PathOf(go) + ": " + text.Text.Replace("\r", "").Replace("\n", "\\n"));
+                output.WriteLine(PathOf(go) + ": " + text.Text.Replace("\r", "").Replace("\n", "\\n") + (text.Color.a < 1f ? " (dimmed)" : ""));
             }
+            var slider = go.GetComponent<UISlider>();
+            if (slider != null && !slider.IsHidden)
+                ShowSlider(slider, output);
+        }
+        ShowWorld(output);
+    }
+
+    /// <summary>Prints a slider's value and the screen points of its two ends (what `touch` takes to drag it).</summary>
+    static void ShowSlider(UISlider slider, TextWriter output)
+    {
+        var camera = UIManager.instance.uiCameras[0].camera;
+        Vector3 left = camera.WorldToScreenPoint(slider.transform.TransformPoint(new Vector3(-slider.width / 2f, 0f, 0f)));
+        Vector3 right = camera.WorldToScreenPoint(slider.transform.TransformPoint(new Vector3(slider.width / 2f, 0f, 0f)));
+        output.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}: slider {1:0.00}, screen {2:0} {3:0} to {4:0} {5:0}", PathOf(slider.gameObject), slider.Value, left.x, left.y, right.x, right.y));
+    }
+
+    /// <summary>Prints the comet and each spawned object: path, tag and screen point (what `touch` takes; off screen
+    /// when outside 0..Screen.width, 0..Screen.height, as the perk arrows point).</summary>
+    static void ShowWorld(TextWriter output)
+    {
+        var camera = Camera.main;
+        var spawned = GameObject.Find("[]SpawnedObjects");
+        if (camera == null || spawned == null || OuterComet.gameObjectInstance == null || !OuterComet.gameObjectInstance.activeInHierarchy)
+            return;
+        var seen = new List<GameObject> { OuterComet.gameObjectInstance };
+        foreach (Transform child in spawned.transform)
+            seen.Add(child.gameObject);
+        foreach (var go in seen)
+        {
+            Vector3 point = camera.WorldToScreenPoint(go.transform.position);
+            if (!go.activeInHierarchy)
+                continue;
+            output.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0} ({1}): screen {2:0} {3:0}", PathOf(go), go.tag, point.x, point.y));
         }
     }
 

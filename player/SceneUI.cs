@@ -69,6 +69,7 @@ public static partial class SceneUI
         var pause = Toggle("Pause Panel", hud, 7.6f, -4f, 10f, false,
             new[] { "InGame", "Paused", "EnterScene", "LeaveScene" },
             Wait("InGame", 0.2f), Wait("Paused", 0.2f), Slide("EnterScene", 0.5f), Slide("LeaveScene", 0.5f));
+        pause.advanceOnTap = false; // InGameHud sets its state (ChangePauseButtonState)
         Make.Add<EZScreenPlacement>(pause.gameObject);
         var container = Toggle("Container", pause.transform, 0f, 0f, 0f, false, new[] { "Visible", "Hidden" });
         Node("Background", container.transform);
@@ -97,7 +98,7 @@ public static partial class SceneUI
         Make.Add<RotatingProgressBar>(bar.gameObject, b => b.initialMax = 20f);
         var digits = Node("Text Container", Node("Resource Text", right.transform, -0.8f, 0f).transform);
         for (int i = 1; i <= 4; i++)
-            Text("Resource" + i, digits.transform, 0.9f - i * 0.4f, 0f, 0.5f);
+            Text("Resource" + i, digits.transform, 0.9f - i * 0.4f, 0f, 0.5f).Text = "0";
         var indicators = Node("Indicators", right.transform, 0f, -0.8f);
         Toggle("Magneto Indicator", indicators.transform, -0.8f, 0f, 0f, false, new[] { "Off", "On" });
         Toggle("Rage Indicator", indicators.transform, 0f, 0f, 0f, false, new[] { "Off", "On" });

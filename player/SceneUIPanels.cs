@@ -245,7 +245,8 @@ public static partial class SceneUI
         var bottomRight = Node("Bottom Right Button Set", go.transform, 4f, -4f).transform;
         Button("Settings Button", bottomRight, -1f, 0f, 0.9f, 0.9f);
         Button("Stats Button", bottomRight, 0f, 0f, 0.9f, 0.9f);
-        Toggle("LeaderBoard Button", bottomRight, 1f, 0f, 0f, false, new[] { "InActive", "Active" });
+        // Its state follows the Facebook sign-in (set by code); the tap handler reads it, so a tap must not advance it.
+        Toggle("LeaderBoard Button", bottomRight, 1f, 0f, 0f, false, new[] { "InActive", "Active" }).advanceOnTap = false;
 
         Button("Info Button", go.transform, -7.5f, -4f, 0.9f, 0.9f);
         Button("Exit Button", go.transform, -7.5f, 4f, 0.9f, 0.9f);

@@ -40,6 +40,8 @@ public static partial class SceneUI
             new[] { "Closed", "ClosedEnabled", "Opened", "OpenedEnabled" },
             Wait("Closed", 0.3f), Wait("ClosedEnabled", 0.3f), Wait("Opened", 0.3f), Wait("OpenedEnabled", 0.3f));
         icon.width = icon.height = 1f;
+        // ObjectivesPanel reads the state on tap and sets the next one itself.
+        icon.advanceOnTap = false;
         Button("Icon", icon.transform, 0f, 0f, 0.8f, 0.8f);
         Toggle("Padding", icon.transform, 0f, 0f, 0.1f, false, new[] { "Closed", "Opened" },
             Tween("Closed", EZAnimation.ANIM_TYPE.Scale, EZAnimation.ANIM_MODE.To, Vector3.one, Vector3.one, 0.3f),

@@ -265,7 +265,7 @@ public bool OfferStartDust(int missing, ShopManager.LeveledItem itemKey, AdPlatf
 			
 			if (Random.Range (0f, 1f) < youArePoorOfferChance && IsVideoAvailable (_nextAdLocation, AdPlatform.EveryPlay)) {
 
-			GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), String.Format(GalvoTix.Language.GetTranslation("youArePoor"), missing), 
+			GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), String.Format(GalvoTix.Language.GetTranslation("youArePoorDesc"), missing), 
 								GalvoTix.Language.GetTranslation("yes"), GalvoTix.Language.GetTranslation("no"), 
 								StarDustDialogDelegate);
 
@@ -289,7 +289,7 @@ public bool OfferStartDust(int missing, ShopManager.LeveledItem itemKey, AdPlatf
 			// With youArePoorOfferChance at 1 the dialog is shown almost every time a video is
 			// ready.
 			if (Random.Range (0f, 1f) < youArePoorOfferChance && IsVideoAvailable (_nextAdLocation, AdPlatform.AdColony)) {
-					GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), String.Format(GalvoTix.Language.GetTranslation("youArePoor"), missing), 
+					GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), String.Format(GalvoTix.Language.GetTranslation("youArePoorDesc"), missing), 
 								GalvoTix.Language.GetTranslation("yes"), GalvoTix.Language.GetTranslation("no"), 
 								StarDustDialogDelegate);
 				_nextAdPlatform = AdPlatform.AdColony;
@@ -334,7 +334,7 @@ public bool OfferStartDust(int missing, ShopManager.ShopItem itemKey, AdPlatform
 		
 		if (Random.Range (0f, 1f) < youArePoorOfferChance && IsVideoAvailable (_nextAdLocation, AdPlatform.EveryPlay)) {
 			
-			GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), String.Format(GalvoTix.Language.GetTranslation("youArePoor"), missing), 
+			GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), String.Format(GalvoTix.Language.GetTranslation("youArePoorDesc"), missing), 
 								GalvoTix.Language.GetTranslation("yes"), GalvoTix.Language.GetTranslation("no"), 
 								StarDustDialogDelegate);
 			_nextAdPlatform = AdPlatform.EveryPlay;
@@ -352,7 +352,7 @@ public bool OfferStartDust(int missing, ShopManager.ShopItem itemKey, AdPlatform
 			_nextAdLocation = _availableZoneIds [Random.Range (0, _availableZoneIds.Count)];
 		
 		if (Random.Range (0f, 1f) < youArePoorOfferChance && IsVideoAvailable (_nextAdLocation, AdPlatform.AdColony)) {
-			GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), String.Format(GalvoTix.Language.GetTranslation("youArePoor"), missing), 
+			GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), String.Format(GalvoTix.Language.GetTranslation("youArePoorDesc"), missing), 
 								GalvoTix.Language.GetTranslation("yes"), GalvoTix.Language.GetTranslation("no"), 
 								StarDustDialogDelegate);
 			_nextAdPlatform = AdPlatform.AdColony;

@@ -188,9 +188,7 @@ public class FlurryHelper : MonoBehaviour
     /// <param name="name">pepk name</param>
     public void PerkDeactivatedEvent(string name)
     {
-        // This ends "_Deactivated", while PerkActivatedEvent opens "_Activated", so the two names
-        // differ.
-        EndTimedEvent("Perk_" + name + "_Deactivated");
+        EndTimedEvent("Perk_" + name + "_Activated");
         DebugLog("Perk_" + name + "_Deactivated");
     }
 

@@ -110,9 +110,9 @@ public class GameManager : ExtendedMonoBehaviour
         switch (GalvoTix.instance.CurrentState)
         {
             case GalvoTix.States.KillCam:
-                if (GameObject.Find("[]TheEnd") != null)
+                if (GameObject.Find("[]TheEnd(Clone)") != null)
                 {
-                    GameObject.Find("[]TheEnd").GetComponent<TheEnd>().enabled = false;
+                    GameObject.Find("[]TheEnd(Clone)").GetComponent<TheEnd>().enabled = false;
                 }
                 TogglePhysicsSpeed(false);
                 

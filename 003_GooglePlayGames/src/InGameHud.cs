@@ -845,9 +845,9 @@ public class InGameHud : BasePanel
 		_scoreText.SetText(text);
 		_scoreText.SetColor(color);
 		_scoreText.PositionFromMainToGui = objectPosition;
-		// Only an explicit null animation array returns the text. When an animation plays, the
-		// return value is null.
-		if (animation == null)
+		// Without animation names (none given, or an explicit null) the text is returned. When an
+		// animation plays, the return value is null.
+		if (animation == null || animation.Length == 0)
 		{
 			return _scoreText;
 		}

@@ -284,9 +284,13 @@ public class PoolManager : MonoBehaviour
     #region Internals
     private PooledObject CreateInstance(GameObject prefab)
     {
+        // Made from the prefab switched off, so the instance waits unwoken: its Awake/OnEnable run
+        // when it is first handed out, and no OnDisable runs on a half-made object.
+        bool prefabActive = prefab.activeSelf;
+        prefab.SetActive(false);
         GameObject obj = (GameObject)Instantiate(prefab);
+        prefab.SetActive(prefabActive);
         obj.name = prefab.name;
-        obj.SetActive(false);
         obj.transform.parent = transform;
 
         PooledObject pooled = new PooledObject { gameObject = obj, name = prefab.name, tag = prefab.tag, isFree = true };

@@ -113,11 +113,13 @@ public class ToggleStateInfo
 }
 
 /// <summary>
-/// A button that steps through named states; a tap advances it before the input delegates run. transitions[i].list[0]
-/// plays when state i is entered (not when suppressed).
+/// A button that steps through named states; a tap advances it before the input delegates run (unless advanceOnTap is
+/// off). transitions[i].list[0] plays when state i is entered (not when suppressed).
 /// </summary>
 public class UIStateToggleBtn : AutoSpriteControlBase
 {
+	/// <summary>Off for a toggle whose state only code sets: a tap then goes to the input delegates alone.</summary>
+	public bool advanceOnTap = true;
 	[SerializeField]
 	private ToggleStateInfo[] _states = new ToggleStateInfo[0];
 	public EZTransitionList[] transitions = new EZTransitionList[0];
@@ -256,7 +258,7 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 
 	internal override void OnInput(ref POINTER_INFO ptr)
 	{
-		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
+		if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP && advanceOnTap)
 			ToggleState();
 		base.OnInput(ref ptr);
 	}

@@ -94,6 +94,70 @@ public class UIManager : MonoBehaviour
 		return true;
 	}
 
+	private UISlider _dragged;
+
+	/// <summary>
+	/// Touch 0 beginning on a shown slider (bar or knob) that a UI camera sees drags its knob: PRESS when it begins,
+	/// then, after setting the value from the touch's x along the bar, DRAG while it moves and RELEASE when it ends.
+	/// hitInfo.transform is the knob. Other controls take input through Tap.
+	/// </summary>
+	protected virtual void Update()
+	{
+		if (Input.touchCount == 0)
+			return;
+		Touch touch = Input.GetTouch(0);
+		if (touch.phase == TouchPhase.Began)
+		{
+			_dragged = blockInput ? null : SliderAt(touch.position);
+			if (_dragged != null)
+				SendToSlider(POINTER_INFO.INPUT_EVENT.PRESS);
+		}
+		else if (_dragged != null && (touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Ended))
+		{
+			Vector3 local = _dragged.transform.InverseTransformPoint(CameraFor(_dragged.gameObject.layer).ScreenToWorldPoint(touch.position));
+			_dragged.Value = local.x / _dragged.width + 0.5f;
+			SendToSlider(touch.phase == TouchPhase.Moved ? POINTER_INFO.INPUT_EVENT.DRAG : POINTER_INFO.INPUT_EVENT.RELEASE);
+			if (touch.phase == TouchPhase.Ended)
+				_dragged = null;
+		}
+	}
+
+	private UISlider SliderAt(Vector2 screenPoint)
+	{
+		foreach (UISlider slider in FindObjectsOfType(typeof(UISlider)))
+		{
+			if (!slider.enabled || !slider.gameObject.activeInHierarchy || slider.IsHidden || CameraFor(slider.gameObject.layer) == null)
+				continue;
+			Vector3 world = CameraFor(slider.gameObject.layer).ScreenToWorldPoint(screenPoint);
+			if (EZHide.ToWorld(slider.transform, new Rect(-slider.width / 2f, -slider.height / 2f, slider.width, slider.height)).Contains(new Vector2(world.x, world.y)))
+				return slider;
+		}
+		return null;
+	}
+
+	private void SendToSlider(POINTER_INFO.INPUT_EVENT evt)
+	{
+		UIScrollKnob knob = _dragged.GetComponentInChildren<UIScrollKnob>();
+		POINTER_INFO ptr = new POINTER_INFO();
+		ptr.evt = evt;
+		RaycastHit hit = new RaycastHit();
+		hit.transform = knob != null ? knob.transform : _dragged.transform;
+		hit.point = hit.transform.position;
+		ptr.hitInfo = hit;
+		_dragged.OnInput(ref ptr);
+	}
+
+	/// <summary>The first UI camera whose mask holds layer, or null.</summary>
+	private Camera CameraFor(int layer)
+	{
+		for (int i = 0; i < uiCameras.Length; i++)
+		{
+			if ((uiCameras[i].mask & (1 << layer)) != 0)
+				return uiCameras[i].camera;
+		}
+		return null;
+	}
+
 	private bool Sees(int layer)
 	{
 		if (uiCameras == null || uiCameras.Length == 0)

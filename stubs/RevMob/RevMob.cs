@@ -1,5 +1,5 @@
 // Stands in for the RevMob Unity SDK (namespace RevMobSDK: full-screen and pop-up ads). There is no ad network:
-// the session does not start and no ad is shown until a test makes one available. For tests only:
+// the session does not start (Start reports SessionNotStarted) and no ad is shown until a test makes one available. For tests only:
 // RevMob.MakeAdAvailable() starts the session (SessionIsStarted on the listener object named in Start) and
 // lets the next Show() display one ad (AdDisplayed); Reset() forgets the session and ads.
 using System;
@@ -32,6 +32,13 @@ namespace RevMobSDK
         public static RevMob Start(Dictionary<string, string> appIds, string gameObjectName)
         {
             listenerName = gameObjectName;
+            if (!sessionStarted)
+            {
+                Console.WriteLine("RevMob: session not started (no ad network)");
+                IRevMobListener listener = Listener();
+                if (listener != null)
+                    listener.SessionNotStarted("no ad network");
+            }
             return new RevMob();
         }
 

@@ -65,6 +65,7 @@ namespace UnityEngine
                 Coroutine.Resume(Coroutine.Phase.Frame);
                 MonoBehaviour.RunInvokes();
                 SendToRunning("LateUpdate");
+                SendToRunning("OnGUI"); // draws nothing (GUI stand-in); the overlays' own code runs
                 Coroutine.Resume(Coroutine.Phase.EndOfFrame);
                 s_PastEndOfFrame = true;
                 RunDestroys();
@@ -207,7 +208,7 @@ namespace UnityEngine
         {
             c.m_Destroyed = true;
             var mb = c as MonoBehaviour;
-            if (mb == null) return;
+            if (ReferenceEquals(mb, null)) return;
             mb.m_IsOn = false;
             Coroutine.Stop(mb, x => true);
             mb.CancelInvoke();

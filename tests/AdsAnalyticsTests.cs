@@ -1,0 +1,107 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class AdsAnalyticsTests
+{
+    static bool Logged(string eventId)
+    {
+        return FlurryAgent.Events.Any(e => e.Key == eventId);
+    }
+
+    [Fact]
+    public void ARunsAnalyticsEventsAndTheGameOverAdPathAreSeenInTheOutput()
+    {
+        using (var game = new GameSession())
+        {
+            game.Run("frames 600", "tap Play Button", "frames 60", "tap Play Icon", "frames 300");
+            GalvoTix.instance.CurrentState = GalvoTix.States.GameOver;
+            game.Frames(200);
+            game.Run("quit");
+
+            foreach (var state in new[] { "MainMenu", "OneShot", "Playing", "GameOver" })
+                Assert.Contains("Flurry event (timed): " + state + " {previousState=", game.Log);
+            Assert.Contains(FlurryAgent.Events, e => e.Key.StartsWith("Tutorial_Step_") && e.Value.ContainsKey("previousStep"));
+            Assert.True(Logged("Session Started") && Logged("Session_End"));
+            Assert.Contains("RevMob: session not started (no ad network)", game.Log);
+            Assert.DoesNotContain("RevMob: showing", game.Log);
+            Assert.DoesNotContain("LogManager", game.Log);   // the FPS/heap overlay ran every frame without an exception
+            Assert.True(FlurryAgent.Events.Single(e => e.Key == "Session_End").Value["avgFps"] != "NaN");
+        }
+    }
+
+    [Fact]
+    public void ARewardedVideoMadeAvailableAndWatchedPaysForTheItemOnce()
+    {
+        using (var game = new GameSession())
+        {
+            game.Run("frames 600", "tap Play Button", "frames 60");
+            AdColony.MakeVideoAvailable("ADCOLONY_ZONE_ID");
+            game.Run("tap ouroburos/Icon Part", "frames 10");
+            string offer = game.Show();
+            Assert.Contains("Popup/MessageBox/Box/Title: Not enough stardust", offer);
+            Assert.Contains("Popup/MessageBox/Box/Desc: You need 750 more stardust. Get some now?", offer);
+
+            game.Run("tap Button Yes", "frames 10");
+            Assert.Contains("AdColony: showing video in zone ADCOLONY_ZONE_ID", game.Log);
+            Assert.Contains("Popup/MessageBox/Box/Title: Preparing your StarDusts", game.Show());
+
+            AdColony.FinishVideo(true);
+            game.Frames(30);
+            Assert.True(GalvoTix.Shop.oneShotItems["ouroburos"].isBought);
+            Assert.True(GalvoTix.Perk.Ouroburos.IsEnabled);
+            Assert.Equal(0, GalvoTix.Score.AvaibleTotalResourcesActual);   // the price was granted and spent on the item
+            Assert.Null(AdColony.OnVideoFinished);                          // the reward handler is gone: no second grant
+            Assert.DoesNotContain("Popup/MessageBox", game.Show());
+            Assert.Contains(FlurryAgent.Events, e => e.Key == "Video_Offer" && e.Value["offeredFor"] == "StarDust" && e.Value["isAccepted"] == "True");
+        }
+    }
+
+    [Fact]
+    public void WithNoAdAvailableTheOffersAndTheGameOverAdFallToTheirNoAdPaths()
+    {
+        using (var game = new GameSession())
+        {
+            game.Run("frames 600", "tap Play Button", "frames 60", "tap ouroburos/Icon Part", "frames 10");
+            string poor = game.Show();
+            Assert.Contains("Popup/MessageBox/Box/Desc: You need 750 more stardust. Get some now?", poor);
+            Assert.DoesNotContain("Preparing", poor);
+            Assert.False(GalvoTix.Shop.oneShotItems["ouroburos"].isBought);
+            game.Run("tap Button No", "frames 10", "tap Play Icon", "frames 60");
+
+            Assert.False(GalvoTix.AdManager.OfferHeadStart());
+            Assert.False(GalvoTix.Game.IsPaused);
+            GalvoTix.AdManager.gameOverAdChance = 1f;
+            GalvoTix.AdManager.ShowFullScreen(null);
+            Assert.DoesNotContain("RevMob: showing", game.Log);
+            Assert.DoesNotContain("AdColony: showing", game.Log);
+            Assert.DoesNotContain("ApplifierImpact: showing", game.Log);
+
+            RevMobSDK.RevMob.MakeAdAvailable();          // once there is an ad, the same call shows it
+            GalvoTix.AdManager.ShowFullScreen(null);
+            Assert.Contains("RevMob: showing", game.Log);
+        }
+    }
+
+    [Fact]
+    public void TheBetaExpiryCheckCannotReachItsServerSoItRefusesAndTheGameQuits()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            SecurePlayerPrefs.SetString("activatedOn", DateTime.Now.AddDays(-2).ToString("D"));  // activated two days ago
+            game.Frames(10);
+            var collector = new GameObject("Statistics Collector").AddComponent<StatisticsCollector>();
+            collector.CheckForExpireDate();
+            game.Frames(30);
+
+            string refusal = game.Show();
+            Assert.Contains("Popup/MessageBox/Box/Title: We are Sorry :(", refusal);
+            Assert.DoesNotContain("Information", refusal);
+            Assert.False(EngineLoop.QuitRequested);
+            game.Run("tap Button OK");
+            Assert.True(EngineLoop.QuitRequested);
+        }
+    }
+}

@@ -1,0 +1,155 @@
+using System.Linq;
+using Xunit;
+
+public class PerkTests
+{
+    static GameSession ToOneShot(int resources, bool tutorialDone = true)
+    {
+        var game = new GameSession();
+        game.Frames(600);
+        GalvoTix.Tutorial.isTutorialCompleted = tutorialDone;
+        if (resources > 0)
+            GalvoTix.Score.DepositResources(resources);
+        game.Run("tap Play Button", "frames 60");
+        Assert.Equal(GalvoTix.States.OneShot, GalvoTix.instance.CurrentState);
+        return game;
+    }
+
+    static UIStateToggleBtn Hud(string path)
+    {
+        return GalvoTix.GUI.InGameHud.transform.FindChild(path).GetComponent<UIStateToggleBtn>();
+    }
+
+    [Fact]
+    public void OneShotItemIsBoughtSoldAgainAndBackSellsEverything()
+    {
+        using (var game = ToOneShot(3000))
+        {
+            Assert.Equal("", game.Run("tap ouroburos/Icon Part", "frames 30"));
+            Assert.Equal(2250, GalvoTix.Score.AvaibleTotalResourcesActual);
+            Assert.True(GalvoTix.Perk.Ouroburos.IsEnabled);
+            Assert.Contains("One Shot/TopCenter/Resource/control_text: ×002250", game.Show());
+
+            game.Run("tap ouroburos/Icon Part", "frames 30");
+            Assert.Equal(3000, GalvoTix.Score.AvaibleTotalResourcesActual);
+            Assert.False(GalvoTix.Perk.Ouroburos.IsEnabled);
+
+            game.Run("tap noHurry/Icon Part", "tap pinch/Icon Part", "frames 5");
+            Assert.Equal(500, GalvoTix.Score.AvaibleTotalResourcesActual);
+            Assert.True(GalvoTix.Perk.NoHurry.IsEnabled && GalvoTix.Perk.MosesOfTheUniverse.IsEnabled);
+            // Fertility costs 1500; the 500 left are not enough, so nothing is bought.
+            game.Run("tap fertility/Icon Part", "frames 5");
+            Assert.False(GalvoTix.Perk.Fertility.IsEnabled);
+            game.Run("tap Button No", "frames 30");
+
+            int indecisive = GalvoTix.Objectives.Indecisive;
+            game.Run("tap Back Icon", "frames 60");
+            Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
+            Assert.Equal(3000, GalvoTix.Score.AvaibleTotalResourcesActual);
+            Assert.False(GalvoTix.Perk.NoHurry.IsEnabled || GalvoTix.Perk.MosesOfTheUniverse.IsEnabled);
+            Assert.Equal(indecisive + 1, GalvoTix.Objectives.Indecisive);
+            Assert.DoesNotContain(GalvoTix.Shop.oneShotItems.Values, i => i.isBought);
+        }
+    }
+
+    [Fact]
+    public void FirstRunTapShowsYouArePoorWhoseYesLeadsToTheMarket()
+    {
+        using (var game = ToOneShot(0, tutorialDone: false))
+        {
+            game.Run("tap noHurry/Icon Part", "frames 30");
+            var screen = game.Show();
+            Assert.Contains("Popup/MessageBox/Box/Title: Not enough stardust", screen);
+            Assert.Contains("You need 1000 more stardust", screen);
+            Assert.False(GalvoTix.Perk.NoHurry.IsEnabled);
+            Assert.Equal("Normal", UnityEngine.GameObject.Find("Group/noHurry/Icon Part").GetComponent<UIStateToggleBtn>().StateName);
+
+            // No closes the popup and leaves the panel as it was.
+            game.Run("tap Button No", "frames 30");
+            Assert.False(GalvoTix.GUI.PopUp.IsShown);
+            Assert.Equal(GalvoTix.States.OneShot, GalvoTix.instance.CurrentState);
+
+            game.Run("tap noHurry/Icon Part", "frames 30", "tap Button Yes", "frames 60");
+            Assert.Equal(GalvoTix.States.ResourceMarket, GalvoTix.instance.CurrentState);
+            Assert.Equal(0, GalvoTix.Score.AvaibleTotalResourcesActual);
+        }
+    }
+
+    [Fact]
+    public void HudButtonsUseNoHurryAndSonicWaveWhichEndsInATimedInvulnerability()
+    {
+        using (var game = ToOneShot(3000))
+        {
+            game.Run("tap noHurry/Icon Part", "tap pinch/Icon Part", "tap Play Icon", "frames 150");
+            Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
+            Assert.Equal(0, Hud("Bottom Left Panel/noHurry").StateNum);
+
+            game.Run("tap noHurry", "frames 5");
+            Assert.True(GalvoTix.Perk.NoHurry.IsActive);
+            Assert.Equal(1, Hud("Bottom Left Panel/noHurry").StateNum);
+            Assert.Contains("Flurry event (timed): Perk_NoHurry_Activated", game.Log);
+
+            game.Run("tap sonicWave", "frames 2");
+            Assert.True(GalvoTix.Perk.MosesOfTheUniverse.IsActive);
+            Assert.True(GalvoTix.Input.IsLocked);
+            game.Frames(20);
+            // The wave lasts four 0.1 s sweeps, then hands over to a 2 s invulnerability.
+            Assert.False(GalvoTix.Perk.MosesOfTheUniverse.IsActive);
+            Assert.False(GalvoTix.Input.IsLocked);
+            Assert.True(GalvoTix.Perk.Invulnurability.IsActive);
+            Assert.Equal(1, Hud("Bottom Left Panel/sonicWave").StateNum);
+            game.Frames(90);
+            Assert.False(GalvoTix.Perk.Invulnurability.IsActive);
+            Assert.Contains("Flurry: end timed event Perk_Invulnurability_Activated", game.Log);
+            Assert.Contains("Flurry: end timed event Perk_MosesOfTheUniverse_Activated", game.Log);
+        }
+    }
+
+    [Fact]
+    public void DoubleTapWithAFullResourceBarStartsInvulnerabilityThatEndsAndDrainsTheBar()
+    {
+        using (var game = ToOneShot(0))
+        {
+            game.Run("tap Play Icon", "frames 100");
+            // A double tap before the bar is full does nothing.
+            game.Run("touch began 640 600", "touch ended 640 600", "touch began 640 600", "touch ended 640 600", "frames 5");
+            Assert.False(GalvoTix.Perk.Invulnurability.IsActive);
+
+            var bar = GalvoTix.GUI.InGameHud.ResourceBar;
+            while (!bar.locked)
+                bar.AddProgress(1f);
+            Assert.True(GalvoTix.Perk.Invulnurability.IsEnabled);
+            Assert.Equal("Active", bar.GetComponent<UIStateToggleBtn>().StateName);
+
+            game.Run("touch began 640 600", "touch ended 640 600", "touch began 640 600", "touch ended 640 600", "frames 5");
+            Assert.True(GalvoTix.Perk.Invulnurability.IsActive);
+            game.Frames(200);
+            Assert.False(GalvoTix.Perk.Invulnurability.IsActive);
+            Assert.False(GalvoTix.Perk.Invulnurability.IsEnabled);
+            Assert.Equal(0f, bar.Value);
+            Assert.Equal("Normal", bar.GetComponent<UIStateToggleBtn>().StateName);
+        }
+    }
+
+    [Fact]
+    public void DoubleTapInTheFirstSecondsStartsHeadStartOnlyWithItsPrice()
+    {
+        using (var game = ToOneShot(2500))
+        {
+            game.Run("tap Play Icon", "frames 20");
+            Assert.True(GalvoTix.Perk.HeadStart.IsEnabled);
+            game.Run("touch began 640 600", "touch ended 640 600", "touch began 640 600", "touch ended 640 600", "frames 5");
+            Assert.True(GalvoTix.Perk.HeadStart.IsActive);
+            Assert.False(GalvoTix.Perk.HeadStart.IsEnabled);
+            Assert.Contains("Perk_HeadStart_Activated", game.Log);
+        }
+        // Below the 2500 price the head start is not offered.
+        using (var game = ToOneShot(100))
+        {
+            game.Run("tap Play Icon", "frames 20");
+            Assert.False(GalvoTix.Perk.HeadStart.IsEnabled);
+            game.Run("touch began 640 600", "touch ended 640 600", "touch began 640 600", "touch ended 640 600", "frames 5");
+            Assert.False(GalvoTix.Perk.HeadStart.IsActive);
+        }
+    }
+}

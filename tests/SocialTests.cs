@@ -1,0 +1,222 @@
+using System.Collections.Generic;
+using GooglePlayGames.Android;
+using UnityEngine;
+using Xunit;
+
+public class SocialTests
+{
+    /// <summary>Opens the main menu's social group (it opens by itself a quarter of the time).</summary>
+    static void OpenSocialGroup(GameSession game)
+    {
+        if (GameObject.Find("Social Button").GetComponent<UIStateToggleBtn>().StateName != "Open")
+            game.Run("tap Social Button", "frames 30");
+    }
+
+    /// <summary>A run that ends: play from the menu, then the run is over after `frames` frames of play.</summary>
+    static void PlayARunToGameOver(GameSession game, int frames)
+    {
+        game.Run("tap Play Button", "frames 60", "tap Play Icon", "frames " + frames);
+        GalvoTix.instance.CurrentState = GalvoTix.States.GameOver;
+        game.Frames(150);
+    }
+
+    [Fact]
+    public void SignsInToFacebookTwitterAndGooglePlayFromTheMenuAndKeepsItSaved()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            OpenSocialGroup(game);
+            game.Run("tap Facebook Button", "frames 30", "tap Twitter Button", "frames 30");
+            game.Run("tap G+ Button", "frames 30");          // signed in at start: signs out
+            Assert.Contains("Play Games: signed out", game.Log);
+            game.Run("tap G+ Button", "frames 60");
+
+            Assert.True(GalvoTix.Social.FacebookHelper.isLoggedIn && GalvoTix.Social.TwitterHelper.isLoggedIn && GalvoTix.Social.GoogleHelper.isAuthenticated);
+            foreach (var objective in new[] { "connectFacebook", "connectTwitter", "connectGoogle" })
+            {
+                Assert.True(GalvoTix.Objectives.IsObjectiveCompleted(objective, 0), objective);
+                Assert.Contains("ACHIEVEMENT_ID_" + objective + "0", AndroidClient.UnlockedAchievements);
+            }
+            Assert.Contains("Main Menu/TopCenter/Resource/control_text: ×001500", game.Show());
+
+            using (var again = game.Restart())
+            {
+                again.Frames(600);
+                Assert.True(GalvoTix.Social.FacebookHelper.IsLoggedInLocal);
+                Assert.True(GalvoTix.Social.TwitterHelper.IsLoggedInLocal);
+                Assert.True(GalvoTix.Social.GoogleHelper.IsLoggedInLocal);
+            }
+        }
+    }
+
+    [Fact]
+    public void LeaderboardAfterARunShowsThePlayersScoreInARow()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            OpenSocialGroup(game);
+            game.Run("tap Facebook Button", "frames 30");
+            PlayARunToGameOver(game, 300);
+            int best = (int)GalvoTix.Score.HighScore;
+            Assert.True(best > 0);
+            game.Run("tap Button Main Menu", "frames 200", "tap LeaderBoard Button", "frames 60");
+
+            Assert.Equal(GalvoTix.States.LeaderBoard, GalvoTix.instance.CurrentState);
+            string row = "Leaderboard/Group/UIList/Mover/" + FacebookAndroid.LocalUserId + "/";
+            string screen = game.Show();
+            Assert.Contains(row + "Name: " + FacebookAndroid.LocalUserName, screen);
+            Assert.Contains(row + "Score: " + best, screen);
+            Assert.Contains(row + "Picture Box/Rank: 1", screen);
+            Assert.DoesNotContain("Popup/MessageBox/Box/Title", screen);
+        }
+    }
+
+    [Fact]
+    public void GameOverSharesTheScoreOnFacebookAndTwitter()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            PlayARunToGameOver(game, 200);
+            int score = GalvoTix.Score.ActualScoreRounded;
+            game.Run("tap Facebook", "frames 30", "tap Twitter", "frames 30");
+
+            Assert.Contains(FacebookAndroid.Dialogs, d => d.StartsWith("share ") && d.Contains("Beat my score of " + score.ToString("n0") + " pts"));
+            Assert.Equal(new[] { "I have just Scored " + score + "!" }, TwitterAndroid.Posts);
+            Assert.DoesNotContain("Popup/MessageBox/Box/Title", game.Show());
+        }
+    }
+
+    [Fact]
+    public void FailedSignInsShowTheFailureDialogAndCompleteNothing()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            OpenSocialGroup(game);
+            game.Run("tap G+ Button", "frames 30");          // sign out of the start-up sign-in
+            FacebookAndroid.FailNextLogin();
+            TwitterAndroid.FailNextLogin();
+            GooglePlayGames.PlayGamesPlatform.FailNextLogin();
+            foreach (var button in new[] { "Facebook Button", "Twitter Button", "G+ Button" })
+            {
+                game.Run("tap " + button, "frames 30");
+                Assert.Contains("Popup/MessageBox/Box/Title: Connection failed", game.Show());
+                game.Run("tap Button OK", "frames 30");
+                Assert.DoesNotContain("Popup/MessageBox/Box/Title", game.Show());
+            }
+            Assert.False(GalvoTix.Social.FacebookHelper.IsLoggedInLocal || GalvoTix.Social.TwitterHelper.IsLoggedInLocal || GalvoTix.Social.GoogleHelper.IsLoggedInLocal);
+            Assert.False(GalvoTix.Objectives.IsObjectiveCompleted("connectFacebook", 0));
+            Assert.False(GalvoTix.Objectives.IsObjectiveCompleted("connectTwitter", 0));
+            Assert.False(GalvoTix.Objectives.IsObjectiveCompleted("connectGoogle", 0));
+        }
+    }
+
+    static Dictionary<string, object> ScoreRow(string id, string name, object score)
+    {
+        return new Dictionary<string, object>
+        {
+            { "user", new Dictionary<string, object> { { "id", id }, { "name", name } } },
+            { "score", score },
+        };
+    }
+
+    [Fact]
+    public void LeaderboardRowsFromAGraphAnswerAreRankedWithThePlayersRowAdded()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            OpenSocialGroup(game);
+            game.Run("tap Facebook Button", "frames 30");
+            GalvoTix.instance.CurrentState = GalvoTix.States.LeaderBoard;   // what the menu's button does
+            game.Frames(60);
+            game.Run("tap Button Back", "frames 60");
+
+            // Ten friends, unordered, all above the player (who is not in the answer): the player's row comes
+            // last, past the ten ranks the panel numbers.
+            var data = new List<object>();
+            for (int i = 1; i <= 10; i++)
+                data.Add(ScoreRow("friend" + i, "Friend " + i, (i * 7 % 10 + 1) * 1000));
+            GalvoTix.Social.FacebookHelper.OnLeaderboardComplete(null, new Dictionary<string, object> { { "data", data } });
+            game.Frames(10);
+            GalvoTix.instance.CurrentState = GalvoTix.States.LeaderBoard;   // reopened within 5 minutes: no download
+            game.Frames(60);
+
+            // Rows scrolled out of view are inactive, so they are read from the list itself.
+            int[] byRank = { 7, 4, 1, 8, 5, 2, 9, 6, 3, 10 };               // friend i scored (7i % 10 + 1) * 1000
+            for (int rank = 1; rank <= 10; rank++)
+            {
+                string friend = "friend" + byRank[rank - 1];
+                Assert.Equal(rank.ToString(), RowText(friend, "Picture Box/Rank"));
+                Assert.Equal("Friend " + byRank[rank - 1], RowText(friend, "Name"));
+                Assert.Equal(((11 - rank) * 1000).ToString(), RowText(friend, "Score"));
+            }
+            Assert.Equal("10+", RowText(FacebookAndroid.LocalUserId, "Picture Box/Rank"));
+            Assert.Equal(FacebookAndroid.LocalUserName, RowText(FacebookAndroid.LocalUserId, "Name"));
+            Assert.Equal("0", RowText(FacebookAndroid.LocalUserId, "Score"));
+            Assert.Equal("Invite friends", RowText("Invite 11", "Name"));
+            Assert.Contains("Leaderboard/Group/UIList/Mover/friend7/Name: Friend 7", game.Show());
+        }
+    }
+
+    static string RowText(string row, string path)
+    {
+        var mover = GameObject.Find("[]UI Camera/Panel Manager/Leaderboard/Group/UIList/Mover").transform;
+        return mover.Find(row + "/" + path).GetComponent<SpriteText>().Text;
+    }
+
+    [Fact]
+    public void SaveScorePostsTheBestOfTheStoredAndTheNewScore()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            OpenSocialGroup(game);
+            game.Run("tap Facebook Button", "frames 30");
+            var facebook = GalvoTix.Social.FacebookHelper;
+            Facebook.instance.graphRequest("me/scores", Prime31.HTTPVerb.POST, new Dictionary<string, object> { { "score", "5000" } }, (e, r) => { });
+            facebook.GetMyInfo();                        // the stored score is read back: 5000
+
+            facebook.SaveScore(120);
+            Assert.Equal("5000", StoredScore());
+            facebook.SaveScore(9000);
+            Assert.Equal("9000", StoredScore());
+
+        }
+    }
+
+    static string StoredScore()
+    {
+        string score = null;
+        Facebook.instance.graphRequest("me/scores", Prime31.HTTPVerb.GET, (error, result) =>
+        {
+            var data = (IList<object>)((IDictionary<string, object>)result)["data"];
+            score = ((IDictionary<string, object>)data[0])["score"].ToString();
+        });
+        return score;
+    }
+
+    [Fact]
+    public void ATwitterPostMadeWhileSignedOutWaitsForTheNextSignInAndGoesOutOnce()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            var twitter = GalvoTix.Social.TwitterHelper;
+            TwitterAndroid.FailNextLogin();
+            twitter.PostScoreToTwitter(700);
+            Assert.Empty(TwitterAndroid.Posts);
+            Assert.False(twitter.IsLoggedInLocal);
+
+            twitter.Login();
+            Assert.Equal(new[] { "I have just Scored 700!" }, TwitterAndroid.Posts);
+
+            twitter.Logout();
+            twitter.Login();
+            Assert.Single(TwitterAndroid.Posts);
+        }
+    }
+}

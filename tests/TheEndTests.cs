@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Issue 18: the ending LevelManager loads when a run passes its fourth level. The distance a run
+/// needs (some 25 000 units) is handed to the ScoreManager at once, and the comet is kept alive with
+/// the game's own invulnerability perk, so LevelManager's SlowUpdate walks the four levels in a few
+/// hundred frames; the rest is typed.
+/// </summary>
+public class TheEndTests
+{
+    const string TheEndName = "[]TheEnd(Clone)";
+
+    /// <summary>Typed: tutorial off in Settings, Play, Play Icon; then the run's distance and a shield.</summary>
+    static void StartLongRun(GameSession game)
+    {
+        game.Run("frames 600", "tap Settings Button", "frames 60", "tap Tutorial Control", "frames 30", "tap Button Back", "frames 60",
+            "tap Play Button", "frames 60", "tap Play Icon", "frames 30");
+        Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
+        Assert.False(GalvoTix.Tutorial.IsInitialTutorialActive);
+        GalvoTix.Perk.Invulnurability.ActivatePerk(1000);
+        GalvoTix.Score.TotalDistance = 200000;
+    }
+
+    /// <summary>Runs frames, ten at a time, until the condition holds (at most max frames).</summary>
+    static void FramesUntil(GameSession game, System.Func<bool> condition, int max)
+    {
+        for (int i = 0; i < max && !condition(); i += 10)
+            game.Frames(10);
+        Assert.True(condition());
+    }
+
+    static TheEnd FindTheEnd()
+    {
+        var go = GameObject.Find(TheEndName);
+        return go != null ? go.GetComponent<TheEnd>() : null;
+    }
+
+    /// <summary>The letters `show` prints for one story line, put back together in order.</summary>
+    static string ShownLine(string shown, int line)
+    {
+        string prefix = TheEndName + "/Line " + line + "/";
+        var letters = new SortedDictionary<int, string>();
+        foreach (var row in shown.Split('\n'))
+        {
+            if (!row.StartsWith(prefix)) continue;
+            int colon = row.IndexOf(": ", prefix.Length);
+            int index;
+            if (colon > 0 && int.TryParse(row.Substring(prefix.Length, colon - prefix.Length), out index))
+                letters[index] = row.Substring(colon + 2).TrimEnd('\r');
+        }
+        return string.Concat(letters.Values);
+    }
+
+    [Fact]
+    public void PassingTheFourthLevelPlaysTheEndWhoseSpunPlanetTellsTheStoryAndCompletesIt()
+    {
+        using (var game = new GameSession())
+        {
+            StartLongRun(game);
+            FramesUntil(game, () => GalvoTix.Level.TotalLevelsPassed == 3, 600);
+            Assert.Null(FindTheEnd());
+
+            FramesUntil(game, () => GalvoTix.Level.TotalLevelsPassed == 4, 300);
+            var theEnd = FindTheEnd();
+            Assert.NotNull(theEnd);
+            Assert.True(theEnd.enabled);
+            Assert.False(GalvoTix.Level.enabled);
+            // The pass that shows the ending keeps the fourth level's theme.
+            Assert.Equal(LevelManager.Theme.Electric, GalvoTix.Level.CurrentTheme);
+
+            // Typed: the planet is spun with the arrow keys while the screen is looked at.
+            var shown = new StringBuilder();
+            string story0 = GalvoTix.Language.GetTranslation("theEnd00").Replace(" ", "");
+            bool storyShown = false;
+            int resourcesBefore = GalvoTix.Score.AvaibleTotalResourcesActual;
+            for (int i = 0; i < 250 && FindTheEnd() != null; i++)
+            {
+                string now = game.Run("key RightArrow", "frames 10", "show");
+                shown.Append(now);
+                storyShown |= ShownLine(now, 0) == story0;
+            }
+            Assert.Null(FindTheEnd());
+            Assert.Contains(TheEndName + "/Line 0: ", shown.ToString());
+            Assert.Contains(" years ago", shown.ToString());
+            Assert.True(storyShown, "the first story line was never shown whole");
+
+            Assert.True(GalvoTix.Objectives.IsObjectiveCompleted("theEnd", 0, ObjectivesManager.ObjectiveType.Achievement));
+            Assert.Contains(FlurryAgent.Events, e => e.Key == "Objective_Completed" && e.Value["name"] == "theEnd0" && e.Value["prize"] == "2500");
+            string title = GalvoTix.Language.GetTranslation(GalvoTix.Objectives.Objectives["theEnd"][0], false);
+            Assert.Contains("Achievement Popup/Container/control_text: " + title, shown + game.Run("frames 5", "show"));
+            Assert.True(GalvoTix.Score.AvaibleTotalResourcesActual - resourcesBefore >= 2500);
+
+            // Back to play: the comet is shown and followed, the level manager and spawning run again.
+            Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
+            Assert.True(OuterComet.gameObjectInstance.activeSelf);
+            Assert.Same(OuterComet.gameObjectInstance, GalvoTix.CameraManager.Target);
+            Assert.True(GalvoTix.Level.enabled);
+            game.Frames(60);
+            Assert.Contains(GameObject.Find("[]SpawnedObjects").GetComponentsInChildren<Transform>(), t => t.CompareTag("GenericPlanet"));
+        }
+    }
+
+    [Fact]
+    public void WithTheEndAlreadyCompletedTheFourthLevelLoadsNothingAndTakesTheNextTheme()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            GalvoTix.Objectives.TryCompleteObjective("theEnd", 1, ObjectivesManager.ObjectiveType.Achievement);
+            StartLongRun(game);
+            FramesUntil(game, () => GalvoTix.Level.TotalLevelsPassed == 4, 900);
+            game.Frames(10);
+            Assert.Null(FindTheEnd());
+            Assert.True(GalvoTix.Level.enabled);
+            Assert.Equal(LevelManager.Theme.Classic, GalvoTix.Level.CurrentTheme);
+        }
+    }
+
+    [Fact]
+    public void ADeathDuringTheEndLeavesItDisabledAndPlayRestored()
+    {
+        using (var game = new GameSession())
+        {
+            StartLongRun(game);
+            FramesUntil(game, () => FindTheEnd() != null, 900);
+            var theEnd = FindTheEnd();
+
+            // The shield drops and a planet lands on the comet before the ending has cleared the sky.
+            GalvoTix.Perk.Invulnurability.DeactivatePerk();
+            GalvoTix.Pool.GetObjectForName("Classic.Generic0", false, OuterComet.transformInstance.position, Quaternion.identity,
+                GameObject.Find("[]SpawnedObjects").transform);
+            game.Frames(10);
+
+            Assert.Equal(GalvoTix.States.KillCam, GalvoTix.instance.CurrentState);
+            Assert.False(theEnd.enabled);
+            // TheEnd.OnDisable hands back what OnEnable took.
+            Assert.True(GalvoTix.Level.enabled);
+            Assert.False(GalvoTix.Objectives.IsObjectiveCompleted("theEnd", 0, ObjectivesManager.ObjectiveType.Achievement));
+            game.Frames(300);
+            Assert.False(theEnd.enabled);
+        }
+    }
+}

@@ -1,0 +1,126 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TutorialTests
+{
+    /// <summary>Where the planet the tutorial parks at the comet is on screen (what the player sees and touches).</summary>
+    static string ParkedPlanet()
+    {
+        var planet = EngineLoop.AllGameObjects.First(g => g.activeInHierarchy && g.GetComponent<GenericPlanet>() != null
+            && g.transform.parent == OuterComet.transformInstance);
+        var p = Camera.main.WorldToScreenPoint(planet.transform.position);
+        return ((int)p.x) + " " + ((int)p.y);
+    }
+
+    static void WaitFor(GameSession game, System.Func<bool> condition, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames && !condition(); i += 10)
+            game.Frames(10);
+        Assert.True(condition());
+    }
+
+    /// <summary>First run: menu, Play, Play Icon, then the Drag step is done by a typed hold and throw.</summary>
+    static void PlayDragStep(GameSession game)
+    {
+        game.Run("frames 600", "tap Play Button", "frames 60", "tap Play Icon", "frames 400");
+        Assert.Equal(TutorialManager.Steps.Drag, GalvoTix.Tutorial.CurrentStep);
+        Assert.Contains("Tutorial Text(Clone)/Text: ...but you can move the planets.", game.Show());
+
+        game.Run("touch began " + ParkedPlanet(), "frames 250");
+        var screen = game.Show();
+        Assert.Contains("Tutorial Text(Clone)/Text: Now throw the planet!", screen);
+        Assert.Contains("TutorialArrow/Text: Your stardust", screen);
+        game.Run("touch moved 1000 450", "touch moved 1279 450", "touch ended 1279 450");
+        WaitFor(game, () => GalvoTix.Tutorial.CurrentStep == TutorialManager.Steps.Combo, 400);
+    }
+
+    [Fact]
+    public void FirstRunShowsTheDragStepAndTheTypedDragCompletesIt()
+    {
+        using (var game = new GameSession())
+        {
+            game.Run("frames 600", "tap Play Button", "frames 60", "tap Play Icon");
+            Assert.True(GalvoTix.Tutorial.IsInitialTutorialActive);
+            string seen = "";
+            for (int i = 0; i < 10; i++)
+                seen += game.Run("frames 30", "show");
+            Assert.Contains("Tutorial Text(Clone)/Text: This is you.", seen);
+            Assert.Contains("Tutorial Text(Clone)/Text: You can't steer yourself...", seen);
+            // Nothing goes on without the player: the step waits for the planet to be held.
+            game.Frames(400);
+            Assert.Equal(TutorialManager.Steps.Drag, GalvoTix.Tutorial.CurrentStep);
+            Assert.Contains("Tutorial Text(Clone)/Text: ...but you can move the planets.", game.Show());
+            game.Run("touch began " + ParkedPlanet(), "frames 20");
+            Assert.Contains("Tutorial Text(Clone)/Text: Hold the planet near the comet.", game.Show());
+        }
+        using (var game = new GameSession())
+        {
+            PlayDragStep(game);
+            Assert.Contains("Flurry event (timed): Tutorial_Step_Combo {previousStep=Drag}", game.Log);
+            Assert.False(GalvoTix.Tutorial.isTutorialCompleted);
+        }
+    }
+
+    [Fact]
+    public void CompletionIsSavedSoTheNextRunSkipsTheTutorialUntilTheSettingsToggleTurnsItOn()
+    {
+        var game = new GameSession();
+        try
+        {
+            PlayDragStep(game);
+            // What the end of the Combo step does: flag and save the settings scope.
+            GalvoTix.Tutorial.isTutorialCompleted = true;
+            GalvoTix.SaveLoad.Save(SaveLoadManager.Scope.Settings, null);
+            game.Frames(30);
+
+            game = game.Restart();
+            game.Run("frames 600");
+            Assert.True(GalvoTix.Tutorial.isTutorialCompleted);
+            game.Run("tap Play Button", "frames 60");
+            if (GalvoTix.GUI.PopUp.IsShown)
+                game.Run("tap Button No", "frames 30");
+            game.Run("tap Play Icon", "frames 300");
+            Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
+            Assert.Equal(TutorialManager.Steps.None, GalvoTix.Tutorial.CurrentStep);
+            Assert.DoesNotContain("Tutorial Text", game.Show());
+            Assert.DoesNotContain("Tutorial_Step_Drag", game.Log);
+
+            game = game.Restart();
+            game.Run("frames 600", "tap Settings Button", "frames 60");
+            Assert.Equal("Off", GameObject.Find("Tutorial/Tutorial Control").GetComponent<UIStateToggleBtn>().StateName);
+            game.Run("tap Tutorial Control", "frames 10");
+            Assert.True(GalvoTix.Tutorial.IsInitialTutorialActive);
+            game.Run("tap Settings/Group/Button Back", "frames 60", "tap Play Button", "frames 60");
+            // Not a first run any more: the rate-us dialog may come first.
+            if (GalvoTix.GUI.PopUp.IsShown)
+                game.Run("tap Button No", "frames 30");
+            game.Run("tap Play Icon", "frames 300");
+            Assert.Equal(TutorialManager.Steps.Drag, GalvoTix.Tutorial.CurrentStep);
+        }
+        finally
+        {
+            game.Dispose();
+        }
+    }
+
+    [Fact]
+    public void EnablingTheTutorialClearsEveryHintFlagAndSavingKeepsThem()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            var tutorial = GalvoTix.Tutorial;
+            tutorial.isTutorialCompleted = tutorial.isShockWaveCompleted = tutorial.isNoHurryCompleted = true;
+            tutorial.isInvunurabilityCompleted = tutorial.isMeteorCompleted = tutorial.isSpecialPlanetCompleted = tutorial.isPerkCollectCompleted = true;
+            GalvoTix.SaveLoad.Save(SaveLoadManager.Scope.Settings, null);
+            game.Frames(30);
+            WaitFor(game, () => SecurePlayerPrefs.GetBool("isTutorialCompleted") && SecurePlayerPrefs.GetBool("isNoHurryCompleted") && SecurePlayerPrefs.GetBool("isMeteorSeen"), 300);
+
+            tutorial.IsEnabled = true;
+            Assert.False(tutorial.isTutorialCompleted || tutorial.isShockWaveCompleted || tutorial.isNoHurryCompleted || tutorial.isInvunurabilityCompleted
+                || tutorial.isMeteorCompleted || tutorial.isSpecialPlanetCompleted || tutorial.isPerkCollectCompleted);
+            Assert.Equal(-1, tutorial.PerkCollectedCount);
+        }
+    }
+}
