@@ -15,14 +15,23 @@ public class AdsAnalyticsTests
     {
         using (var game = new GameSession())
         {
-            game.Run("frames 600", "tap Play Button", "frames 60", "tap Play Icon", "frames 300");
-            GalvoTix.instance.CurrentState = GalvoTix.States.GameOver;
-            game.Frames(200);
-            game.Run("quit");
+            game.Run("frames 600", "tap Shop Button", "frames 60", "tap magnet/Icon Part", "frames 10", "tap Button No", "frames 10",
+                "tap Store/Group/Button Back", "frames 60");
+            GalvoTix.AdManager.gameOverAdChance = 1f;     // the game-over ad is asked for every time (not one in five)
+            game.Run("tap Settings Button", "frames 30", "tap Tutorial Control", "frames 10", "key Escape", "frames 60",
+                "tap Play Button", "frames 60", "tap Play Icon");
+            for (int i = 0; i < 100 && GalvoTix.instance.CurrentState != GalvoTix.States.GameOver; i++)
+                game.Run(GalvoTix.instance.CurrentState == GalvoTix.States.Achivements ? "tap Button Next" : "frames 30");
+            game.Run("frames 150", "tap Button Main Menu", "frames 200");
+            game.Run("tap Settings Button", "frames 30", "tap Tutorial Control", "frames 10", "key Escape", "frames 60",
+                "tap Play Button", "frames 60", "tap Play Icon", "frames 60", "quit");
 
-            foreach (var state in new[] { "MainMenu", "OneShot", "Playing", "GameOver" })
-                Assert.Contains("Flurry event (timed): " + state + " {previousState=", game.Log);
             Assert.Contains(FlurryAgent.Events, e => e.Key.StartsWith("Tutorial_Step_") && e.Value.ContainsKey("previousStep"));
+            foreach (var state in new[] { "MainMenu", "Store", "OneShot", "Playing", "KillCam", "GameOver" })
+                Assert.Contains("Flurry event (timed): " + state + " {previousState=", game.Log);
+            Assert.Contains("Flurry event: Dead {killer=", game.Log);
+            Assert.Contains("Flurry event: Transaction_Failed {name=magnet", game.Log);
+            Assert.Contains("Flurry event: You_Are_Poor_NO", game.Log);
             Assert.True(Logged("Session Started") && Logged("Session_End"));
             Assert.Contains("RevMob: session not started (no ad network)", game.Log);
             Assert.DoesNotContain("RevMob: showing", game.Log);

@@ -47,6 +47,13 @@ public sealed class GameSession : IDisposable
 
     public void Frames(int count) { Run("frames " + count); }
 
+    /// <summary>Runs frames until the queued SecurePlayerPrefs writes (ThreadManager jobs) are stored.</summary>
+    public void WaitForSaves()
+    {
+        for (int i = 0; i < 2000 && GalvoTix.ThreadManager.IsAnyThreadRunning(); i++)
+            EngineLoop.Frame();
+    }
+
     /// <summary>Quits (PlayerPrefs written) and starts the player again on the same data folder.</summary>
     public GameSession Restart()
     {

@@ -211,4 +211,23 @@ public class RunTests
             Assert.Equal(6, GalvoTix.Combo.HighestComboLevel);
         }
     }
+
+    [Fact]
+    public void APickupInTheCometsWayIsGrabbedCollectedAndStartsItsPerk()
+    {
+        using (var game = new GameSession())
+        {
+            StartPlainRun(game);
+            game.Frames(30);
+            Assert.False(GalvoTix.Perk.Rage.IsActive);
+            Vector3 ahead = OuterComet.transformInstance.position + OuterComet.rigidBodyInstance.velocity.normalized * 5f;
+            var pickup = GalvoTix.Pool.GetObjectForName("Rage", true, ahead, Quaternion.identity, GameObject.Find("[]SpawnedObjects").transform);
+            Assert.NotNull(pickup);
+            for (int i = 0; i < 60 && pickup.activeSelf; i++)
+                game.Frames(1);
+            Assert.False(pickup.activeSelf);
+            Assert.True(GalvoTix.Perk.Rage.IsActive);
+            Assert.Contains("Perk_Rage_Activated", game.Log);
+        }
+    }
 }

@@ -12,11 +12,15 @@ public class SocialTests
             game.Run("tap Social Button", "frames 30");
     }
 
-    /// <summary>A run that ends: play from the menu, then the run is over after `frames` frames of play.</summary>
-    static void PlayARunToGameOver(GameSession game, int frames)
+    /// <summary>A run played to its end: the first-run tutorial turned off in Settings, then Play until the comet hits
+    /// something and the game-over screen has counted up.</summary>
+    static void PlayARunToGameOver(GameSession game)
     {
-        game.Run("tap Play Button", "frames 60", "tap Play Icon", "frames " + frames);
-        GalvoTix.instance.CurrentState = GalvoTix.States.GameOver;
+        game.Run("tap Settings Button", "frames 30", "tap Tutorial Control", "frames 10", "key Escape", "frames 60",
+            "tap Play Button", "frames 60", "tap Play Icon");
+        for (int i = 0; i < 100 && GalvoTix.instance.CurrentState != GalvoTix.States.GameOver; i++)
+            game.Run(GalvoTix.instance.CurrentState == GalvoTix.States.Achivements ? "tap Button Next" : "frames 30");
+        Assert.Equal(GalvoTix.States.GameOver, GalvoTix.instance.CurrentState);
         game.Frames(150);
     }
 
@@ -58,7 +62,7 @@ public class SocialTests
             game.Frames(600);
             OpenSocialGroup(game);
             game.Run("tap Facebook Button", "frames 30");
-            PlayARunToGameOver(game, 300);
+            PlayARunToGameOver(game);
             int best = (int)GalvoTix.Score.HighScore;
             Assert.True(best > 0);
             game.Run("tap Button Main Menu", "frames 200", "tap LeaderBoard Button", "frames 60");
@@ -67,7 +71,7 @@ public class SocialTests
             string row = "Leaderboard/Group/UIList/Mover/" + FacebookAndroid.LocalUserId + "/";
             string screen = game.Show();
             Assert.Contains(row + "Name: " + FacebookAndroid.LocalUserName, screen);
-            Assert.Contains(row + "Score: " + best, screen);
+            Assert.Equal(best.ToString(), RowText(FacebookAndroid.LocalUserId, "Score"));   // the whole points, as posted
             Assert.Contains(row + "Picture Box/Rank: 1", screen);
             Assert.DoesNotContain("Popup/MessageBox/Box/Title", screen);
         }
@@ -79,7 +83,7 @@ public class SocialTests
         using (var game = new GameSession())
         {
             game.Frames(600);
-            PlayARunToGameOver(game, 200);
+            PlayARunToGameOver(game);
             int score = GalvoTix.Score.ActualScoreRounded;
             game.Run("tap Facebook", "frames 30", "tap Twitter", "frames 30");
 
@@ -114,6 +118,29 @@ public class SocialTests
         }
     }
 
+    [Fact]
+    public void RatingFromTheRateUsDialogOpensTheStorePageAndIsRemembered()
+    {
+        using (var game = new GameSession())
+        {
+            game.Frames(600);
+            GalvoTix.Game.isVirgin = false;              // a returning player: the dialog may come on the way to a run
+            game.Run("tap Play Button", "frames 60");
+            for (int i = 0; i < 20 && !GalvoTix.GUI.PopUp.IsShown; i++)
+                game.Run("tap Back Icon", "frames 60", "tap Play Button", "frames 60");
+            Assert.Contains("Popup/MessageBox/Box/Title: Enjoying the game?", game.Show());
+            game.Run("tap Button Yes", "frames 30");
+            Assert.Contains("OpenURL: market://details?id=", game.Log);
+            game.Run("tap Back Icon", "frames 60", "tap Exit Button", "frames 30", "tap Button Yes", "frames 30");  // quit saves all
+
+            using (var again = game.Restart())
+            {
+                again.Frames(600);
+                Assert.True(GalvoTix.Social.isAppRated);
+            }
+        }
+    }
+
     static Dictionary<string, object> ScoreRow(string id, string name, object score)
     {
         return new Dictionary<string, object>
@@ -135,11 +162,12 @@ public class SocialTests
             game.Frames(60);
             game.Run("tap Button Back", "frames 60");
 
-            // Ten friends, unordered, all above the player (who is not in the answer): the player's row comes
-            // last, past the ten ranks the panel numbers.
+            // Ten friends, unordered, all above the player (who is not in the answer): the player's row, with the
+            // whole points of the high score, comes last, past the ten ranks the panel numbers.
             var data = new List<object>();
             for (int i = 1; i <= 10; i++)
                 data.Add(ScoreRow("friend" + i, "Friend " + i, (i * 7 % 10 + 1) * 1000));
+            GalvoTix.Score.HighScore = 523.6f;
             GalvoTix.Social.FacebookHelper.OnLeaderboardComplete(null, new Dictionary<string, object> { { "data", data } });
             game.Frames(10);
             GalvoTix.instance.CurrentState = GalvoTix.States.LeaderBoard;   // reopened within 5 minutes: no download
@@ -156,7 +184,7 @@ public class SocialTests
             }
             Assert.Equal("10+", RowText(FacebookAndroid.LocalUserId, "Picture Box/Rank"));
             Assert.Equal(FacebookAndroid.LocalUserName, RowText(FacebookAndroid.LocalUserId, "Name"));
-            Assert.Equal("0", RowText(FacebookAndroid.LocalUserId, "Score"));
+            Assert.Equal("523", RowText(FacebookAndroid.LocalUserId, "Score"));
             Assert.Equal("Invite friends", RowText("Invite 11", "Name"));
             Assert.Contains("Leaderboard/Group/UIList/Mover/friend7/Name: Friend 7", game.Show());
         }

@@ -22,7 +22,7 @@ public class StartTests
             game.Frames(600);
             SecurePlayerPrefs.SetInt("testValue", 1234);
             SecurePlayerPrefs.SetString("tampered", "abc");
-            game.Frames(30);
+            game.WaitForSaves();
             Assert.Equal(1234, SecurePlayerPrefs.GetInt("testValue"));
             Assert.Equal("abc", SecurePlayerPrefs.GetString("tampered"));
 

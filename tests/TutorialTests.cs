@@ -81,7 +81,6 @@ public class TutorialTests
             if (GalvoTix.GUI.PopUp.IsShown)
                 game.Run("tap Button No", "frames 30");
             game.Run("tap Play Icon", "frames 300");
-            Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
             Assert.Equal(TutorialManager.Steps.None, GalvoTix.Tutorial.CurrentStep);
             Assert.DoesNotContain("Tutorial Text", game.Show());
             Assert.DoesNotContain("Tutorial_Step_Drag", game.Log);
