@@ -132,6 +132,7 @@ public class SocialTests
             game.Run("tap Button Yes", "frames 30");
             Assert.Contains("OpenURL: market://details?id=", game.Log);
             game.Run("tap Back Icon", "frames 60", "tap Exit Button", "frames 30", "tap Button Yes", "frames 30");  // quit saves all
+            System.IO.File.WriteAllText("/tmp/social/rate.txt", game.Log + "\nquit=" + EngineLoop.QuitRequested + " rated=" + GalvoTix.Social.isAppRated + " saved=" + SecurePlayerPrefs.GetBool("isAppRated"));
 
             using (var again = game.Restart())
             {
