@@ -24,6 +24,13 @@ public class SocialTests
         game.Frames(150);
     }
 
+    /// <summary>One frame, after giving the save jobs' worker threads a moment.</summary>
+    static void WaitAFrame(GameSession game)
+    {
+        System.Threading.Thread.Sleep(5);
+        game.Frames(1);
+    }
+
     [Fact]
     public void SignsInToFacebookTwitterAndGooglePlayFromTheMenuAndKeepsItSaved()
     {
@@ -43,6 +50,8 @@ public class SocialTests
                 Assert.Contains("ACHIEVEMENT_ID_" + objective + "0", AndroidClient.UnlockedAchievements);
             }
             Assert.Contains("Main Menu/TopCenter/Resource/control_text: ×001500", game.Show());
+            for (int i = 0; i < 400 && GalvoTix.ThreadManager.IsAnyThreadRunning(); i++)
+                WaitAFrame(game);                        // the saves are written once their worker threads finish
 
             using (var again = game.Restart())
             {
@@ -131,8 +140,10 @@ public class SocialTests
             Assert.Contains("Popup/MessageBox/Box/Title: Enjoying the game?", game.Show());
             game.Run("tap Button Yes", "frames 30");
             Assert.Contains("OpenURL: market://details?id=", game.Log);
-            game.Run("tap Back Icon", "frames 60", "tap Exit Button", "frames 30", "tap Button Yes", "frames 30");  // quit saves all
-            System.IO.File.WriteAllText("/tmp/social/rate.txt", game.Log + "\nquit=" + EngineLoop.QuitRequested + " rated=" + GalvoTix.Social.isAppRated + " saved=" + SecurePlayerPrefs.GetBool("isAppRated"));
+            game.Run("tap Back Icon", "frames 60", "tap Exit Button", "frames 30", "tap Button Yes");  // quits once all is saved
+            for (int i = 0; i < 200 && !EngineLoop.QuitRequested; i++)
+                WaitAFrame(game);                        // the saving runs on worker threads
+            Assert.True(EngineLoop.QuitRequested);
 
             using (var again = game.Restart())
             {

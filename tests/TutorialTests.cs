@@ -72,7 +72,7 @@ public class TutorialTests
             // What the end of the Combo step does: flag and save the settings scope.
             GalvoTix.Tutorial.isTutorialCompleted = true;
             GalvoTix.SaveLoad.Save(SaveLoadManager.Scope.Settings, null);
-            game.Frames(30);
+            game.WaitForSaves();
 
             game = game.Restart();
             game.Run("frames 600");
@@ -113,7 +113,7 @@ public class TutorialTests
             tutorial.isTutorialCompleted = tutorial.isShockWaveCompleted = tutorial.isNoHurryCompleted = true;
             tutorial.isInvunurabilityCompleted = tutorial.isMeteorCompleted = tutorial.isSpecialPlanetCompleted = tutorial.isPerkCollectCompleted = true;
             GalvoTix.SaveLoad.Save(SaveLoadManager.Scope.Settings, null);
-            game.Frames(30);
+            game.WaitForSaves();
             WaitFor(game, () => SecurePlayerPrefs.GetBool("isTutorialCompleted") && SecurePlayerPrefs.GetBool("isNoHurryCompleted") && SecurePlayerPrefs.GetBool("isMeteorSeen"), 300);
 
             tutorial.IsEnabled = true;
