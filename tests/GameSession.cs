@@ -47,6 +47,13 @@ public sealed class GameSession : IDisposable
 
     public void Frames(int count) { Run("frames " + count); }
 
+    /// <summary>Runs frames until the game quits (the quit dialog's Yes waits for its save to be stored).</summary>
+    public void WaitForQuit()
+    {
+        for (int i = 0; i < 2000 && !EngineLoop.QuitRequested; i++)
+            EngineLoop.Frame();
+    }
+
     /// <summary>Runs frames until the queued SecurePlayerPrefs writes (ThreadManager jobs) are stored.</summary>
     public void WaitForSaves()
     {
@@ -57,6 +64,8 @@ public sealed class GameSession : IDisposable
     /// <summary>Quits (PlayerPrefs written) and starts the player again on the same data folder.</summary>
     public GameSession Restart()
     {
+        if (!EngineLoop.QuitRequested)
+            WaitForSaves();
         Application.Quit();
         Console.SetOut(_console);
         return new GameSession(DataDir);

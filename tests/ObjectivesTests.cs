@@ -65,7 +65,8 @@ public class ObjectivesTests
             Assert.Contains("Mover/youFoundIt0/Container/Title/control_text: You Found It\n", game.Show().Replace("\r", ""));
             game.Run("tap Button Back", "frames 60");
             Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
-            game.Run("tap Exit Button", "frames 30", "tap Button Yes", "frames 60");
+            game.Run("tap Exit Button", "frames 30", "tap Button Yes");
+            game.WaitForQuit();
             Assert.True(UnityEngine.EngineLoop.QuitRequested);
 
             game = game.Restart();

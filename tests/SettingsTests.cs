@@ -25,7 +25,8 @@ public class SettingsTests
 
     static void Quit(GameSession game)
     {
-        game.Run("tap Exit Button", "frames 30", "tap Button Yes", "frames 60");
+        game.Run("tap Exit Button", "frames 30", "tap Button Yes");
+        game.WaitForQuit();
         Assert.True(UnityEngine.EngineLoop.QuitRequested);
     }
 
@@ -193,7 +194,7 @@ public class SettingsTests
             GalvoTix.Score.DepositResources(321);
             game.Run("tap Exit Button", "frames 30", "tap Button Yes");
             Assert.False(UnityEngine.EngineLoop.QuitRequested);
-            game.Frames(60);
+            game.WaitForQuit();
             Assert.True(UnityEngine.EngineLoop.QuitRequested);
 
             game = AtMenu(game.Restart());
