@@ -15,16 +15,14 @@ public class AdsAnalyticsTests
     {
         using (var game = new GameSession())
         {
-            game.Run("frames 600", "tap Shop Button", "frames 60", "tap magnet/Icon Part", "frames 10", "tap Button No", "frames 10",
-                "tap Store/Group/Button Back", "frames 60");
+            game.Frames(600);
             GalvoTix.AdManager.gameOverAdChance = 1f;     // the game-over ad is asked for every time (not one in five)
-            game.Run("tap Settings Button", "frames 30", "tap Tutorial Control", "frames 10", "key Escape", "frames 60",
-                "tap Play Button", "frames 60", "tap Play Icon");
-            for (int i = 0; i < 100 && GalvoTix.instance.CurrentState != GalvoTix.States.GameOver; i++)
-                game.Run(GalvoTix.instance.CurrentState == GalvoTix.States.Achivements ? "tap Button Next" : "frames 30");
-            game.Run("frames 150", "tap Button Main Menu", "frames 200");
-            game.Run("tap Settings Button", "frames 30", "tap Tutorial Control", "frames 10", "key Escape", "frames 60",
-                "tap Play Button", "frames 60", "tap Play Icon", "frames 60", "quit");
+            foreach (var name in new[] { "Shop Button", "magnet/Icon Part", "Button No", "Store/Group/Button Back" })
+                SocialTests.TapWhenShown(game, name);
+            SocialTests.PlayARunToGameOver(game);
+            foreach (var name in new[] { "Button Main Menu", "Settings Button", "Tutorial Control", "Settings/Group/Button Back", "Play Button", "Play Icon" })
+                SocialTests.TapWhenShown(game, name);     // a run with the tutorial back on
+            game.Run("frames 30", "quit");
 
             Assert.Contains(FlurryAgent.Events, e => e.Key.StartsWith("Tutorial_Step_") && e.Value.ContainsKey("previousStep"));
             foreach (var state in new[] { "MainMenu", "Store", "OneShot", "Playing", "KillCam", "GameOver" })

@@ -12,14 +12,32 @@ public class SocialTests
             game.Run("tap Social Button", "frames 30");
     }
 
-    /// <summary>A run played to its end: the first-run tutorial turned off in Settings, then Play until the comet hits
-    /// something and the game-over screen has counted up.</summary>
-    static void PlayARunToGameOver(GameSession game)
+    /// <summary>Taps the control once it is shown (after the loading curtain, transitions and saves), then runs 30 frames.</summary>
+    internal static void TapWhenShown(GameSession game, string name)
     {
-        game.Run("tap Settings Button", "frames 30", "tap Tutorial Control", "frames 10", "key Escape", "frames 60",
-            "tap Play Button", "frames 60", "tap Play Icon");
+        for (int i = 0; i < 600 && GalvoTix.instance.IsLoading; i++)
+            WaitAFrame(game);                            // the loading curtain first
+        for (int i = 0; i < 60 && game.Run("tap " + name).Contains("error:"); i++)
+            for (int f = 0; f < 10; f++)
+                WaitAFrame(game);
+        Assert.DoesNotContain("error:", game.Run("frames 30"));
+    }
+
+    /// <summary>A run played to its end: the first-run tutorial turned off in Settings, Play, some seconds of flight,
+    /// then a planet put in the comet's path until it hits one; the game-over screen then counts up.</summary>
+    internal static void PlayARunToGameOver(GameSession game)
+    {
+        foreach (var name in new[] { "Settings Button", "Tutorial Control", "Settings/Group/Button Back", "Play Button", "Play Icon" })
+            TapWhenShown(game, name);
+        Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
+        game.Frames(120);
         for (int i = 0; i < 100 && GalvoTix.instance.CurrentState != GalvoTix.States.GameOver; i++)
+        {
+            if (GalvoTix.instance.CurrentState == GalvoTix.States.Playing)
+                GalvoTix.Pool.GetObjectForName("Classic.Generic0", false, OuterComet.transformInstance.position
+                    + OuterComet.rigidBodyInstance.velocity.normalized * 2.5f, Quaternion.identity, null);
             game.Run(GalvoTix.instance.CurrentState == GalvoTix.States.Achivements ? "tap Button Next" : "frames 30");
+        }
         Assert.Equal(GalvoTix.States.GameOver, GalvoTix.instance.CurrentState);
         game.Frames(150);
     }
@@ -74,7 +92,9 @@ public class SocialTests
             PlayARunToGameOver(game);
             int best = (int)GalvoTix.Score.HighScore;
             Assert.True(best > 0);
-            game.Run("tap Button Main Menu", "frames 200", "tap LeaderBoard Button", "frames 60");
+            TapWhenShown(game, "Button Main Menu");
+            TapWhenShown(game, "LeaderBoard Button");
+            game.Frames(30);
 
             Assert.Equal(GalvoTix.States.LeaderBoard, GalvoTix.instance.CurrentState);
             string row = "Leaderboard/Group/UIList/Mover/" + FacebookAndroid.LocalUserId + "/";
