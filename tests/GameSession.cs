@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -38,7 +42,17 @@ public sealed class GameSession : IDisposable
     {
         var output = new StringWriter();
         foreach (var command in commands)
+        {
+            int count;
+            var words = command.Split(' ');
+            if (words.Length == 2 && words[0] == "frames" && int.TryParse(words[1], out count))
+            {
+                for (int i = 0; i < count && !EngineLoop.QuitRequested; i++)
+                    Frame();
+                continue;
+            }
             PlayerHost.Execute(command, output);
+        }
         _log.Write(output.ToString());
         return output.ToString();
     }
@@ -51,14 +65,28 @@ public sealed class GameSession : IDisposable
     public void WaitForQuit()
     {
         for (int i = 0; i < 2000 && !EngineLoop.QuitRequested; i++)
-            EngineLoop.Frame();
+            Frame();
     }
 
     /// <summary>Runs frames until the queued SecurePlayerPrefs writes (ThreadManager jobs) are stored.</summary>
     public void WaitForSaves()
     {
         for (int i = 0; i < 2000 && GalvoTix.ThreadManager.IsAnyThreadRunning(); i++)
-            EngineLoop.Frame();
+            Frame();
+    }
+
+    static readonly FieldInfo Jobs = typeof(ThreadManager).GetField("jobs", BindingFlags.NonPublic | BindingFlags.Instance);
+
+    /// <summary>One frame, after which the save jobs queued on ThreadManager's worker threads are let finish, so a
+    /// test sees the same frames on a busy machine as on an idle one.</summary>
+    static void Frame()
+    {
+        EngineLoop.Frame();
+        var threads = GalvoTix.ThreadManager;
+        if (threads == null)
+            return;
+        var jobs = ((List<ThreadedJob>)Jobs.GetValue(threads)).ToArray();
+        SpinWait.SpinUntil(() => jobs.All(job => job == null || job.IsDone), 5000);
     }
 
     /// <summary>Quits (PlayerPrefs written) and starts the player again on the same data folder.</summary>
