@@ -139,6 +139,8 @@ public static class PlayerHost
         var seen = new List<GameObject> { OuterComet.gameObjectInstance };
         foreach (Transform child in spawned.transform)
             seen.Add(child.gameObject);
+        // The tutorial takes its planets from the pool without the spawner, so they sit outside []SpawnedObjects.
+        seen.AddRange(EngineLoop.AllGameObjects.Where(g => g.activeInHierarchy && g.GetComponent<Planet>() != null && !seen.Contains(g)).ToList());
         foreach (var go in seen)
         {
             Vector3 point = camera.WorldToScreenPoint(go.transform.position);

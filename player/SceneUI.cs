@@ -81,7 +81,10 @@ public static partial class SceneUI
         Make.Add<EZScreenPlacement>(left.gameObject);
         AnimatedText("Combo Text Container", left.transform, new Vector3(0f, -0.6f, 0f), Text2D.PoolMethod.None,
             Tween("Bicik", EZAnimation.ANIM_TYPE.Scale, EZAnimation.ANIM_MODE.FromTo, new Vector3(1.3f, 1.3f, 1f), Vector3.one, 0.3f),
-            Tween("ComboEnd", EZAnimation.ANIM_TYPE.FadeTextAlpha, EZAnimation.ANIM_MODE.To, Vector3.zero, Vector3.zero, 0.5f));
+            Tween("ComboEnd", EZAnimation.ANIM_TYPE.FadeTextAlpha, EZAnimation.ANIM_MODE.To, Vector3.zero, Vector3.zero, 0.5f),
+            // The tutorial's Combo step aims Enter's second point at its text, and Leave brings the counter back.
+            Tween("Enter", EZAnimation.ANIM_TYPE.Translate, EZAnimation.ANIM_MODE.FromTo, new Vector3(0f, -0.6f, 0f), new Vector3(0f, -0.6f, 0f), 0.4f),
+            Tween("Leave", EZAnimation.ANIM_TYPE.Translate, EZAnimation.ANIM_MODE.To, new Vector3(0f, -0.6f, 0f), Vector3.zero, 0.3f));
         var cooldown = Toggle("Cooldown Bar", left.transform, -1.2f, -0.6f, 0f, false, new[] { "Normal", "NoHurry" });
         Make.Add<RotatingProgressBar>(cooldown.gameObject, b => { b.initialMax = 1f; b.hourGlassMode = true; });
         AnimatedText("Cumulative Text Container", left.transform, new Vector3(0f, -1.2f, 0f), Text2D.PoolMethod.None,

@@ -104,6 +104,47 @@ public class TutorialTests
     }
 
     [Fact]
+    public void PlayingTheComboStepToAFiveComboSavesTheTutorialAsCompleted()
+    {
+        var game = new GameSession();
+        try
+        {
+            PlayDragStep(game);
+            // As a player would: throw the parked planet away, then drag each planet `show` lists on screen ahead
+            // of the comet (screen y > 400) next to it, so the comet flies through its field for one combo each.
+            WaitFor(game, () => EngineLoop.AllGameObjects.Any(g => g.activeInHierarchy && g.GetComponent<GenericPlanet>() != null
+                && g.transform.parent == OuterComet.transformInstance), 400);
+            game.Run("touch began " + ParkedPlanet(), "frames 15", "touch moved 1279 450", "touch ended 1279 450");
+            for (int i = 0; i < 60 && GalvoTix.Tutorial.CurrentStep != TutorialManager.Steps.Completed; i++)
+            {
+                foreach (var line in game.Show().Split('\n').Where(l => l.Contains("(GenericPlanet): screen ")))
+                {
+                    var xy = line.Trim().Split(' ').Reverse().Take(2).Select(int.Parse).ToArray();
+                    if (xy[1] > 400 && xy[1] < 720 && xy[0] > 0 && xy[0] < 1280)
+                    {
+                        game.Run("touch began " + xy[0] + " " + xy[1], "frames 3", "touch moved 700 230", "frames 5", "touch ended 700 230");
+                        break;
+                    }
+                }
+                game.Frames(20);
+            }
+            Assert.Contains("Flurry event (timed): Tutorial_Step_Completed {previousStep=Combo}", game.Log);
+            Assert.True(GalvoTix.Tutorial.isTutorialCompleted);
+            game.WaitForSaves();
+
+            game = game.Restart();
+            game.Run("frames 600", "tap Play Button", "frames 60", "tap Play Icon", "frames 400");
+            Assert.False(GalvoTix.Tutorial.IsInitialTutorialActive);
+            Assert.DoesNotContain("Tutorial Text", game.Show());
+            Assert.DoesNotContain("Tutorial_Step_Drag", game.Log);
+        }
+        finally
+        {
+            game.Dispose();
+        }
+    }
+
+    [Fact]
     public void EnablingTheTutorialClearsEveryHintFlagAndSavingKeepsThem()
     {
         using (var game = new GameSession())
