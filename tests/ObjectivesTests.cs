@@ -12,11 +12,7 @@ public class ObjectivesTests
     /// <summary>Runs frames until the SecurePlayerPrefs write jobs (thread pool) have reached PlayerPrefs.</summary>
     internal static void WaitForSavedPrefs(GameSession game)
     {
-        for (int i = 0; i < 2000 && GalvoTix.ThreadManager.IsAnyThreadRunning(); i++)
-        {
-            System.Threading.Thread.Sleep(1);
-            game.Frames(1);
-        }
+        game.WaitForSaves();
         Assert.False(GalvoTix.ThreadManager.IsAnyThreadRunning());
     }
 
