@@ -469,18 +469,20 @@ public static partial class Prefabs
         Pool(moon, 4);
     }
 
-    /// <summary>"Space": a background floor tile (tag "Space") that lays its neighbours while the comet is over it.</summary>
+    /// <summary>"Space": a background floor tile (tag "Space") that lays its neighbours while the comet is over it.
+    /// A tile goes back to the pool only 1280 units behind the comet (TileSpawner): tiles 300 units wide, so that the
+    /// pool holds the tiles of that stretch of flight.</summary>
     static void BuildSpace()
     {
         var space = Make.Prefab("Space", "Space", 0);
-        space.transform.localScale = new Vector3(10f, 1f, 10f);
+        space.transform.localScale = new Vector3(100f, 1f, 100f);
         var floor = Make.Obj("Floor", space.transform, new Vector3(0f, -5f, 0f));
         floor.transform.localScale = new Vector3(3f, 1f, 3f);
         Make.Add<MeshFilter>(floor, f => f.sharedMesh = Art.Mesh("Space Floor"));
         Make.Add<MeshRenderer>(floor, r => r.sharedMaterial = SpaceMaterial);
         Make.Add<TileSpawner>(space);
         Make.Add<Space>(space);
-        Pool(space, 16);
+        Pool(space, 40);
     }
 
     /// <summary>"Audio" (tag "Audio"): the pooled one-shot sound source of AudioManager.Play.</summary>

@@ -14,14 +14,20 @@ public class TheEndTests
 {
     const string TheEndName = "[]TheEnd(Clone)";
 
-    /// <summary>Typed: tutorial off in Settings, Play, Play Icon; then the run's distance and a shield.</summary>
-    static void StartLongRun(GameSession game)
+    /// <summary>Typed: tutorial off in Settings, Play, Play Icon; then a shield, the flight (the comet carried
+    /// 5 units a frame, some 150 a second, for flownFrames) and the run's distance.</summary>
+    static void StartLongRun(GameSession game, int flownFrames = 0)
     {
         game.Run("frames 600", "tap Settings Button", "frames 60", "tap Tutorial Control", "frames 30", "tap Button Back", "frames 60",
             "tap Play Button", "frames 60", "tap Play Icon", "frames 30");
         Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
         Assert.False(GalvoTix.Tutorial.IsInitialTutorialActive);
         GalvoTix.Perk.Invulnurability.ActivatePerk(1000);
+        for (int i = 0; i < flownFrames; i++)
+        {
+            OuterComet.transformInstance.position += OuterComet.transformInstance.forward * 5f;
+            game.Frames(1);
+        }
         GalvoTix.Score.TotalDistance = 200000;
     }
 
@@ -101,6 +107,22 @@ public class TheEndTests
             Assert.True(GalvoTix.Level.enabled);
             game.Frames(60);
             Assert.Contains(GameObject.Find("[]SpawnedObjects").GetComponentsInChildren<Transform>(), t => t.CompareTag("GenericPlanet"));
+        }
+    }
+
+    [Fact]
+    public void AfterALongFlightTheFloorStillLiesUnderTheCometAndTheEndTakesItsMaterial()
+    {
+        using (var game = new GameSession())
+        {
+            StartLongRun(game, 1200);
+            var comet = OuterComet.transformInstance.position;
+            Assert.Contains(Object.FindObjectsOfType(typeof(TileSpawner)), t =>
+                Mathf.Abs(((TileSpawner)t).transform.position.x - comet.x) < 150f && Mathf.Abs(((TileSpawner)t).transform.position.z - comet.z) < 150f);
+
+            FramesUntil(game, () => FindTheEnd() != null, 900);
+            game.Frames(30);
+            Assert.DoesNotContain("at TheEnd.", game.Log);
         }
     }
 
