@@ -117,8 +117,11 @@ public class TheEndTests
         {
             StartLongRun(game, 1200);
             var comet = OuterComet.transformInstance.position;
-            Assert.Contains(Object.FindObjectsOfType(typeof(TileSpawner)), t =>
-                Mathf.Abs(((TileSpawner)t).transform.position.x - comet.x) < 150f && Mathf.Abs(((TileSpawner)t).transform.position.z - comet.z) < 150f);
+            Assert.Contains(Object.FindObjectsOfType(typeof(TileSpawner)).Cast<TileSpawner>(), t =>
+            {
+                var offset = t.transform.position - comet;
+                return Mathf.Abs(offset.x) < 150f && Mathf.Abs(offset.z) < 150f;
+            });
 
             FramesUntil(game, () => FindTheEnd() != null, 900);
             game.Frames(30);
