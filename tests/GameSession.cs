@@ -59,6 +59,31 @@ public sealed class GameSession : IDisposable
 
     public string Show() { return Run("show"); }
 
+    /// <summary>A new player on a fresh (or the given) data folder, run past the splash to the main menu.</summary>
+    public static GameSession AtMenu(string dataDir = null)
+    {
+        var game = new GameSession(dataDir);
+        game.Frames(600);
+        Xunit.Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
+        return game;
+    }
+
+    /// <summary>Typed from the main menu: the first-run tutorial off in Settings, Play, Play Icon, then some frames of the run.</summary>
+    public void StartRun(int frames = 30)
+    {
+        Run("tap Settings Button", "frames 60", "tap Tutorial Control", "frames 30", "tap Button Back", "frames 60",
+            "tap Play Button", "frames 60", "tap Play Icon", "frames " + frames);
+        Xunit.Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
+    }
+
+    /// <summary>Runs frames, one at a time, until the condition holds (at most max frames); whether it holds.</summary>
+    public bool FramesUntil(Func<bool> condition, int max)
+    {
+        for (int i = 0; i < max && !condition(); i++)
+            Frames(1);
+        return condition();
+    }
+
     public void Frames(int count) { Run("frames " + count); }
 
     /// <summary>Runs frames until the game quits (the quit dialog's Yes waits for its save to be stored).</summary>
