@@ -5,28 +5,11 @@ using Xunit;
 /// <summary>Death, kill-cam, achievements screen, game over, restart and back to the menu; pause, countdown and resume.</summary>
 public class DeathPauseTests
 {
-    /// <summary>Passes the splash, turns the first-run tutorial off and starts a run (state Playing).</summary>
-    static void StartRun(GameSession game)
-    {
-        game.Frames(600);
-        GalvoTix.Tutorial.IsEnabled = false;
-        game.Run("tap Play Button", "frames 60", "tap Play Icon", "frames 30");
-        Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
-    }
-
     /// <summary>Puts a generic planet of the theme right in the comet's path.</summary>
     static void PlanetAhead()
     {
         var ahead = OuterComet.transformInstance.position + OuterComet.rigidBodyInstance.velocity.normalized * 2.5f;
         Assert.NotNull(GalvoTix.Pool.GetObjectForName("Classic.Generic0", false, ahead, Quaternion.identity, null));
-    }
-
-    /// <summary>Runs frames (at most max) until the state is reached; false if it never is.</summary>
-    static bool FramesUntil(GameSession game, GalvoTix.States state, int max)
-    {
-        for (int i = 0; i < max && GalvoTix.instance.CurrentState != state; i++)
-            game.Frames(1);
-        return GalvoTix.instance.CurrentState == state;
     }
 
     static string Line(string shown, string path)
@@ -64,7 +47,7 @@ public class DeathPauseTests
             game.Run("tap Play Icon", "frames 30");
             Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
             PlanetAhead();
-            Assert.True(FramesUntil(game, GalvoTix.States.GameOver, 600));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.GameOver, 600));
             best = GalvoTix.Score.HighScore;
 
             game.Run("frames 60", "tap Button Main Menu", "frames 200");
@@ -82,13 +65,13 @@ public class DeathPauseTests
     [Fact]
     public void AnAchievementCompletedInTheRunShowsTheAchievementsScreenBeforeGameOver()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartRun(game);
+            game.StartRun();
             GalvoTix.Objectives.TryCompleteObjective("explorer", 20000f, ObjectivesManager.ObjectiveType.Achievement);
             PlanetAhead();
-            Assert.True(FramesUntil(game, GalvoTix.States.KillCam, 100));
-            Assert.True(FramesUntil(game, GalvoTix.States.Achivements, 600));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 100));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Achivements, 600));
             game.Frames(120);
             Assert.Contains("Achievements/Group/UIList/Mover/explorer0/Desc Part/Title: Explorer I", game.Show());
 
@@ -102,31 +85,31 @@ public class DeathPauseTests
     [Fact]
     public void ThickGlacierOuroburosAndInvulnerabilityKeepTheCometAliveUntilTheyAreUsedUp()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartRun(game);
+            game.StartRun();
             GalvoTix.Perk.ThickGlacier.Level = 1;
             GalvoTix.Perk.ThickGlacier.ActivatePerk();
             PlanetAhead();
-            Assert.False(FramesUntil(game, GalvoTix.States.KillCam, 40));
+            Assert.False(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
             GalvoTix.Perk.ThickGlacier.DeactivatePerk();
 
             GalvoTix.Perk.Ouroburos.IsEnabled = true;
             PlanetAhead();
-            Assert.True(FramesUntil(game, GalvoTix.States.Ouroburos, 40));
-            Assert.True(FramesUntil(game, GalvoTix.States.Playing, 300));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Ouroburos, 40));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Playing, 300));
             Assert.False(GalvoTix.Perk.Ouroburos.IsEnabled);
 
             // The revive leaves the comet invulnerable for 3 s.
             Assert.True(GalvoTix.Perk.Invulnurability.IsActive);
             PlanetAhead();
-            Assert.False(FramesUntil(game, GalvoTix.States.KillCam, 40));
+            Assert.False(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
             Assert.Equal(0, GalvoTix.Objectives.DeathCount);
             for (int i = 0; i < 150 && GalvoTix.Perk.Invulnurability.IsActive; i++)
                 game.Frames(1);
 
             PlanetAhead();
-            Assert.True(FramesUntil(game, GalvoTix.States.KillCam, 40));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
             Assert.Equal(1, GalvoTix.Objectives.DeathCount);
             Assert.False(OuterComet.gameObjectInstance.activeSelf);
             Assert.NotNull(GameObject.Find("shatterObject"));
@@ -136,12 +119,12 @@ public class DeathPauseTests
     [Fact]
     public void SkipEndsTheKillCamAndQuickRestartResetsTheRun()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartRun(game);
+            game.StartRun();
             game.Frames(150);
             PlanetAhead();
-            Assert.True(FramesUntil(game, GalvoTix.States.KillCam, 40));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
             // A new high score hides the quick restart: the game over screen is shown.
             Assert.Contains("error: no active UI control 'Button Quick Restart'", game.Run("frames 10", "tap Button Quick Restart"));
             game.Run("tap Button Skip", "frames 2");
@@ -149,7 +132,7 @@ public class DeathPauseTests
             game.Run("frames 60", "tap Button Restart", "frames 150", "tap Play Icon", "frames 30");
 
             PlanetAhead();
-            Assert.True(FramesUntil(game, GalvoTix.States.KillCam, 40));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
             Assert.True(GalvoTix.Score.ActualScore > 0f);
             game.Run("frames 10", "tap Button Quick Restart", "frames 150");
 
@@ -170,9 +153,9 @@ public class DeathPauseTests
     [Fact]
     public void PauseHoldsTheCometAndScoreAndResumeCountsDownBeforePlayingOn()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartRun(game);
+            game.StartRun();
             game.Run("frames 150", "tap Pause Panel", "frames 30");
             Assert.Equal(GalvoTix.States.Paused, GalvoTix.instance.CurrentState);
             Assert.True(GalvoTix.Game.IsPaused);
@@ -189,7 +172,7 @@ public class DeathPauseTests
             game.Frames(30);
             Assert.Contains("Game HUD/Countdown/control_text: 2", game.Show());
             Assert.Equal(position, OuterComet.transformInstance.position);
-            Assert.True(FramesUntil(game, GalvoTix.States.Playing, 150));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Playing, 150));
             Assert.Contains("Playing {previousState=Countdown}", game.Log);
             game.Frames(30);
             Assert.False(GalvoTix.Game.IsPaused);
@@ -200,9 +183,9 @@ public class DeathPauseTests
     [Fact]
     public void BackKeyAndApplicationPausePauseTheRunWithSlowPhysicsAndResumeRestoresTheCometSpeed()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartRun(game);
+            game.StartRun();
             game.Frames(150);
             var velocity = OuterComet.rigidBodyInstance.velocity;
             game.Run("key Escape", "frames 10");
@@ -212,7 +195,7 @@ public class DeathPauseTests
 
             game.Run("tap Button Resume", "frames 1");
             Assert.Equal(GalvoTix.States.Countdown, GalvoTix.instance.CurrentState);
-            Assert.True(FramesUntil(game, GalvoTix.States.Playing, 200));
+            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Playing, 200));
             Assert.Equal(0.02f, Time.fixedDeltaTime);
             Assert.True(Vector3.Distance(velocity, OuterComet.rigidBodyInstance.velocity) < 0.5f);
 

@@ -59,10 +59,10 @@ public sealed class GameSession : IDisposable
 
     public string Show() { return Run("show"); }
 
-    /// <summary>A new player on a fresh (or the given) data folder, run past the splash to the main menu.</summary>
-    public static GameSession AtMenu(string dataDir = null)
+    /// <summary>A new player on a fresh data folder (or the given, just started session) run past the splash to the main menu.</summary>
+    public static GameSession AtMenu(GameSession game = null)
     {
-        var game = new GameSession(dataDir);
+        game = game ?? new GameSession();
         game.Frames(600);
         Xunit.Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
         return game;
@@ -76,11 +76,11 @@ public sealed class GameSession : IDisposable
         Xunit.Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
     }
 
-    /// <summary>Runs frames, one at a time, until the condition holds (at most max frames); whether it holds.</summary>
-    public bool FramesUntil(Func<bool> condition, int max)
+    /// <summary>Runs frames, step at a time, until the condition holds (at most max frames); whether it holds.</summary>
+    public bool FramesUntil(Func<bool> condition, int max, int step = 1)
     {
-        for (int i = 0; i < max && !condition(); i++)
-            Frames(1);
+        for (int i = 0; i < max && !condition(); i += step)
+            Frames(step);
         return condition();
     }
 

@@ -8,22 +8,14 @@ using Xunit;
 /// </summary>
 public class InfraTests
 {
-    /// <summary>Typed: tutorial off in Settings, Play, Play Icon.</summary>
-    static void StartPlaying(GameSession game)
-    {
-        game.Run("frames 600", "tap Settings Button", "frames 60", "tap Tutorial Control", "frames 30", "tap Button Back", "frames 60",
-            "tap Play Button", "frames 60", "tap Play Icon", "frames 10");
-        Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
-    }
-
     // ------------------------------------------------------------------ Issue 3: physics
 
     [Fact]
     public void PlanetGravityPullsAnAsteroidAndTheCometLineGoesOffWhenTheCometLeavesTheField()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartPlaying(game);
+            game.StartRun(10);
             Transform comet = OuterComet.transformInstance;
             Transform container = GameObject.Find("[]SpawnedObjects").transform;
             // A planet taken from the pool as SpawnManager does, with the comet inside its gravity field

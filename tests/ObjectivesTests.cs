@@ -2,13 +2,6 @@ using Xunit;
 
 public class ObjectivesTests
 {
-    static GameSession AtMenu()
-    {
-        var game = new GameSession();
-        game.Frames(600);
-        return game;
-    }
-
     /// <summary>Runs frames until the SecurePlayerPrefs write jobs (thread pool) have reached PlayerPrefs.</summary>
     internal static void WaitForSavedPrefs(GameSession game)
     {
@@ -16,20 +9,12 @@ public class ObjectivesTests
         Assert.False(GalvoTix.ThreadManager.IsAnyThreadRunning());
     }
 
-    /// <summary>Switches the tutorial off in Settings (a new user's first run blocks objectives while the tutorial runs), then starts a run.</summary>
-    static void StartRunWithoutTutorial(GameSession game)
-    {
-        game.Run("tap Settings Button", "frames 60", "tap Tutorial Control", "frames 5", "tap Button Back", "frames 60",
-                 "tap Play Button", "frames 60", "tap Play Icon", "frames 200");
-        Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
-    }
-
     [Fact]
     public void ObjectiveCompletedInARunIsPaidAndMarkedInThePauseList()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
-            StartRunWithoutTutorial(game);
+            game.StartRun(200);
             int before = GalvoTix.Score.AvaibleTotalResourcesActual;
 
             // What PlanetGravity reports after the comet has orbited a planet for 200 degrees.
@@ -52,7 +37,7 @@ public class ObjectivesTests
     [Fact]
     public void LogoOpensSecretsCompletingYouFoundItWhichStaysAfterARestart()
     {
-        GameSession game = AtMenu();
+        GameSession game = GameSession.AtMenu();
         try
         {
             game.Run("tap Logo", "frames 90");
@@ -82,9 +67,9 @@ public class ObjectivesTests
     [Fact]
     public void GameOverObjectiveButtonListsAndBackReturnsToGameOver()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
-            StartRunWithoutTutorial(game);
+            game.StartRun(200);
             for (int i = 0; i < 20 && GalvoTix.instance.CurrentState != GalvoTix.States.GameOver; i++)
                 game.Frames(100);
             Assert.Equal(GalvoTix.States.GameOver, GalvoTix.instance.CurrentState);
@@ -100,7 +85,7 @@ public class ObjectivesTests
     [Fact]
     public void TryCompleteObjectiveCompletesEveryLevelReachedAndOnlyThatLevelWhenOneIsNamed()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
             var objectives = GalvoTix.Objectives;
             objectives.TryCompleteObjective("repeat", 3f);
@@ -122,7 +107,7 @@ public class ObjectivesTests
     [Fact]
     public void TheFirstRunsTutorialHoldsObjectivesBackWhileTheLevelFormIgnoresIt()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
             game.Run("tap Play Button", "frames 60", "tap Play Icon", "frames 200");
             Assert.True(GalvoTix.Tutorial.IsInitialTutorialActive);
@@ -139,7 +124,7 @@ public class ObjectivesTests
     [Fact]
     public void APrizeIsPaidSavedAndReportedOnceAndListedForTheRunOnlyWhilePlaying()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
             int before = GalvoTix.Score.AvaibleTotalResourcesActual;
             GalvoTix.Objectives.TryCompleteObjective("comboLevel", 80f);
@@ -160,7 +145,7 @@ public class ObjectivesTests
     [Fact]
     public void SecretsWaitForYouFoundItAndTriesBeforeItAreDropped()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
             var objectives = GalvoTix.Objectives;
             game.Run("tap Settings Button", "frames 60", "tap Button Back", "frames 60");

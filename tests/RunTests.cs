@@ -95,15 +95,6 @@ public class RunTests
         }
     }
 
-    /// <summary>Menu → Settings: tutorial off (a plain run) → back → Play Button → Play Icon.</summary>
-    static void StartPlainRun(GameSession game)
-    {
-        game.Run("frames 600", "tap Settings Button", "frames 30", "tap Tutorial Control", "frames 10", "tap Button Back", "frames 60", "tap Play Button", "frames 60");
-        Assert.Equal(GalvoTix.States.OneShot, GalvoTix.instance.CurrentState);
-        game.Run("tap Play Icon", "frames 2");
-        Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
-    }
-
     static string Line(string shown, string path)
     {
         return shown.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Contains(path + ": "));
@@ -118,9 +109,9 @@ public class RunTests
     [Fact]
     public void RunFromTheMenuPlundersPlanetsForScoreResourcesAndCombo()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartPlainRun(game);
+            game.StartRun(2);
             Assert.Equal(0.02f, Time.fixedDeltaTime, 3);
             game.Frames(30);
             var before = game.Show();
@@ -145,9 +136,9 @@ public class RunTests
     [Fact]
     public void DistanceMovesSectionsAndLevelsAndTheSpawnerFollowsTheTheme()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartPlainRun(game);
+            game.StartRun(2);
             OuterComet.instance.undead = true; // the comet's own debug switch: it flies through what it meets
             game.Frames(150);
             var spawned = GameObject.Find("[]SpawnedObjects").transform;
@@ -185,12 +176,11 @@ public class RunTests
     [Fact]
     public void ComboOpensOnTheFirstHitRisesOnTheNextAndEndsWhenTheCooldownRunsOut()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             // Outside a run an increase is ignored.
             GalvoTix.Combo.IncreaseCombo();
-            StartPlainRun(game);
+            game.StartRun(2);
             GalvoTix.Combo.IncreaseCombo();
             Assert.Equal(1, GalvoTix.Combo.Factor);
             GalvoTix.Combo.IncreaseCombo();
@@ -215,9 +205,9 @@ public class RunTests
     [Fact]
     public void APickupInTheCometsWayIsGrabbedCollectedAndStartsItsPerk()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            StartPlainRun(game);
+            game.StartRun(2);
             game.Frames(30);
             Assert.False(GalvoTix.Perk.Rage.IsActive);
             Vector3 ahead = OuterComet.transformInstance.position + OuterComet.rigidBodyInstance.velocity.normalized * 5f;

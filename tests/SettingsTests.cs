@@ -7,14 +7,6 @@ public class SettingsTests
 {
     const string Panel = "[]UI Camera/Panel Manager/Settings/Group/";
 
-    static GameSession AtMenu(GameSession game = null)
-    {
-        game = game ?? new GameSession();
-        game.Frames(600);
-        Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
-        return game;
-    }
-
     /// <summary>Drags a slider's knob with touch 0 from one screen x to another (the y is the slider's, as `show` prints it).</summary>
     static void Drag(GameSession game, int fromX, int toX, int y)
     {
@@ -33,7 +25,7 @@ public class SettingsTests
     [Fact]
     public void LanguageVolumeAndStatsComeBackAfterQuittingThroughTheDialog()
     {
-        GameSession game = AtMenu();
+        GameSession game = GameSession.AtMenu();
         try
         {
             game.Run("tap Settings Button", "frames 60", "tap Language Control", "frames 5");
@@ -45,7 +37,7 @@ public class SettingsTests
             GalvoTix.Score.HighDistance = 415.6f;
             Quit(game);
 
-            game = AtMenu(game.Restart());
+            game = GameSession.AtMenu(game.Restart());
             Assert.Equal(LanguageManager.Languages.TR, GalvoTix.Language.CurrentLanguage);
             Assert.Equal(0.5f, GalvoTix.Audio.MusicVolume, 2);
             game.Run("tap Settings Button", "frames 60");
@@ -55,8 +47,8 @@ public class SettingsTests
             game.Run("tap Button Back", "frames 60", "tap Stats Button", "frames 60");
             string stats = game.Show();
             Assert.Contains("Mover/hiScore/Title/control_text: En Yüksek Skor", stats);
-            Assert.Contains("Mover/hiScore/control_text: " + 1235f.ToString("N0"), stats);
-            Assert.Contains("Mover/hiDistance/control_text: 416", stats);
+            Assert.Contains("Mover/hiScore/control_text: " + 1234f.ToString("N0"), stats);   // stored as int: the fraction is dropped
+            Assert.Contains("Mover/hiDistance/control_text: 415", stats);
         }
         finally
         {
@@ -67,7 +59,7 @@ public class SettingsTests
     [Fact]
     public void EachSaveScopeComesBackOnTheNextStart()
     {
-        GameSession game = AtMenu();
+        GameSession game = GameSession.AtMenu();
         try
         {
             GalvoTix.Audio.SFXVolume = 0.25f;
@@ -96,7 +88,7 @@ public class SettingsTests
             game.Frames(5);
             ObjectivesTests.WaitForSavedPrefs(game);
 
-            game = AtMenu(game.Restart());
+            game = GameSession.AtMenu(game.Restart());
             Assert.Equal(0.25f, GalvoTix.Audio.SFXVolume, 3);
             Assert.Equal(0.025f, GalvoTix.Input.Sensivity);
             Assert.Equal(LanguageManager.Languages.DE, GalvoTix.Language.CurrentLanguage);
@@ -126,20 +118,20 @@ public class SettingsTests
     [Fact]
     public void TheDayStreakGrowsAfterAStartOnTheNextDayAndRestartsOtherwise()
     {
-        GameSession game = AtMenu();
+        GameSession game = GameSession.AtMenu();
         try
         {
             SecurePlayerPrefs.SetInt("sequentDays", 1);
             SecurePlayerPrefs.SetString("lastRun", DateTime.Now.AddDays(-1).ToString("D"));
             ObjectivesTests.WaitForSavedPrefs(game);
 
-            game = AtMenu(game.Restart());
+            game = GameSession.AtMenu(game.Restart());
             Assert.Equal(2, GalvoTix.Objectives.SequentDays);
             Assert.True(GalvoTix.Objectives.IsObjectiveCompleted("repeat", 0));
             ObjectivesTests.WaitForSavedPrefs(game);
 
             // Started again the same day: the streak starts over.
-            game = AtMenu(game.Restart());
+            game = GameSession.AtMenu(game.Restart());
             Assert.Equal(0, GalvoTix.Objectives.SequentDays);
             Assert.True(GalvoTix.Objectives.IsObjectiveCompleted("repeat", 0));
         }
@@ -152,7 +144,7 @@ public class SettingsTests
     [Fact]
     public void TheLanguageToggleGoesThroughTheSixLanguagesAndEveryTextFollows()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
             game.Run("tap Settings Button", "frames 60");
             string dir = Path.Combine(AppContext.BaseDirectory, "Resources", "Text Assets");
@@ -179,7 +171,7 @@ public class SettingsTests
     [Fact]
     public void QuitDialogNoStaysInTheMenuAndYesSavesAndQuits()
     {
-        GameSession game = AtMenu();
+        GameSession game = GameSession.AtMenu();
         try
         {
             game.Run("key Escape", "frames 30");
@@ -197,7 +189,7 @@ public class SettingsTests
             game.WaitForQuit();
             Assert.True(UnityEngine.EngineLoop.QuitRequested);
 
-            game = AtMenu(game.Restart());
+            game = GameSession.AtMenu(game.Restart());
             Assert.Equal(321, GalvoTix.Score.AvaibleTotalResourcesActual);
         }
         finally
@@ -209,7 +201,7 @@ public class SettingsTests
     [Fact]
     public void SensitivitySnapsToThePresetOfTheBandTheKnobIsLeftIn()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
             game.Run("tap Settings Button", "frames 60");
             Assert.Contains("Sensivity Slider: slider 0.51, screen 856 504 to 1144 504", game.Show());
@@ -230,7 +222,7 @@ public class SettingsTests
     [Fact]
     public void TurningAdsOffAsksFirstAndTheAnswerDecides()
     {
-        using (var game = AtMenu())
+        using (var game = GameSession.AtMenu())
         {
             game.Run("tap Settings Button", "frames 60", "tap Ads Control", "frames 20");
             Assert.Contains("Popup/MessageBox/Box/Button Yes/control_text: :(", game.Show());

@@ -90,7 +90,7 @@ public class SocialTests
             OpenSocialGroup(game);
             game.Run("tap Facebook Button", "frames 30");
             PlayARunToGameOver(game);
-            int best = (int)GalvoTix.Score.HighScore;
+            double best = GalvoTix.Score.HighScore;
             Assert.True(best > 0);
             TapWhenShown(game, "Button Main Menu");
             TapWhenShown(game, "LeaderBoard Button");
@@ -100,7 +100,7 @@ public class SocialTests
             string row = "Leaderboard/Group/UIList/Mover/" + FacebookAndroid.LocalUserId + "/";
             string screen = game.Show();
             Assert.Contains(row + "Name: " + FacebookAndroid.LocalUserName, screen);
-            Assert.Equal(best.ToString(), RowText(FacebookAndroid.LocalUserId, "Score"));   // the whole points, as posted
+            Assert.Equal(best.ToString(), RowText(FacebookAndroid.LocalUserId, "Score"));   // the high score itself, over the whole points posted
             Assert.Contains(row + "Picture Box/Rank: 1", screen);
             Assert.DoesNotContain("Popup/MessageBox/Box/Title", screen);
         }
@@ -195,7 +195,7 @@ public class SocialTests
             game.Run("tap Button Back", "frames 60");
 
             // Ten friends, unordered, all above the player (who is not in the answer): the player's row, with the
-            // whole points of the high score, comes last, past the ten ranks the panel numbers.
+            // high score, comes last, past the ten ranks the panel numbers.
             var data = new List<object>();
             for (int i = 1; i <= 10; i++)
                 data.Add(ScoreRow("friend" + i, "Friend " + i, (i * 7 % 10 + 1) * 1000));
@@ -216,7 +216,7 @@ public class SocialTests
             }
             Assert.Equal("10+", RowText(FacebookAndroid.LocalUserId, "Picture Box/Rank"));
             Assert.Equal(FacebookAndroid.LocalUserName, RowText(FacebookAndroid.LocalUserId, "Name"));
-            Assert.Equal("523", RowText(FacebookAndroid.LocalUserId, "Score"));
+            Assert.Equal("523.6", RowText(FacebookAndroid.LocalUserId, "Score"));
             Assert.Equal("Invite friends", RowText("Invite 11", "Name"));
             Assert.Contains("Leaderboard/Group/UIList/Mover/friend7/Name: Friend 7", game.Show());
         }

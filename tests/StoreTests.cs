@@ -36,6 +36,8 @@ public class StoreTests
             Assert.Contains(Perks + "magnet/Icon Part/Price/control_text: 1,000", shown);
             Assert.Contains(Perks + "magnet/Desc Part/Desc: Pulls stardust toward you. Level 2 of 5.", shown);
             Assert.Equal(0, GalvoTix.Shop.leveledItems["rage"].Level);
+            var bought = FlurryAgent.Events.Single(e => e.Key == "Transaction_Successful").Value;   // the price paid, not the next level's
+            Assert.Equal(new[] { "magnet", "250", "250" }, new[] { bought["name"], bought["fullPrice"], bought["price"] });
 
             game.Run("tap magnet/Icon Part", "frames 10");
             shown = game.Show();

@@ -18,9 +18,7 @@ public class TheEndTests
     /// 5 units a frame, some 150 a second, for flownFrames) and the run's distance.</summary>
     static void StartLongRun(GameSession game, int flownFrames = 0)
     {
-        game.Run("frames 600", "tap Settings Button", "frames 60", "tap Tutorial Control", "frames 30", "tap Button Back", "frames 60",
-            "tap Play Button", "frames 60", "tap Play Icon", "frames 30");
-        Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
+        game.StartRun();
         Assert.False(GalvoTix.Tutorial.IsInitialTutorialActive);
         GalvoTix.Perk.Invulnurability.ActivatePerk(1000);
         for (int i = 0; i < flownFrames; i++)
@@ -29,14 +27,6 @@ public class TheEndTests
             game.Frames(1);
         }
         GalvoTix.Score.TotalDistance = 200000;
-    }
-
-    /// <summary>Runs frames, ten at a time, until the condition holds (at most max frames).</summary>
-    static void FramesUntil(GameSession game, System.Func<bool> condition, int max)
-    {
-        for (int i = 0; i < max && !condition(); i += 10)
-            game.Frames(10);
-        Assert.True(condition());
     }
 
     static TheEnd FindTheEnd()
@@ -64,13 +54,13 @@ public class TheEndTests
     [Fact]
     public void PassingTheFourthLevelPlaysTheEndWhoseSpunPlanetTellsTheStoryAndCompletesIt()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
             StartLongRun(game);
-            FramesUntil(game, () => GalvoTix.Level.TotalLevelsPassed == 3, 600);
+            Assert.True(game.FramesUntil(() => GalvoTix.Level.TotalLevelsPassed == 3, 600, 10));
             Assert.Null(FindTheEnd());
 
-            FramesUntil(game, () => GalvoTix.Level.TotalLevelsPassed == 4, 300);
+            Assert.True(game.FramesUntil(() => GalvoTix.Level.TotalLevelsPassed == 4, 300, 10));
             var theEnd = FindTheEnd();
             Assert.NotNull(theEnd);
             Assert.True(theEnd.enabled);
@@ -113,7 +103,7 @@ public class TheEndTests
     [Fact]
     public void AfterALongFlightTheFloorStillLiesUnderTheCometAndTheEndTakesItsMaterial()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
             StartLongRun(game, 1200);
             var comet = OuterComet.transformInstance.position;
@@ -123,7 +113,7 @@ public class TheEndTests
                 return Mathf.Abs(offset.x) < 150f && Mathf.Abs(offset.z) < 150f;
             });
 
-            FramesUntil(game, () => FindTheEnd() != null, 900);
+            Assert.True(game.FramesUntil(() => FindTheEnd() != null, 900, 10));
             game.Frames(30);
             Assert.DoesNotContain("at TheEnd.", game.Log);
         }
@@ -132,12 +122,11 @@ public class TheEndTests
     [Fact]
     public void WithTheEndAlreadyCompletedTheFourthLevelLoadsNothingAndTakesTheNextTheme()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             GalvoTix.Objectives.TryCompleteObjective("theEnd", 1, ObjectivesManager.ObjectiveType.Achievement);
             StartLongRun(game);
-            FramesUntil(game, () => GalvoTix.Level.TotalLevelsPassed == 4, 900);
+            Assert.True(game.FramesUntil(() => GalvoTix.Level.TotalLevelsPassed == 4, 900, 10));
             game.Frames(10);
             Assert.Null(FindTheEnd());
             Assert.True(GalvoTix.Level.enabled);
@@ -148,10 +137,10 @@ public class TheEndTests
     [Fact]
     public void ADeathDuringTheEndLeavesItDisabledAndPlayRestored()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
             StartLongRun(game);
-            FramesUntil(game, () => FindTheEnd() != null, 900);
+            Assert.True(game.FramesUntil(() => FindTheEnd() != null, 900, 10));
             var theEnd = FindTheEnd();
 
             // The shield drops and a planet lands on the comet before the ending has cleared the sky.

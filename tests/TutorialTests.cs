@@ -13,13 +13,6 @@ public class TutorialTests
         return ((int)p.x) + " " + ((int)p.y);
     }
 
-    static void WaitFor(GameSession game, System.Func<bool> condition, int maxFrames)
-    {
-        for (int i = 0; i < maxFrames && !condition(); i += 10)
-            game.Frames(10);
-        Assert.True(condition());
-    }
-
     /// <summary>First run: menu, Play, Play Icon, then the Drag step is done by a typed hold and throw.</summary>
     static void PlayDragStep(GameSession game)
     {
@@ -32,7 +25,7 @@ public class TutorialTests
         Assert.Contains("Tutorial Text(Clone)/Text: Now throw the planet!", screen);
         Assert.Contains("TutorialArrow/Text: Your stardust", screen);
         game.Run("touch moved 1000 450", "touch moved 1279 450", "touch ended 1279 450");
-        WaitFor(game, () => GalvoTix.Tutorial.CurrentStep == TutorialManager.Steps.Combo, 400);
+        Assert.True(game.FramesUntil(() => GalvoTix.Tutorial.CurrentStep == TutorialManager.Steps.Combo, 400, 10));
     }
 
     [Fact]
@@ -112,8 +105,8 @@ public class TutorialTests
             PlayDragStep(game);
             // As a player would: throw the parked planet away, then drag each planet `show` lists on screen ahead
             // of the comet (screen y > 400) next to it, so the comet flies through its field for one combo each.
-            WaitFor(game, () => EngineLoop.AllGameObjects.Any(g => g.activeInHierarchy && g.GetComponent<GenericPlanet>() != null
-                && g.transform.parent == OuterComet.transformInstance), 400);
+            Assert.True(game.FramesUntil(() => EngineLoop.AllGameObjects.Any(g => g.activeInHierarchy && g.GetComponent<GenericPlanet>() != null
+                && g.transform.parent == OuterComet.transformInstance), 400, 10));
             game.Run("touch began " + ParkedPlanet(), "frames 15", "touch moved 1279 450", "touch ended 1279 450");
             for (int i = 0; i < 60 && GalvoTix.Tutorial.CurrentStep != TutorialManager.Steps.Completed; i++)
             {
@@ -155,7 +148,7 @@ public class TutorialTests
             tutorial.isInvunurabilityCompleted = tutorial.isMeteorCompleted = tutorial.isSpecialPlanetCompleted = tutorial.isPerkCollectCompleted = true;
             GalvoTix.SaveLoad.Save(SaveLoadManager.Scope.Settings, null);
             game.WaitForSaves();
-            WaitFor(game, () => SecurePlayerPrefs.GetBool("isTutorialCompleted") && SecurePlayerPrefs.GetBool("isNoHurryCompleted") && SecurePlayerPrefs.GetBool("isMeteorSeen"), 300);
+            Assert.True(game.FramesUntil(() => SecurePlayerPrefs.GetBool("isTutorialCompleted") && SecurePlayerPrefs.GetBool("isNoHurryCompleted") && SecurePlayerPrefs.GetBool("isMeteorSeen"), 300, 10));
 
             tutorial.IsEnabled = true;
             Assert.False(tutorial.isTutorialCompleted || tutorial.isShockWaveCompleted || tutorial.isNoHurryCompleted || tutorial.isInvunurabilityCompleted

@@ -1,4 +1,3 @@
-// The game's own BatchInsertUIScrollList (missing from the sources): a scroll list that takes many items with one layout pass.
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-// The game's own DynamicFontSizeSpriteText (missing from the sources): a SpriteText that shrinks to fit one line.
 using UnityEngine;
 
 /// <summary>

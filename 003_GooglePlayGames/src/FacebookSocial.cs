@@ -512,7 +512,7 @@ public class FacebookSocial : MonoBehaviour {
 					if(_facebookScore > GalvoTix.Score.HighScore)
 						userListScores.Add(double.Parse(_facebookScore.ToString()) );
 					else
-						userListScores.Add((int)GalvoTix.Score.HighScore);
+						userListScores.Add(double.Parse(GalvoTix.Score.HighScore.ToString()) );
 
 					userListAvatars.Add(null);
 				}

@@ -169,7 +169,7 @@ public class LeaderboardPanel : ObjectivesPanel
     {
         // Writes the local high score into the downloaded list before sorting, so the player's
         // rank reflects it.
-        GalvoTix.Social.FacebookHelper.SetLocalUserScore((int)GalvoTix.Score.HighScore);
+        GalvoTix.Social.FacebookHelper.SetLocalUserScore(GalvoTix.Score.HighScore);
         GalvoTix.Social.FacebookHelper.SortUserListByScore();
 
         scrollList.BeginBatch();

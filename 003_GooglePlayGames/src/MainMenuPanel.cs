@@ -1,5 +1,4 @@
 using Prime31;
-using UIExtensions;
 using UnityEngine;
 
 public class MainMenuPanel : BasePanel {

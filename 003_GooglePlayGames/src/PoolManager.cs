@@ -1,4 +1,3 @@
-// The game's object pool (missing from the sources), written from its callers: reached as GalvoTix.Pool.
 using System;
 using System.Collections;
 using System.Collections.Generic;

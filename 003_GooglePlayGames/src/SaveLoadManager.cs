@@ -223,12 +223,13 @@ public class SaveLoadManager : MonoBehaviour
     {
         if (GalvoTix.Score.HighDistance != 0)
         {
-            // Stored as float, as LoadScore reads them back with GetFloat.
-            SecurePlayerPrefs.SetFloat("highDistance", GalvoTix.Score.HighDistance);
+            // Float scores are stored as int, so the fractional part is dropped: 1234.9 is saved
+            // as 1234. LoadScore reads them back with GetFloat.
+            SecurePlayerPrefs.SetInt("highDistance", (int)GalvoTix.Score.HighDistance);
         }
         if (GalvoTix.Score.HighScore != 0)
         {
-            SecurePlayerPrefs.SetFloat("highScore", GalvoTix.Score.HighScore);
+            SecurePlayerPrefs.SetInt("highScore", (int)GalvoTix.Score.HighScore);
         }
         if (GalvoTix.Score.GlobalResources != 0)
         {

@@ -95,7 +95,7 @@ public class SettingsPanel : BasePanel
             if (_isReturned)
             {
                 _isReturned = false;
-                // Coming from Start would send Back to the start state, so Main Menu is used in
+                // Coming from InitialLoading would send Back to the start state, so Main Menu is used in
                 // that case.
                 _backAddress = GalvoTix.instance.PreviousState == GalvoTix.States.InitialLoading ? GalvoTix.States.MainMenu : GalvoTix.instance.PreviousState;
             }

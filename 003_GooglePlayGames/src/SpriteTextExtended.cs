@@ -1,6 +1,6 @@
-// The game's own SpriteTextExtended (missing from the sources): a SpriteText that can fit its BoxCollider to the text.
 using UnityEngine;
 
+/// <summary>A SpriteText that can fit its BoxCollider to the text.</summary>
 public class SpriteTextExtended : SpriteText
 {
 	/// <summary>Sets the BoxCollider on this object (if any) to the text's bounds in local units; its depth is kept.</summary>

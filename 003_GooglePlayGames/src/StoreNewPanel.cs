@@ -754,6 +754,9 @@ public class StoreNewPanel : BasePanel
 								return;
 							}
 
+							// Buy raises the level, so the prices paid are read before it.
+							int fullPrice = GalvoTix.Shop.leveledItems[tab].OriginalPrice, price = GalvoTix.Shop.leveledItems[tab].Price;
+							float factor = GalvoTix.Shop.leveledItems[tab].Factor;
 							if (!GalvoTix.Shop.leveledItems[tab].Buy())
 							{
 								GalvoTix.Flurry.TransactionEvent(tab, false, GalvoTix.Shop.leveledItems[tab].OriginalPrice, GalvoTix.Shop.leveledItems[tab].Factor, GalvoTix.Shop.leveledItems[tab].Price, false);
@@ -775,7 +778,7 @@ public class StoreNewPanel : BasePanel
 							}
 							else
 							{
-								GalvoTix.Flurry.TransactionEvent(tab, true, GalvoTix.Shop.leveledItems[tab].OriginalPrice, GalvoTix.Shop.leveledItems[tab].Factor, GalvoTix.Shop.leveledItems[tab].Price, false);
+								GalvoTix.Flurry.TransactionEvent(tab, true, fullPrice, factor, price, false);
 								UpdateLevelableItem(tab);
 								GalvoTix.Objectives.Shopper();
 							}
