@@ -45,6 +45,14 @@ public static class PlayerHost
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
                     break;
+                case "leave":
+                case "return":
+                    EngineLoop.SendToAll("OnApplicationPause", words[0] == "leave");
+                    break;
+                case "like":
+                    if (Facebook.instance.LikeAskedPage() == null)
+                        output.WriteLine("error: the game has asked about no Facebook page yet");
+                    break;
                 case "show":
                     Show(output);
                     break;

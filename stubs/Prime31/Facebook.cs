@@ -1,11 +1,15 @@
 // Stands in for Prime31's Facebook Android plugin (FacebookAndroid, Facebook, FacebookManager and the session
 // enums, global namespace). One local player signs in when asked; Graph requests are answered from the scores
-// and likes posted in this run, in the dictionary/list shape of a parsed Graph response; share dialogs and
-// app requests are recorded in Dialogs and printed. For tests only: FacebookAndroid.FailNextLogin() makes the
-// next login fail (loginFailedEvent); FacebookAndroid.Reset() ends the session and forgets scores, likes,
-// dialogs and event handlers.
+// and likes posted, in the dictionary/list shape of a parsed Graph response; share dialogs and app requests are
+// recorded in Dialogs and printed. What Facebook keeps on its side (the session, the scores and the likes) is
+// kept in Facebook.txt under Application.persistentDataPath, read back at init. For the player:
+// Facebook.instance.LikeAskedPage() is the user liking, in the Facebook app, the page the game last asked about
+// (me/likes/<page>). For tests only: FacebookAndroid.FailNextLogin() makes the next login fail
+// (loginFailedEvent); FacebookAndroid.Reset() ends the session and forgets scores, likes, dialogs and event
+// handlers (in memory; a fresh data folder has no file).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Prime31;
 
 public enum FacebookSessionLoginBehavior { SSO_ONLY }
@@ -47,8 +51,37 @@ public static class FacebookAndroid
     static bool failNextLogin;
     static readonly List<string> permissions = new List<string>();
 
+    static string FilePath { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "Facebook.txt"); } }
+
     public static void init(bool printKeyHash)
     {
+        if (!File.Exists(FilePath))
+            return;
+        foreach (string[] line in Array.ConvertAll(File.ReadAllLines(FilePath), l => l.Split('\t')))
+        {
+            if (line[0] == "session")
+            {
+                sessionValid = true;
+                Grant(line[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+            else if (line[0] == "score")
+                Facebook.instance.scores[line[1]] = long.Parse(line[2]);
+            else if (line[0] == "like" && !Facebook.instance.likes.Contains(line[1]))
+                Facebook.instance.likes.Add(line[1]);
+        }
+    }
+
+    /// <summary>Writes the session, the scores and the likes to the file.</summary>
+    internal static void Save()
+    {
+        var lines = new List<string>();
+        if (sessionValid)
+            lines.Add("session\t" + string.Join(",", permissions));
+        foreach (KeyValuePair<string, long> score in Facebook.instance.scores)
+            lines.Add("score\t" + score.Key + "\t" + score.Value);
+        foreach (string page in Facebook.instance.likes)
+            lines.Add("like\t" + page);
+        File.WriteAllLines(FilePath, lines);
     }
 
     public static bool isSessionValid()
@@ -71,6 +104,7 @@ public static class FacebookAndroid
         }
         sessionValid = true;
         Grant(readPermissions);
+        Save();
         Console.WriteLine("Facebook: " + LocalUserName + " logged in");
         FacebookManager.SessionOpened();
     }
@@ -80,6 +114,7 @@ public static class FacebookAndroid
         if (!sessionValid)
             return;
         Grant(publishPermissions);
+        Save();
         FacebookManager.ReauthorizationSucceeded();
     }
 
@@ -92,6 +127,7 @@ public static class FacebookAndroid
     {
         sessionValid = false;
         permissions.Clear();
+        Save();
         Console.WriteLine("Facebook: logged out");
     }
 
@@ -146,8 +182,9 @@ public class Facebook
 {
     public static readonly Facebook instance = new Facebook();
 
-    readonly Dictionary<string, long> scores = new Dictionary<string, long>();
-    readonly List<string> likes = new List<string>();
+    internal readonly Dictionary<string, long> scores = new Dictionary<string, long>();
+    internal readonly List<string> likes = new List<string>();
+    string askedPage;
 
     public string accessToken
     {
@@ -184,14 +221,29 @@ public class Facebook
             result = Likes(parts.Length > 2 ? parts[2] : null, httpMethod);
         else
             error = "Unsupported Graph request: " + httpMethod + " " + graphPath;
+        if (error == null && httpMethod != HTTPVerb.GET)
+            FacebookAndroid.Save();
         Console.WriteLine("Facebook Graph: " + httpMethod + " " + graphPath + " -> " + (error ?? Utils.ToText(result)));
         completionHandler(error, result);
+    }
+
+    /// <summary>The user likes, in the Facebook app, the page the game last asked about; that page, or null if none.</summary>
+    public string LikeAskedPage()
+    {
+        if (askedPage != null && !likes.Contains(askedPage))
+        {
+            likes.Add(askedPage);
+            FacebookAndroid.Save();
+            Console.WriteLine("Facebook: " + FacebookAndroid.LocalUserName + " likes page " + askedPage);
+        }
+        return askedPage;
     }
 
     internal void Clear()
     {
         scores.Clear();
         likes.Clear();
+        askedPage = null;
     }
 
     object Scores(bool me, string[] parts, HTTPVerb httpMethod, Dictionary<string, object> parameters, out string error)
@@ -239,6 +291,8 @@ public class Facebook
 
     object Likes(string page, HTTPVerb httpMethod)
     {
+        if (httpMethod == HTTPVerb.GET && page != null)
+            askedPage = page;
         if (httpMethod == HTTPVerb.POST && page != null && !likes.Contains(page))
             likes.Add(page);
         if (httpMethod == HTTPVerb.DELETE)
