@@ -9,8 +9,7 @@ public class AppPauseFacebookTests
     {
         using (var game = GameSession.AtMenu())
         {
-            if (UnityEngine.GameObject.Find("Social Button").GetComponent<UIStateToggleBtn>().StateName != "Open")
-                game.Run("tap Social Button", "frames 30");
+            SocialTests.OpenSocialGroup(game);
             game.Run("tap Facebook Button", "frames 30", "tap Shop Button", "frames 60", "tap + Button", "frames 60");
             game.Run("tap Facebook", "frames 60");      // signed in: asks about the like, finds none
             int before = GalvoTix.Score.AvaibleTotalResourcesActual;
@@ -40,8 +39,7 @@ public class AppPauseFacebookTests
     {
         using (var game = GameSession.AtMenu())
         {
-            if (UnityEngine.GameObject.Find("Social Button").GetComponent<UIStateToggleBtn>().StateName != "Open")
-                game.Run("tap Social Button", "frames 30");
+            SocialTests.OpenSocialGroup(game);
             game.Run("tap Facebook Button", "frames 30");
             SocialTests.PlayARunToGameOver(game);
             int best = (int)GalvoTix.Score.HighScore;

@@ -6,7 +6,7 @@ using Xunit;
 public class SocialTests
 {
     /// <summary>Opens the main menu's social group (it opens by itself a quarter of the time).</summary>
-    static void OpenSocialGroup(GameSession game)
+    internal static void OpenSocialGroup(GameSession game)
     {
         if (GameObject.Find("Social Button").GetComponent<UIStateToggleBtn>().StateName != "Open")
             game.Run("tap Social Button", "frames 30");
