@@ -388,11 +388,11 @@ public static partial class Prefabs
         return meteor;
     }
 
-    /// <summary>"HyperNova": a flaring black hole (tag "HyperNova") whose flare is an atlas animation; its trigger
-    /// (a capsule along its length) kills what touches it in the second phase.</summary>
+    /// <summary>"HyperNova": a flaring black hole (tag "FlaringBlackHole", what OuterComet dies of; the spawner finds it
+    /// by name) whose flare is an atlas animation; its trigger (a capsule along its length) kills what touches it in the second phase.</summary>
     static void BuildBlackHole()
     {
-        var hole = Make.Prefab("HyperNova", "HyperNova", GameplayLayer);
+        var hole = Make.Prefab("HyperNova", "FlaringBlackHole", GameplayLayer);
         hole.transform.localScale = new Vector3(1f, 1f, 12f);
         Make.Quad(hole);
         Make.Add<CapsuleCollider>(hole, c => { c.radius = 0.3f; c.height = 1f; c.direction = 2; c.isTrigger = true; });

@@ -99,7 +99,7 @@ public static class PlayerHost
             output.WriteLine("error: tap on '" + PathOf(controls[0]) + "' was not delivered");
     }
 
-    /// <summary>Prints each active, non-hidden text of the UI: object path and text, one a line.</summary>
+    /// <summary>Prints each active, non-hidden text of the UI: object path and text, one a line; then the GUI labels.</summary>
     static void Show(TextWriter output)
     {
         foreach (var go in EngineLoop.AllGameObjects.ToList())
@@ -116,6 +116,8 @@ public static class PlayerHost
             if (slider != null && !slider.IsHidden)
                 ShowSlider(slider, output);
         }
+        foreach (var label in GUI.Labels)
+            output.WriteLine("GUI: " + label.Replace("\r", "").Replace("\n", "\\n"));
         ShowWorld(output);
     }
 

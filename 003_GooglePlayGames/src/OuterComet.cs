@@ -368,7 +368,10 @@ public class OuterComet : MonoBehaviour
                     if(!GalvoTix.Perk.ThickGlacier.IsActive || GalvoTix.Perk.ThickGlacier.Level < 3)
                     {
                         if(!GalvoTix.Perk.Invulnurability.IsActive && !GalvoTix.Perk.HeadStart.IsActive)
+                        {
+                            GalvoTix.Flurry.DeadEvent(c.transform.tag);
                             Destroy();
+                        }
                     }
                     break;
             }

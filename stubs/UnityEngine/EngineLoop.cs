@@ -65,7 +65,8 @@ namespace UnityEngine
                 Coroutine.Resume(Coroutine.Phase.Frame);
                 MonoBehaviour.RunInvokes();
                 SendToRunning("LateUpdate");
-                SendToRunning("OnGUI"); // draws nothing (GUI stand-in); the overlays' own code runs
+                GUI.Labels.Clear();
+                SendToRunning("OnGUI"); // draws nothing (GUI stand-in) but keeps the labels; the overlays' own code runs
                 Coroutine.Resume(Coroutine.Phase.EndOfFrame);
                 s_PastEndOfFrame = true;
                 RunDestroys();

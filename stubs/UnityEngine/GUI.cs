@@ -1,4 +1,4 @@
-// Stands in for Unity 4's immediate-mode GUI, GUITexture and Gizmos: nothing is drawn; sizes are estimated from the text.
+// Stands in for Unity 4's immediate-mode GUI, GUITexture and Gizmos: nothing is drawn but the labels' texts are kept; sizes are estimated from the text.
 namespace UnityEngine
 {
     public class GUIContent
@@ -25,7 +25,9 @@ namespace UnityEngine
     public static class GUI
     {
         public static Matrix4x4 matrix = Matrix4x4.identity;
-        public static void Label(Rect position, GUIContent content, GUIStyle style) { }
+        /// <summary>The texts of the labels drawn in the last frame's OnGUI pass (what `show` prints).</summary>
+        public static readonly System.Collections.Generic.List<string> Labels = new System.Collections.Generic.List<string>();
+        public static void Label(Rect position, GUIContent content, GUIStyle style) { Labels.Add(content.text); }
         public static void DrawTexture(Rect position, Texture image) { }
     }
 
