@@ -1,7 +1,5 @@
 // Stands in for the Applifier Impact Unity plugin (rewarded video ads, "EveryPlay" in the game). There is no
-// ad network: no campaign can be shown until a test makes one available. For tests only:
-// MakeCampaignsAvailable() makes one video available, FinishVideo(skipped) ends the video being shown,
-// Reset() forgets campaigns, videos and delegates.
+// ad network: no campaign can be shown. For tests only: Reset() forgets campaigns, videos and delegates.
 using System;
 
 public static class ApplifierImpactMobile
@@ -10,14 +8,12 @@ public static class ApplifierImpactMobile
     public delegate void ApplifierImpactCampaignsFetchFailed();
     public delegate void ApplifierImpactVideoCompleted(string rewardItemKey, bool skipped);
 
-    static ApplifierImpactCampaignsAvailable campaignsAvailable;
-    static ApplifierImpactVideoCompleted videoCompleted;
     static bool campaignReady;
     static bool videoShowing;
 
+    // No campaign becomes available and no video plays, so these delegates are never called.
     public static void setCampaignsAvailableDelegate(ApplifierImpactCampaignsAvailable action)
     {
-        campaignsAvailable = action;
     }
 
     // Nothing is fetched, so no fetch can fail.
@@ -27,12 +23,10 @@ public static class ApplifierImpactMobile
 
     public static void addVideoCompletedDelegate(ApplifierImpactVideoCompleted action)
     {
-        videoCompleted += action;
     }
 
     public static void removeVideoCompletedDelegate(ApplifierImpactVideoCompleted action)
     {
-        videoCompleted -= action;
     }
 
     public static bool canShowCampaigns()
@@ -55,27 +49,8 @@ public static class ApplifierImpactMobile
         return true;
     }
 
-    public static void MakeCampaignsAvailable()
-    {
-        campaignReady = true;
-        if (campaignsAvailable != null)
-            campaignsAvailable();
-    }
-
-    public static void FinishVideo(bool skipped)
-    {
-        if (!videoShowing)
-            return;
-        videoShowing = false;
-        Console.WriteLine("ApplifierImpact: video finished, skipped = " + skipped);
-        if (videoCompleted != null)
-            videoCompleted(null, skipped);
-    }
-
     public static void Reset()
     {
-        campaignsAvailable = null;
-        videoCompleted = null;
         campaignReady = false;
         videoShowing = false;
     }
