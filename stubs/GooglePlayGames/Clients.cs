@@ -11,8 +11,6 @@ namespace GooglePlayGames.BasicApi
         void Authenticate(Action<bool> callback);
         bool IsAuthenticated();
         void SignOut();
-        string GetUserId();
-        string GetUserDisplayName();
         void UnlockAchievement(string achievementId, Action<bool> callback);
     }
 
@@ -31,16 +29,6 @@ namespace GooglePlayGames.BasicApi
 
         public void SignOut()
         {
-        }
-
-        public string GetUserId()
-        {
-            return null;
-        }
-
-        public string GetUserDisplayName()
-        {
-            return null;
         }
 
         public void UnlockAchievement(string achievementId, Action<bool> callback)
@@ -97,16 +85,6 @@ namespace GooglePlayGames.Android
         {
             signedIn = false;
             Console.WriteLine("Play Games: signed out");
-        }
-
-        public string GetUserId()
-        {
-            return signedIn ? "local-player" : null;
-        }
-
-        public string GetUserDisplayName()
-        {
-            return signedIn ? "Local Player" : null;
         }
 
         public void UnlockAchievement(string achievementId, Action<bool> callback)

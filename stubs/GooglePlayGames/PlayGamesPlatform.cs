@@ -84,16 +84,6 @@ namespace GooglePlayGames
             get { return platform.IsAuthenticated(); }
         }
 
-        public string userName
-        {
-            get { return platform.client.GetUserDisplayName(); }
-        }
-
-        public string id
-        {
-            get { return platform.client.GetUserId(); }
-        }
-
         public void Authenticate(Action<bool> callback)
         {
             platform.Authenticate(this, callback);
