@@ -82,16 +82,12 @@ public class UIButton : AutoSpriteControlBase
 {
 	public enum CONTROL_STATE { NORMAL, OVER, ACTIVE, DISABLED }
 
-	public CONTROL_STATE controlState;
-
 	public void SetControlState(CONTROL_STATE state)
 	{
-		controlState = state;
 	}
 
 	public void SetState(int state)
 	{
-		controlState = (CONTROL_STATE)state;
 	}
 }
 

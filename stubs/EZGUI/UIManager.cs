@@ -4,8 +4,6 @@ using UnityEngine;
 /// <summary>Anything that takes pointer input (controls, slider knobs).</summary>
 public interface IUIObject
 {
-	GameObject gameObject { get; }
-	Transform transform { get; }
 }
 
 /// <summary>What an input delegate is told about one pointer event.</summary>
