@@ -15,7 +15,6 @@ namespace UnityEngine
             if (methodName == "size") return default(T);
             throw new InvalidOperationException("No Java VM: " + _what + "." + methodName);
         }
-        public void Call(string methodName, params object[] args) { }
         public T Get<T>(string fieldName) { throw new InvalidOperationException("No Java VM: " + _what + "." + fieldName); }
         public T GetStatic<T>(string fieldName)
         {

@@ -13,12 +13,11 @@ namespace UnityEngine
 
     public class AnimationState
     {
-        public string name; public AnimationClip clip;
+        public AnimationClip clip;
         public float speed = 1f, time;
         public WrapMode wrapMode;
         public bool enabled;
         public float length { get { return clip.length; } }
-        public float normalizedTime { get { return length > 0f ? time / length : 1f; } set { time = value * length; } }
         internal bool Ends { get { return wrapMode == WrapMode.Default || wrapMode == WrapMode.Once; } }
     }
 
@@ -49,7 +48,7 @@ namespace UnityEngine
                     _queue = new Queue<string>();
                     _statesOwner = GetInstanceID();
                     _last = Time.time;
-                    for (int i = 0; i < _names.Count; i++) _states[_names[i]] = new AnimationState { name = _names[i], clip = _clips[i], wrapMode = _clips[i].wrapMode };
+                    for (int i = 0; i < _names.Count; i++) _states[_names[i]] = new AnimationState { clip = _clips[i], wrapMode = _clips[i].wrapMode };
                 }
                 return _states;
             }

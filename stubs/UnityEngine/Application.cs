@@ -1,11 +1,9 @@
-// Stand-in for UnityEngine.Application (with SystemLanguage and RuntimePlatform): an Android player with hooks for the console player.
+// Stand-in for UnityEngine.Application (with SystemLanguage): an Android player with hooks for the console player.
 using System;
 using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
-
     public enum SystemLanguage
     {
         Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,
@@ -18,13 +16,11 @@ namespace UnityEngine
     {
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         /// <summary>Settable (not Unity): the player's --data option; PlayerPrefs live here.</summary>
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-player-data");
         /// <summary>Settable (not Unity) so a run can pretend another device language.</summary>
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static int targetFrameRate { get; set; } = -1;
-        public static int loadedLevel { get; internal set; }
 
         /// <summary>Loads the level at the end of the frame: scene objects go (OnDisable/OnDestroy), then EngineLoop.LevelLoader builds it.</summary>
         public static void LoadLevel(int index) { EngineLoop.RequestLevel(index); }
@@ -44,7 +40,6 @@ namespace UnityEngine
         {
             systemLanguage = SystemLanguage.English;
             targetFrameRate = -1;
-            loadedLevel = 0;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Unity 4's audio: clips with a length, sources that "play" on the game clock (no sound), the listener volume.
+// Stands in for Unity 4's audio: clips with a length, sources that "play" on the game clock (no sound).
 namespace UnityEngine
 {
     public class AudioClip : Object
@@ -7,17 +7,11 @@ namespace UnityEngine
         public float length { get; set; } = 1f;
     }
 
-    public static class AudioListener
-    {
-        public static float volume = 1f;
-        public static bool pause;
-    }
-
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float volume = 1f;
-        public bool loop, mute, playOnAwake = true;
+        public bool loop, playOnAwake = true;
         public int priority = 128;
         private bool _playing, _paused;
         private float _pos, _last, _pitch = 1f; // clip position (s) as of game time _last
@@ -44,9 +38,7 @@ namespace UnityEngine
 
         public void Play() { Advance(); _woken = GetInstanceID(); _playing = clip != null; _paused = false; _pos = 0f; }
         public void Stop() { Advance(); _playing = _paused = false; _pos = 0f; }
-        public void Pause() { Advance(); if (_playing) _paused = true; }
         /// <summary>True until the clip's length has passed on the game clock, at the pitch.</summary>
         public bool isPlaying { get { Advance(); return _playing && !_paused; } }
-        public float time { get { Advance(); return _pos; } set { Advance(); _pos = value; } }
     }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
         public static Camera main { get { foreach (var c in Live()) if (c.CompareTag("MainCamera")) return c; return null; } }
         public static Camera[] allCameras { get { return new List<Camera>(Live()).ToArray(); } }
-        public static Camera current { get { return null; } } // nothing renders
 
         // half extents of the view at camera-space depth z
         private void Half(float z, out float hx, out float hy)

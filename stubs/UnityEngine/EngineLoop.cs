@@ -36,8 +36,6 @@ namespace UnityEngine
         internal static void Register(GameObject go) { s_GameObjects.Add(go); }
         internal static void Register(MonoBehaviour mb) { s_Behaviours.Add(mb); }
 
-        public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
-
         public static void Frame()
         {
             s_InFrame = true;
@@ -223,7 +221,6 @@ namespace UnityEngine
             s_PendingLevel = -1;
             foreach (GameObject go in AllGameObjects)
                 if (go.m_Transform.m_Parent == null && !go.m_DontDestroy) DestroyNow(go, true);
-            Application.loadedLevel = level;
             if (LevelLoader != null) LevelLoader(level);
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.GameObject: components, active state, tags/layers, Find by name/path/tag.
+// Stand-in for UnityEngine.GameObject: components, active state, tags/layers, Find by name/path.
 using System;
 using System.Collections.Generic;
 
@@ -11,7 +11,6 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true, m_IsAsset, m_DontDestroy;
         string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -75,7 +74,6 @@ namespace UnityEngine
             return null;
         }
         public T[] GetComponents<T>() where T : Component { return Collect<T>(this, false, false); }
-        public Component[] GetComponents(Type type) { return Collect(this, type, false, false).ToArray(); }
         public T GetComponentInChildren<T>() where T : Component { return (T)GetComponentInChildren(typeof(T)); }
         public Component GetComponentInChildren(Type type)
         {
@@ -84,7 +82,6 @@ namespace UnityEngine
         }
         public T[] GetComponentsInChildren<T>() where T : Component { return Collect<T>(this, true, false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return Collect<T>(this, true, includeInactive); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Collect(this, type, true, includeInactive).ToArray(); }
 
         static T[] Collect<T>(GameObject go, bool children, bool includeInactive) where T : Component
         {
@@ -116,7 +113,7 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1 })
                     if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
             Component c = AddComponentInternal(componentType);
             if (c is MonoBehaviour) EngineLoop.SyncBehaviour((MonoBehaviour)c);
@@ -151,11 +148,7 @@ namespace UnityEngine
         public Collider collider { get { return GetComponent<Collider>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
-        public Animation animation { get { return GetComponent<Animation>(); } }
-        public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
         public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
-        public ConstantForce constantForce { get { return GetComponent<ConstantForce>(); } }
 
         // ---- static lookup: active live objects only
         public static GameObject Find(string name)
@@ -184,19 +177,6 @@ namespace UnityEngine
             for (int i = parts.Length - 1; i >= 0; i--, t = t.m_Parent)
                 if (t == null || t.name != parts[i]) return false;
             return true;
-        }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            GameObject[] all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var found = new List<GameObject>();
-            foreach (GameObject go in EngineLoop.AllGameObjects) if (go.m_Tag == tag && go.activeInHierarchy) found.Add(go);
-            return found.ToArray();
         }
     }
 }

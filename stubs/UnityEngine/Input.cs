@@ -13,11 +13,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -26,7 +22,6 @@ namespace UnityEngine
         private static readonly Queue<KeyValuePair<TouchPhase, Vector2>> _touchQueue = new Queue<KeyValuePair<TouchPhase, Vector2>>();
         private static readonly HashSet<KeyCode> _pressed = new HashSet<KeyCode>(), _down = new HashSet<KeyCode>(), _held = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
         private static Touch? _touch;
-        private static float _touchTime;
         private static Vector3 _mouse;
 
         /// <summary>Feeds touch 0; each call becomes one frame's state (queued, applied at the start of the next frames).</summary>
@@ -48,18 +43,14 @@ namespace UnityEngine
             if (_touchQueue.Count > 0)
             {
                 var next = _touchQueue.Dequeue();
-                Vector2 last = _touch.HasValue ? _touch.Value.position : next.Value;
-                bool fresh = !_touch.HasValue || _touch.Value.phase == TouchPhase.Ended || _touch.Value.phase == TouchPhase.Canceled;
-                _touch = new Touch { fingerId = 0, phase = next.Key, position = next.Value, tapCount = 1,
-                    deltaPosition = fresh ? Vector2.zero : next.Value - last, deltaTime = fresh ? 0f : Time.realtimeSinceStartup - _touchTime };
-                _touchTime = Time.realtimeSinceStartup;
+                _touch = new Touch { phase = next.Key, position = next.Value };
                 _mouse = next.Value;
             }
             else if (_touch.HasValue)
             {
                 var t = _touch.Value;
                 if (t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) _touch = null;
-                else { t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero; _touch = t; }
+                else { t.phase = TouchPhase.Stationary; _touch = t; }
             }
         }
 
@@ -75,7 +66,6 @@ namespace UnityEngine
         /// <summary>As on a phone: where touch 0 was last.</summary>
         public static Vector3 mousePosition { get { return _mouse; } }
 
-        public static bool GetKey(KeyCode key) { return _held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
     }

@@ -5,8 +5,7 @@ namespace UnityEngine
 {
     public static class QualitySettings
     {
-        private static int _level = 3;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { _level = index; }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { }
     }
 
     public static class Profiler
@@ -32,6 +31,5 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
     }
 }

@@ -26,8 +26,6 @@ namespace UnityEngine
         }
         /// <summary>Stops only the coroutines that were started with this same string.</summary>
         public void StopCoroutine(string methodName) { Coroutine.Stop(this, c => c.m_Name == methodName); }
-        public void StopCoroutine(IEnumerator routine) { Coroutine.Stop(this, c => c.m_Routine == routine); }
-        public void StopCoroutine(Coroutine routine) { Coroutine.Stop(this, c => c == routine); }
         public void StopAllCoroutines() { Coroutine.Stop(this, c => true); }
 
         // ---- Invoke (game time; keeps running while the behaviour is disabled)
@@ -44,8 +42,6 @@ namespace UnityEngine
         }
         public void CancelInvoke() { s_Invokes.RemoveAll(p => ReferenceEquals(p.owner, this)); }
         public void CancelInvoke(string methodName) { s_Invokes.RemoveAll(p => ReferenceEquals(p.owner, this) && p.name == methodName); }
-        public bool IsInvoking() { return s_Invokes.Exists(p => ReferenceEquals(p.owner, this)); }
-        public bool IsInvoking(string methodName) { return s_Invokes.Exists(p => ReferenceEquals(p.owner, this) && p.name == methodName); }
 
         internal static void RunInvokes()
         {

@@ -8,7 +8,7 @@ namespace UnityEngine
         public struct Particle
         {
             public Vector3 position, velocity;
-            public float lifetime, startLifetime;
+            public float lifetime;
         }
 
         public bool enableEmission = true, loop = true;
@@ -49,14 +49,12 @@ namespace UnityEngine
         private void Add(int count)
         {
             for (int i = 0; i < count && _particles.Count < maxParticles; i++)
-                _particles.Add(new Particle { position = transform.position, velocity = transform.forward * startSpeed, lifetime = startLifetime, startLifetime = startLifetime });
+                _particles.Add(new Particle { position = transform.position, velocity = transform.forward * startSpeed, lifetime = startLifetime });
         }
 
         public void Emit(int count) { Simulate(); Add(count); }
         public void Play() { Simulate(); if (!_playing || (!loop && _elapsed >= duration)) _elapsed = 0f; _playing = true; }
         public void Stop() { Simulate(); _playing = false; }
-        public void Clear() { Simulate(); _particles.Clear(); }
-        public bool isPlaying { get { Simulate(); return _playing; } }
         public int particleCount { get { Simulate(); return _particles.Count; } }
 
         public int GetParticles(Particle[] particles)

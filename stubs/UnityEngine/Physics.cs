@@ -149,24 +149,14 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh;
-        internal override Shape GetShape()
-        {
-            Bounds b = sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.one);
-            return BoxShape(b.center, b.size);
-        }
-    }
-
     public struct ContactPoint
     {
-        public Vector3 point, normal; public Collider thisCollider, otherCollider;
+        public Vector3 point;
     }
 
     public class Collision
     {
-        public Collider collider; public Rigidbody rigidbody; public Vector3 relativeVelocity; public ContactPoint[] contacts;
+        public Collider collider; public Rigidbody rigidbody; public ContactPoint[] contacts;
         public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider.transform; } }
         public GameObject gameObject { get { return transform.gameObject; } }
     }
@@ -174,18 +164,17 @@ namespace UnityEngine
     public struct RaycastHit
     {
         private Transform _transform;
-        public Vector3 point, normal; public float distance; public Collider collider;
+        public Vector3 point; public float distance; public Collider collider;
         public Transform transform
         {
             get { if (_transform != null) return _transform; if (collider == null) return null; var rb = collider.attachedRigidbody; return rb != null ? rb.transform : collider.transform; }
             set { _transform = value; }
         }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 1 << 2, DefaultRaycastLayers = ~IgnoreRaycastLayer, AllLayers = ~0;
+        public const int IgnoreRaycastLayer = 1 << 2, DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         private const float ContactOffset = 0.01f;
         private static HashSet<(Collider, Collider)> _triggers = new HashSet<(Collider, Collider)>(), _touching = new HashSet<(Collider, Collider)>();
@@ -255,11 +244,10 @@ namespace UnityEngine
             if (rb != null && rb.gameObject != self.gameObject) rb.gameObject.SendMessageInternal(message, arg);
         }
 
-        private static Collision MakeCollision(Collider other, Rigidbody otherRb, Rigidbody selfRb, Collider self, Vector3 point, Vector3 normal)
+        private static Collision MakeCollision(Collider other, Rigidbody otherRb, Vector3 point)
         {
-            Vector3 vs = selfRb != null ? selfRb.velocity : Vector3.zero, vo = otherRb != null ? otherRb.velocity : Vector3.zero;
-            return new Collision { collider = other, rigidbody = otherRb, relativeVelocity = vo - vs,
-                contacts = new[] { new ContactPoint { point = point, normal = normal, thisCollider = self, otherCollider = other } } };
+            return new Collision { collider = other, rigidbody = otherRb,
+                contacts = new[] { new ContactPoint { point = point } } };
         }
 
         /// <summary>One fixed step: integrate the bodies, then find overlaps, push solid pairs apart and send the messages.</summary>
@@ -322,7 +310,7 @@ namespace UnityEngine
                     touching.Add(key);
                     if (!was)
                     {
-                        Collision ca = MakeCollision(b, rb, ra, a, p, -n), cb = MakeCollision(a, ra, rb, b, p, n);
+                        Collision ca = MakeCollision(b, rb, p), cb = MakeCollision(a, ra, p);
                         events.Add(() => { Send(a, "OnCollisionEnter", ca); Send(b, "OnCollisionEnter", cb); });
                     }
                     if (dist < 0f) Respond(ra, rb, n, -dist);
@@ -388,7 +376,7 @@ namespace UnityEngine
                 if (!InMask(c, layerMask)) continue;
                 float t; Vector3 n;
                 if (RayShape(o, d, c.GetShape(), out t, out n) && t <= distance)
-                    result.Add(new RaycastHit { collider = c, distance = t, point = o + d * t, normal = n });
+                    result.Add(new RaycastHit { collider = c, distance = t, point = o + d * t });
             }
             return result.ToArray();
         }
@@ -451,7 +439,7 @@ namespace UnityEngine
                 float gap = Distance(cap, s, out n, out p);
                 if (gap > 0f) continue;
                 float t0 = Mathf.Max(0f, t + gap);
-                result.Add(new RaycastHit { collider = c, distance = t0, point = p, normal = -n });
+                result.Add(new RaycastHit { collider = c, distance = t0, point = p });
             }
             return result.ToArray();
         }

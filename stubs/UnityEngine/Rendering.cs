@@ -32,7 +32,6 @@ namespace UnityEngine
         public void SetColor(string property, Color color) { _props[property] = color; }
         public Color GetColor(string property) { return Get(property, new Color(0f, 0f, 0f, 0f)); }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Color color { get { return Get("_Color", Color.white); } set { SetColor("_Color", value); } }
     }
 
     public class Texture : Object
@@ -43,18 +42,11 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private Color[] _pixels;
         public Texture2D(int width, int height)
         {
             this.width = width; this.height = height;
-            _pixels = new Color[width * height];
         }
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1);
-            return _pixels.Length == 0 ? new Color(0f, 0f, 0f, 0f) : _pixels[y * width + x];
-        }
+        public void SetPixel(int x, int y, Color color) { }
         public void Apply() { }
     }
 
@@ -153,15 +145,6 @@ namespace UnityEngine
         {
             get { var m = materials; return m.Length > 0 ? m[0] : null; }
             set { sharedMaterial = value; _materialOwner = GetInstanceID(); }
-        }
-        public bool isVisible
-        {
-            get
-            {
-                if (!enabled || !gameObject.activeInHierarchy) return false;
-                foreach (var c in Camera.allCameras) if ((c.cullingMask & (1 << gameObject.layer)) != 0 && GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(c), bounds)) return true;
-                return false;
-            }
         }
 
         protected virtual Mesh BoundsMesh { get { var f = GetComponent<MeshFilter>(); return f != null ? f.sharedMesh : null; } }

@@ -11,7 +11,6 @@ namespace UnityEngine
         private readonly byte[] _bytes;
         public TextAsset(byte[] bytes) { _bytes = bytes ?? new byte[0]; }
         public string text { get { return Encoding.UTF8.GetString(_bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return (byte[])_bytes.Clone(); } }
         public override string ToString() { return text; }
     }
 
@@ -63,16 +62,6 @@ namespace UnityEngine
             else if (systemTypeInstance == typeof(AudioClip)) blank = new AudioClip();
             if (blank != null) { blank.name = Path.GetFileName(path); _assets[path] = blank; }
             return blank;
-        }
-
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            var found = new List<Object>();
-            string prefix = path.TrimEnd('/') + "/";
-            foreach (var kv in _assets)
-                if ((kv.Key == path || kv.Key.StartsWith(prefix, StringComparison.Ordinal)) && kv.Value && systemTypeInstance.IsInstanceOfType(kv.Value)) found.Add(kv.Value);
-            return found.ToArray();
         }
 
         public static void UnloadAsset(Object assetToUnload) { }

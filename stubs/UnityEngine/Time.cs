@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float time { get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); } }
         public static float deltaTime { get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; } }
         public static float smoothDeltaTime { get { return s_SmoothDeltaTime; } }
-        public static float fixedTime { get { return (float)s_FixedTime; } }
         /// <summary>Unscaled simulated seconds: advances by EngineLoop.FrameDuration each frame, whatever timeScale is.</summary>
         public static float realtimeSinceStartup { get { return (float)s_Realtime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
