@@ -15,7 +15,7 @@ public class BlackHoleOverlayTests
             // is when the flare's trigger comes on (after 3.1 s).
             var velocity = OuterComet.rigidBodyInstance.velocity;
             Assert.NotNull(GalvoTix.Pool.GetObjectForName("HyperNova", true, OuterComet.transformInstance.position + velocity * 3.6f,
-                Quaternion.LookRotation(velocity), GameObject.Find("[]SpawnedObjects").transform));
+                Quaternion.LookRotation(velocity, Vector3.up), GameObject.Find("[]SpawnedObjects").transform));
             Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 200));
             Assert.Contains("Dead {killer=FlaringBlackHole", game.Log);
             Assert.Contains("KillCam {previousState=Playing}", game.Log);
