@@ -115,7 +115,8 @@ public static class SceneWorld
         Make.Disabled<PerkManager>(perks);
 
         var input = Make.Obj("Input Manager", t);
-        var block = Make.Obj("Input Block", input.transform, new Vector3(0f, 0f, 50f));
+        // In front of the UI: the UI camera looks along +z from the origin, and the UI lies from z 4 on.
+        var block = Make.Obj("Input Block", input.transform, new Vector3(0f, 0f, 3f));
         block.layer = 14;
         Make.Box(block, new Vector3(10000f, 10000f, 1f)).enabled = false;
         var selection = Make.Obj("Selection", input.transform, new Vector3(0f, 5f, 0f));

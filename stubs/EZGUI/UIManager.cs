@@ -38,8 +38,27 @@ public class UIManager : MonoBehaviour
 {
 	private static UIManager s_instance;
 
-	/// <summary>While set, no control receives input.</summary>
-	public bool blockInput;
+	private bool _blockInput;
+
+	/// <summary>
+	/// While set, or while a panel is being brought in or dismissed, no control receives input. Setting it false does
+	/// not lift a running transition's block, and a transition's end does not lift a block set here.
+	/// </summary>
+	public bool blockInput
+	{
+		get
+		{
+			if (_blockInput)
+				return true;
+			foreach (UIPanel panel in FindObjectsOfType(typeof(UIPanel)))
+			{
+				if (panel.IsTransitioning)
+					return true;
+			}
+			return false;
+		}
+		set { _blockInput = value; }
+	}
 
 	public EZCameraSettings[] uiCameras = { new EZCameraSettings() };
 
@@ -72,11 +91,12 @@ public class UIManager : MonoBehaviour
 	/// <summary>
 	/// Taps the control on target (a knob's tap goes to its slider): toggles advance first, then the control's input
 	/// delegates get a TAP whose hitInfo.transform is target. False when input is blocked, target is inactive, on a
-	/// layer no UI camera sees, or carries no enabled, shown control.
+	/// layer no UI camera sees, covered at its screen point by another enabled collider a UI camera sees, or carries
+	/// no enabled, shown control.
 	/// </summary>
 	public bool Tap(GameObject target)
 	{
-		if (blockInput || target == null || !target.activeInHierarchy)
+		if (blockInput || target == null || !target.activeInHierarchy || Covered(target))
 			return false;
 		AutoSpriteControlBase control = target.GetComponent<AutoSpriteControlBase>();
 		UIScrollKnob knob = target.GetComponent<UIScrollKnob>();
@@ -94,12 +114,30 @@ public class UIManager : MonoBehaviour
 		return true;
 	}
 
+	/// <summary>True when an enabled collider on a layer a UI camera sees lies between that camera and target, on the ray through target's screen point.</summary>
+	private bool Covered(GameObject target)
+	{
+		for (int i = 0; i < uiCameras.Length; i++)
+		{
+			Camera camera = uiCameras[i].camera;
+			if (camera == null)
+				continue;
+			Ray ray = camera.ScreenPointToRay(camera.WorldToScreenPoint(target.transform.position));
+			RaycastHit hit;
+			if (Physics.Raycast(ray, out hit, Vector3.Dot(target.transform.position - ray.origin, ray.direction), uiCameras[i].mask) && hit.collider.gameObject != target)
+				return true;
+		}
+		return false;
+	}
+
 	private UISlider _dragged;
+	private UIScrollList _scrolled;
 
 	/// <summary>
 	/// Touch 0 beginning on a shown slider (bar or knob) that a UI camera sees drags its knob: PRESS when it begins,
 	/// then, after setting the value from the touch's x along the bar, DRAG while it moves and RELEASE when it ends.
-	/// hitInfo.transform is the knob. Other controls take input through Tap.
+	/// hitInfo.transform is the knob. Touch 0 beginning elsewhere in a shown scroll list's viewable area drags that
+	/// list (the innermost one) by the distance moved along it. Other controls take input through Tap.
 	/// </summary>
 	protected virtual void Update()
 	{
@@ -109,8 +147,16 @@ public class UIManager : MonoBehaviour
 		if (touch.phase == TouchPhase.Began)
 		{
 			_dragged = blockInput ? null : SliderAt(touch.position);
+			_scrolled = blockInput || _dragged != null ? null : ListAt(touch.position);
 			if (_dragged != null)
 				SendToSlider(POINTER_INFO.INPUT_EVENT.PRESS);
+		}
+		else if (_scrolled != null && (touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Ended))
+		{
+			Camera camera = CameraFor(_scrolled.gameObject.layer);
+			_scrolled.Drag(camera.ScreenToWorldPoint(touch.position - touch.deltaPosition), camera.ScreenToWorldPoint(touch.position));
+			if (touch.phase == TouchPhase.Ended)
+				_scrolled = null;
 		}
 		else if (_dragged != null && (touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Ended))
 		{
@@ -133,6 +179,22 @@ public class UIManager : MonoBehaviour
 				return slider;
 		}
 		return null;
+	}
+
+	/// <summary>The innermost shown, enabled scroll list that a UI camera sees whose viewable area holds the screen point, or null.</summary>
+	private UIScrollList ListAt(Vector2 screenPoint)
+	{
+		UIScrollList found = null;
+		foreach (UIScrollList list in FindObjectsOfType(typeof(UIScrollList)))
+		{
+			if (!list.enabled || CameraFor(list.gameObject.layer) == null || found != null && !list.transform.IsChildOf(found.transform))
+				continue;
+			Vector3 world = CameraFor(list.gameObject.layer).ScreenToWorldPoint(screenPoint);
+			Rect view = EZHide.ToWorld(list.transform, new Rect(-list.viewableArea.x / 2f, -list.viewableArea.y / 2f, list.viewableArea.x, list.viewableArea.y));
+			if (view.Contains(new Vector2(world.x, world.y)) && !EZHide.ByParents(list.transform, view))
+				found = list;
+		}
+		return found;
 	}
 
 	private void SendToSlider(POINTER_INFO.INPUT_EVENT evt)

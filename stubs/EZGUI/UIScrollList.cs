@@ -485,6 +485,15 @@ public class UIScrollList : MonoBehaviour
 		AutoScrolling = false;
 	}
 
+	/// <summary>Scrolls as a finger moving from one world point to another drags the content along the list; clamped to the ends, ends any auto-scroll.</summary>
+	internal void Drag(Vector3 from, Vector3 to)
+	{
+		Vector3 d = transform.InverseTransformPoint(to) - transform.InverseTransformPoint(from);
+		float along = orientation == ORIENTATION.HORIZONTAL ? -d.x : d.y;
+		if (amtOfPlay > 0f)
+			ScrollListTo(scrollPos + (direction == DIRECTION.LEFT_TO_RIGHT ? along : -along) / amtOfPlay);
+	}
+
 	public void ScrollToItem(int index, float scrollTime)
 	{
 		ScrollToItem(items[index], scrollTime, snapEasing);
