@@ -206,11 +206,12 @@ public static partial class SceneUI
     {
         var popup = Make.Prefab("Achievement Popup", null, UILayer);
         Vector3 below = new Vector3(2.62f, -10f, 5f), shown = new Vector3(2.62f, -3.8f, 5f);
+        // A notice over menus and play, with no controls: its slides do not hold input.
         Make.Add<UIPanel>(popup, p => p.transitions = new EZTransitionList(
             Tween("Bring In Forward", EZAnimation.ANIM_TYPE.Translate, EZAnimation.ANIM_MODE.FromTo, below, shown, 0.5f),
             Tween("Bring In Back", EZAnimation.ANIM_TYPE.Translate, EZAnimation.ANIM_MODE.FromTo, below, shown, 0.5f),
             Tween("Dismiss Forward", EZAnimation.ANIM_TYPE.Translate, EZAnimation.ANIM_MODE.FromTo, shown, below, 0.5f),
-            Tween("Dismiss Back", EZAnimation.ANIM_TYPE.Translate, EZAnimation.ANIM_MODE.FromTo, shown, below, 0.5f)));
+            Tween("Dismiss Back", EZAnimation.ANIM_TYPE.Translate, EZAnimation.ANIM_MODE.FromTo, shown, below, 0.5f))).blockInput = false;
         Make.Add<RandomSoundEffect>(popup, s => { s.autoPlay = false; s.soundEffect = Art.Clips("Achievement"); });
         Make.Add<DynamicFontSizeSpriteText>(Node("control_text", Node("Container", popup.transform).transform), s => s.characterSize = 0.4f);
         return popup;

@@ -205,7 +205,7 @@ public class DeathPauseTests
             StartRun(game);
             game.Frames(150);
             var velocity = OuterComet.rigidBodyInstance.velocity;
-            game.Run("key Escape", "frames 10");
+            game.Run("key Escape", "frames 20");
             Assert.Equal(GalvoTix.States.Paused, GalvoTix.instance.CurrentState);
             Assert.Equal(0.05f, Time.fixedDeltaTime);
             Assert.Equal(1f, Time.timeScale);

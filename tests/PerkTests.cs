@@ -38,7 +38,7 @@ public class PerkTests
             Assert.Equal(500, GalvoTix.Score.AvaibleTotalResourcesActual);
             Assert.True(GalvoTix.Perk.NoHurry.IsEnabled && GalvoTix.Perk.MosesOfTheUniverse.IsEnabled);
             // Fertility costs 1500; the 500 left are not enough, so nothing is bought.
-            game.Run("tap fertility/Icon Part", "frames 5");
+            game.Run("tap fertility/Icon Part", "frames 15");
             Assert.False(GalvoTix.Perk.Fertility.IsEnabled);
             game.Run("tap Button No", "frames 30");
 

@@ -8,6 +8,8 @@ using UnityEngine;
 public class UIPanel : MonoBehaviour
 {
 	public EZTransitionList transitions = new EZTransitionList();
+	/// <summary>Whether UIManager blocks input while this panel is brought in or dismissed.</summary>
+	public bool blockInput = true;
 	private EZTransition _current;
 	private bool _dismissing;
 

@@ -41,7 +41,7 @@ public class UIManager : MonoBehaviour
 	private bool _blockInput;
 
 	/// <summary>
-	/// While set, or while a panel is being brought in or dismissed, no control receives input. Setting it false does
+	/// While set, or while a panel that blocks input is being brought in or dismissed, no control receives input. Setting it false does
 	/// not lift a running transition's block, and a transition's end does not lift a block set here.
 	/// </summary>
 	public bool blockInput
@@ -52,7 +52,7 @@ public class UIManager : MonoBehaviour
 				return true;
 			foreach (UIPanel panel in FindObjectsOfType(typeof(UIPanel)))
 			{
-				if (panel.IsTransitioning)
+				if (panel.blockInput && panel.IsTransitioning)
 					return true;
 			}
 			return false;
