@@ -41,8 +41,8 @@ public class UIManager : MonoBehaviour
 	private bool _blockInput;
 
 	/// <summary>
-	/// While set, or while a panel that blocks input is being brought in or dismissed, no control receives input. Setting it false does
-	/// not lift a running transition's block, and a transition's end does not lift a block set here.
+	/// While set, or while a panel that blocks input is being brought in or dismissed, no control receives input.
+	/// Setting it false does not lift a running transition's block, and a transition's end does not lift a block set here.
 	/// </summary>
 	public bool blockInput
 	{
