@@ -130,6 +130,7 @@ public class UIManager : MonoBehaviour
 
 	private UISlider _dragged;
 	private UIScrollList _scrolled;
+	private Vector2 _scrolledFrom;
 
 	/// <summary>
 	/// Touch 0 beginning on a shown slider (bar or knob) that a UI camera sees drags its knob: PRESS when it begins,
@@ -146,13 +147,15 @@ public class UIManager : MonoBehaviour
 		{
 			_dragged = blockInput ? null : SliderAt(touch.position);
 			_scrolled = blockInput || _dragged != null ? null : ListAt(touch.position);
+			_scrolledFrom = touch.position;
 			if (_dragged != null)
 				SendToSlider(POINTER_INFO.INPUT_EVENT.PRESS);
 		}
 		else if (_scrolled != null && (touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Ended))
 		{
 			Camera camera = CameraFor(_scrolled.gameObject.layer);
-			_scrolled.Drag(camera.ScreenToWorldPoint(touch.position - touch.deltaPosition), camera.ScreenToWorldPoint(touch.position));
+			_scrolled.Drag(camera.ScreenToWorldPoint(_scrolledFrom), camera.ScreenToWorldPoint(touch.position));
+			_scrolledFrom = touch.position;
 			if (touch.phase == TouchPhase.Ended)
 				_scrolled = null;
 		}
