@@ -13,9 +13,8 @@ public class AdsAnalyticsTests
     [Fact]
     public void ARunsAnalyticsEventsAndTheGameOverAdPathAreSeenInTheOutput()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             GalvoTix.AdManager.gameOverAdChance = 1f;     // the game-over ad is asked for every time (not one in five)
             foreach (var name in new[] { "Shop Button", "magnet/Icon Part", "Button No", "Store/Group/Button Back" })
                 SocialTests.TapWhenShown(game, name);

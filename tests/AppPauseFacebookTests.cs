@@ -45,9 +45,8 @@ public class AppPauseFacebookTests
             int best = (int)GalvoTix.Score.HighScore;
             SocialTests.TapWhenShown(game, "Button Main Menu");
 
-            using (var again = game.Restart())
+            using (var again = GameSession.AtMenu(game.Restart()))
             {
-                again.Frames(600);
                 SocialTests.TapWhenShown(again, "LeaderBoard Button");
                 again.Frames(30);
                 string row = "Leaderboard/Group/UIList/Mover/" + FacebookAndroid.LocalUserId + "/";

@@ -5,8 +5,7 @@ public class PerkTests
 {
     static GameSession ToOneShot(int resources, bool tutorialDone = true)
     {
-        var game = new GameSession();
-        game.Frames(600);
+        var game = GameSession.AtMenu();
         GalvoTix.Tutorial.isTutorialCompleted = tutorialDone;
         if (resources > 0)
             GalvoTix.Score.DepositResources(resources);

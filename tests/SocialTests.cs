@@ -27,10 +27,7 @@ public class SocialTests
     /// then a planet put in the comet's path until it hits one; the game-over screen then counts up.</summary>
     internal static void PlayARunToGameOver(GameSession game)
     {
-        foreach (var name in new[] { "Settings Button", "Tutorial Control", "Settings/Group/Button Back", "Play Button", "Play Icon" })
-            TapWhenShown(game, name);
-        Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
-        game.Frames(120);
+        game.StartRun(120);
         for (int i = 0; i < 100 && GalvoTix.instance.CurrentState != GalvoTix.States.GameOver; i++)
         {
             if (GalvoTix.instance.CurrentState == GalvoTix.States.Playing)
@@ -52,9 +49,8 @@ public class SocialTests
     [Fact]
     public void SignsInToFacebookTwitterAndGooglePlayFromTheMenuAndKeepsItSaved()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             OpenSocialGroup(game);
             game.Run("tap Facebook Button", "frames 30", "tap Twitter Button", "frames 30");
             game.Run("tap G+ Button", "frames 30");          // signed in at start: signs out
@@ -71,9 +67,8 @@ public class SocialTests
             for (int i = 0; i < 400 && GalvoTix.ThreadManager.IsAnyThreadRunning(); i++)
                 WaitAFrame(game);                        // the saves are written once their worker threads finish
 
-            using (var again = game.Restart())
+            using (var again = GameSession.AtMenu(game.Restart()))
             {
-                again.Frames(600);
                 Assert.True(GalvoTix.Social.FacebookHelper.IsLoggedInLocal);
                 Assert.True(GalvoTix.Social.TwitterHelper.IsLoggedInLocal);
                 Assert.True(GalvoTix.Social.GoogleHelper.IsLoggedInLocal);
@@ -84,9 +79,8 @@ public class SocialTests
     [Fact]
     public void LeaderboardAfterARunShowsThePlayersScoreInARow()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             OpenSocialGroup(game);
             game.Run("tap Facebook Button", "frames 30");
             PlayARunToGameOver(game);
@@ -109,9 +103,8 @@ public class SocialTests
     [Fact]
     public void GameOverSharesTheScoreOnFacebookAndTwitter()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             PlayARunToGameOver(game);
             int score = GalvoTix.Score.ActualScoreRounded;
             game.Run("tap Facebook", "frames 30", "tap Twitter", "frames 30");
@@ -125,9 +118,8 @@ public class SocialTests
     [Fact]
     public void FailedSignInsShowTheFailureDialogAndCompleteNothing()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             OpenSocialGroup(game);
             game.Run("tap G+ Button", "frames 30");          // sign out of the start-up sign-in
             FacebookAndroid.FailNextLogin();
@@ -150,9 +142,8 @@ public class SocialTests
     [Fact]
     public void RatingFromTheRateUsDialogOpensTheStorePageAndIsRemembered()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             GalvoTix.Game.isVirgin = false;              // a returning player: the dialog may come on the way to a run
             game.Run("tap Play Button", "frames 60");
             for (int i = 0; i < 20 && !GalvoTix.GUI.PopUp.IsShown; i++)
@@ -165,9 +156,8 @@ public class SocialTests
                 WaitAFrame(game);                        // the saving runs on worker threads
             Assert.True(EngineLoop.QuitRequested);
 
-            using (var again = game.Restart())
+            using (var again = GameSession.AtMenu(game.Restart()))
             {
-                again.Frames(600);
                 Assert.True(GalvoTix.Social.isAppRated);
             }
         }
@@ -185,9 +175,8 @@ public class SocialTests
     [Fact]
     public void LeaderboardRowsFromAGraphAnswerAreRankedWithThePlayersRowAdded()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             OpenSocialGroup(game);
             game.Run("tap Facebook Button", "frames 30");
             GalvoTix.instance.CurrentState = GalvoTix.States.LeaderBoard;   // what the menu's button does
@@ -231,9 +220,8 @@ public class SocialTests
     [Fact]
     public void SaveScorePostsTheBestOfTheStoredAndTheNewScore()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             OpenSocialGroup(game);
             game.Run("tap Facebook Button", "frames 30");
             var facebook = GalvoTix.Social.FacebookHelper;
@@ -262,9 +250,8 @@ public class SocialTests
     [Fact]
     public void ATwitterPostMadeWhileSignedOutWaitsForTheNextSignInAndGoesOutOnce()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             var twitter = GalvoTix.Social.TwitterHelper;
             TwitterAndroid.FailNextLogin();
             twitter.PostScoreToTwitter(700);

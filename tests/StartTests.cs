@@ -5,9 +5,8 @@ public class StartTests
     [Fact]
     public void StartPassesSplashAndLoadingToTheMainMenu()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
             Assert.Contains("InitialLoading", game.Log);
             Assert.Contains("Main Menu/TopCenter/Resource/control_text: ×000000", game.Show());
@@ -17,9 +16,8 @@ public class StartTests
     [Fact]
     public void SecurePrefsReadBackAfterTheJobsRanAndRefuseATamperedCompare()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             SecurePlayerPrefs.SetInt("testValue", 1234);
             SecurePlayerPrefs.SetString("tampered", "abc");
             game.WaitForSaves();

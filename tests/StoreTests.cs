@@ -8,8 +8,7 @@ public class StoreTests
 
     static GameSession AtStore(int resources)
     {
-        var game = new GameSession();
-        game.Frames(600);
+        var game = GameSession.AtMenu();
         GalvoTix.Score.DepositResources(resources);
         game.Run("tap Shop Button", "frames 60");
         Assert.Equal(GalvoTix.States.Store, GalvoTix.instance.CurrentState);
@@ -98,9 +97,8 @@ public class StoreTests
             Assert.Same(InnerMesh(panStarrs), InnerMesh(GalvoTix.Customize.ActiveComet));
             Assert.Same(OuterComet.transformInstance, GalvoTix.Customize.ActiveComet.transform.parent);
 
-            using (var again = game.Restart())
+            using (var again = GameSession.AtMenu(game.Restart()))
             {
-                again.Frames(600);
                 Assert.Equal(CustomizationManager.CometStyles.cometPanStarrs, GalvoTix.Customize.SelectionComet);
                 Assert.True(GalvoTix.Shop.customizationItems["cometPanStarrs"].isBought);
                 Assert.False(GalvoTix.Shop.customizationItems["cometSteamPunk"].isBought);
@@ -111,9 +109,8 @@ public class StoreTests
     [Fact]
     public void MarketItemsAnswerUnpaidUntilTheBillingStandInIsToldToSucceedThenDepositOnceAndConsume()
     {
-        using (var game = new GameSession())
+        using (var game = GameSession.AtMenu())
         {
-            game.Frames(600);
             game.Run("tap Main Menu/TopCenter/Resource/+ Button", "frames 60");
             Assert.Equal(GalvoTix.States.ResourceMarket, GalvoTix.instance.CurrentState);
 
@@ -135,9 +132,8 @@ public class StoreTests
             Assert.Equal(10000, GalvoTix.Score.AvaibleTotalResourcesActual);
             Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
 
-            using (var again = game.Restart())
+            using (var again = GameSession.AtMenu(game.Restart()))
             {
-                again.Frames(600);
                 Assert.Equal(10000, GalvoTix.Score.AvaibleTotalResourcesActual);
             }
         }
