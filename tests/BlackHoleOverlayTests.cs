@@ -16,7 +16,7 @@ public class BlackHoleOverlayTests
             var velocity = OuterComet.rigidBodyInstance.velocity;
             Assert.NotNull(GalvoTix.Pool.GetObjectForName("HyperNova", true, OuterComet.transformInstance.position + velocity * 3.6f,
                 Quaternion.LookRotation(velocity, Vector3.up), GameObject.Find("[]SpawnedObjects").transform));
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 200));
+            Assert.True(game.FramesUntil(GalvoTix.States.KillCam, 200));
             Assert.Contains("Dead {killer=FlaringBlackHole", game.Log);
             Assert.Contains("KillCam {previousState=Playing}", game.Log);
         }

@@ -47,7 +47,7 @@ public class DeathPauseTests
             game.Run("tap Play Icon", "frames 30");
             Assert.Equal(GalvoTix.States.Playing, GalvoTix.instance.CurrentState);
             PlanetAhead();
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.GameOver, 600));
+            Assert.True(game.FramesUntil(GalvoTix.States.GameOver, 600));
             best = GalvoTix.Score.HighScore;
 
             game.Run("frames 60", "tap Button Main Menu", "frames 200");
@@ -70,8 +70,8 @@ public class DeathPauseTests
             game.StartRun();
             GalvoTix.Objectives.TryCompleteObjective("explorer", 20000f, ObjectivesManager.ObjectiveType.Achievement);
             PlanetAhead();
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 100));
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Achivements, 600));
+            Assert.True(game.FramesUntil(GalvoTix.States.KillCam, 100));
+            Assert.True(game.FramesUntil(GalvoTix.States.Achivements, 600));
             game.Frames(120);
             Assert.Contains("Achievements/Group/UIList/Mover/explorer0/Desc Part/Title: Explorer I", game.Show());
 
@@ -91,25 +91,25 @@ public class DeathPauseTests
             GalvoTix.Perk.ThickGlacier.Level = 1;
             GalvoTix.Perk.ThickGlacier.ActivatePerk();
             PlanetAhead();
-            Assert.False(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
+            Assert.False(game.FramesUntil(GalvoTix.States.KillCam, 40));
             GalvoTix.Perk.ThickGlacier.DeactivatePerk();
 
             GalvoTix.Perk.Ouroburos.IsEnabled = true;
             PlanetAhead();
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Ouroburos, 40));
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Playing, 300));
+            Assert.True(game.FramesUntil(GalvoTix.States.Ouroburos, 40));
+            Assert.True(game.FramesUntil(GalvoTix.States.Playing, 300));
             Assert.False(GalvoTix.Perk.Ouroburos.IsEnabled);
 
             // The revive leaves the comet invulnerable for 3 s.
             Assert.True(GalvoTix.Perk.Invulnurability.IsActive);
             PlanetAhead();
-            Assert.False(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
+            Assert.False(game.FramesUntil(GalvoTix.States.KillCam, 40));
             Assert.Equal(0, GalvoTix.Objectives.DeathCount);
             for (int i = 0; i < 150 && GalvoTix.Perk.Invulnurability.IsActive; i++)
                 game.Frames(1);
 
             PlanetAhead();
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
+            Assert.True(game.FramesUntil(GalvoTix.States.KillCam, 40));
             Assert.Equal(1, GalvoTix.Objectives.DeathCount);
             Assert.False(OuterComet.gameObjectInstance.activeSelf);
             Assert.NotNull(GameObject.Find("shatterObject"));
@@ -124,7 +124,7 @@ public class DeathPauseTests
             game.StartRun();
             game.Frames(150);
             PlanetAhead();
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
+            Assert.True(game.FramesUntil(GalvoTix.States.KillCam, 40));
             // A new high score hides the quick restart: the game over screen is shown.
             Assert.Contains("error: no active UI control 'Button Quick Restart'", game.Run("frames 10", "tap Button Quick Restart"));
             game.Run("tap Button Skip", "frames 2");
@@ -132,7 +132,7 @@ public class DeathPauseTests
             game.Run("frames 60", "tap Button Restart", "frames 150", "tap Play Icon", "frames 30");
 
             PlanetAhead();
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.KillCam, 40));
+            Assert.True(game.FramesUntil(GalvoTix.States.KillCam, 40));
             Assert.True(GalvoTix.Score.ActualScore > 0f);
             game.Run("frames 10", "tap Button Quick Restart", "frames 150");
 
@@ -172,7 +172,7 @@ public class DeathPauseTests
             game.Frames(30);
             Assert.Contains("Game HUD/Countdown/control_text: 2", game.Show());
             Assert.Equal(position, OuterComet.transformInstance.position);
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Playing, 150));
+            Assert.True(game.FramesUntil(GalvoTix.States.Playing, 150));
             Assert.Contains("Playing {previousState=Countdown}", game.Log);
             game.Frames(30);
             Assert.False(GalvoTix.Game.IsPaused);
@@ -195,7 +195,7 @@ public class DeathPauseTests
 
             game.Run("tap Button Resume", "frames 1");
             Assert.Equal(GalvoTix.States.Countdown, GalvoTix.instance.CurrentState);
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Playing, 200));
+            Assert.True(game.FramesUntil(GalvoTix.States.Playing, 200));
             Assert.Equal(0.02f, Time.fixedDeltaTime);
             Assert.True(Vector3.Distance(velocity, OuterComet.rigidBodyInstance.velocity) < 0.5f);
 

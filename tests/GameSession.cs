@@ -84,6 +84,12 @@ public sealed class GameSession : IDisposable
         return condition();
     }
 
+    /// <summary>Runs frames, one at a time, until the game is in the state (at most max frames); whether it is.</summary>
+    public bool FramesUntil(GalvoTix.States state, int max)
+    {
+        return FramesUntil(() => GalvoTix.instance.CurrentState == state, max);
+    }
+
     public void Frames(int count) { Run("frames " + count); }
 
     /// <summary>Runs frames until the game quits (the quit dialog's Yes waits for its save to be stored).</summary>

@@ -43,7 +43,7 @@ public class UIInputTests
             Assert.Equal(GalvoTix.States.Countdown, GalvoTix.instance.CurrentState);
             Assert.True(game.FramesUntil(() => game.Show().Contains("Game HUD/Countdown/control_text: 1"), 150));
             Assert.Equal(GalvoTix.States.Countdown, GalvoTix.instance.CurrentState);
-            Assert.True(game.FramesUntil(() => GalvoTix.instance.CurrentState == GalvoTix.States.Playing, 150));
+            Assert.True(game.FramesUntil(GalvoTix.States.Playing, 150));
         }
     }
 
