@@ -351,13 +351,13 @@ public class GalvoTix : StateMachineBase {
 	
 	#region Private methods
 	private IEnumerator Restart(States targetState, bool quick = false) {
+		_isLoading = true;
 		// Time scale is restored first because a pause may have left it at zero, which would make
 		// the loading panel animation and waits stall.
 		Time.timeScale = 1;
 		yield return null;
 		
 		//Show the loading panel
-		_isLoading = true;
 		GUI.PanelManager.Dismiss();
 		if(quick) {
 			GUI.LoadingPanel.Begin(LoadingPanel.Animation.Quick);
