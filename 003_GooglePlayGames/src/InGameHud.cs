@@ -480,7 +480,7 @@ public class InGameHud : BasePanel
 	{
 		// Losing focus while playing pauses the game, so the player returns to the pause screen.
 		GC.Collect();
-		if (pauseStatus && !GalvoTix.Game.IsPaused)
+		if (pauseStatus && !GalvoTix.Game.IsPaused && GalvoTix.instance.CurrentState == GalvoTix.States.Playing)
 		{
 			GalvoTix.instance.CurrentState = GalvoTix.States.Paused;
 			ChangePauseButtonState(PauseButtonState.Paused);
@@ -747,10 +747,10 @@ public class InGameHud : BasePanel
 		{
 			yield break;
 		}
-		// With the HUD hidden, the combo score is committed at once and nothing is animated.
+		// With the HUD hidden, the combo's bonus is committed at once and nothing is animated.
 		if (!_isHudActive)
 		{
-			GalvoTix.Score.AddScoreNoCumulative(GalvoTix.Score.CumulativeComboScore);
+			GalvoTix.Score.AddScoreNoCumulative(GalvoTix.Score.CumulativeComboScore * (float)GalvoTix.Combo.Factor - GalvoTix.Score.CumulativeComboScore);
 			GalvoTix.Score.ComboScoreActual = 0f;
 			GalvoTix.Score.CumulativeComboScore = 0f;
 			isCumulativeBicikBusy = false;
