@@ -139,6 +139,7 @@ public class MapManager : MonoBehaviour
 		ClearQueue();
 
 		StopCoroutine("Blend");
+		_isBlending = false;
 		blendMaterial.SetTexture("_MainTex", _textures[0]);
 		blendMaterial.SetTexture("_Texture2", _textures[1]);
 		blendMaterial.SetFloat("_Blend", 0.0f);
@@ -159,12 +160,14 @@ public class MapManager : MonoBehaviour
 	{
 		_autoBlending = false;
 		StopCoroutine("Blend");
+		_isBlending = false;
 	}
 
 	public void ResumeAutoBlend()
 	{
 		_autoBlending = true;
 		StopCoroutine("Blend");
+		_isBlending = false;
 	}
 
 	public void SetTextureTo(int index)
@@ -177,6 +180,7 @@ public class MapManager : MonoBehaviour
 	public void SetBlendTo(float blend)
 	{
 		StopCoroutine("Blend");
+		_isBlending = false;
 		_blend = blend;
 		// Only the value sent to the shader is clamped; _blend keeps the raw value.
 		blendMaterial.SetFloat("_Blend", Mathf.Clamp01(_blend));
