@@ -230,20 +230,17 @@ public class AudioManager : MonoBehaviour {
     
     public void Play(AudioClip clip, Transform emitter, bool pitchByTimeScale, int priority, bool forcePlay=false) 
     {
-    	// _SFXVolume is passed in here and applied again inside the full overload, so the clip
-    	// ends up at _SFXVolume squared; at the default 0.7 that is 0.49.
-    	Play(clip, emitter, 1 * _SFXVolume, 1, pitchByTimeScale, priority, forcePlay);
+    	Play(clip, emitter, 1, 1, pitchByTimeScale, priority, forcePlay);
     }
     
 	public void Play(AudioClip clip, Transform emitter, float volume, bool pitchByTimeScale, int priority, bool forcePlay=false) 
 	{
-		Play(clip, emitter, volume * _SFXVolume, 1, pitchByTimeScale, priority, forcePlay);
+		Play(clip, emitter, volume, 1, pitchByTimeScale, priority, forcePlay);
 	}
 	
 	public void Play(AudioClip clip, Vector3 point, bool pitchByTimeScale, int priority, bool forcePlay=false) 
 	{
-		// Unlike the Transform overloads, this passes a volume of 1, so the group volume is
-		// applied only once.
+		// A volume of 1 is passed, so the group volume is applied only once.
 		Play(clip, point, 1, 1, pitchByTimeScale, priority, forcePlay);
 	}
 	
