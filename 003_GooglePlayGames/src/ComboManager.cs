@@ -618,7 +618,7 @@ public class ComboManager : MonoBehaviour
 				{
                     for ( int i = 0; i < _3dPositions.Count; i++ ) 
                     {
-                        if ( GalvoTix.Combo.Factor % 5 == 0 )
+                        if ( ( GalvoTix.Combo.Factor - i ) % 5 == 0 )
                         {
                             _tempText = GalvoTix.GUI.InGameHud.SpawnInGameText(
                                 _3dPositions[i],
