@@ -510,7 +510,7 @@ public class CustomizationManager : MonoBehaviour
                     ActiveTail.Start();
                 }
                 else
-                    _activeComet = null;
+                    _activeTail = null;
             }
             else
                 ActiveTail = null;
