@@ -26,6 +26,8 @@ public class ExtendedMonoBehaviour : MonoBehaviour
 				
 				_previousTime = Time.realtimeSinceStartup;
 			}
+			else
+				_previousTime = 0f;
 			
 			yield return null;
 		}
