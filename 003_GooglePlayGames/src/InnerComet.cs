@@ -43,6 +43,7 @@ public class InnerComet : ExtendedMonoBehaviour
 	
 	void OnDisable ()
 	{
+		StopCoroutine("Prepare");
 		CancelInvoke("SlowUpdate");
 	}
 
