@@ -125,7 +125,7 @@ public class PlanetGravity : GravityField
                                 // Strength drains 0.5 per second, and the line fades toward the
                                 // depleted colour as it drops.
                                 _currentPullStrenght    -= Time.deltaTime / 2.0f;
-                                _line.SetColors(MathS.ColorLerp(GalvoTix.Game.gravityColor, GalvoTix.Game.depletedColor, 1.0f - (_currentPullStrenght / (GalvoTix.Game.planetMaximumGravity - GalvoTix.Game.planetMinimumGravity))), Color.clear);
+                                _line.SetColors(MathS.ColorLerp(GalvoTix.Game.gravityColor, GalvoTix.Game.depletedColor, 1.0f - ((_currentPullStrenght - GalvoTix.Game.planetMinimumGravity) / (GalvoTix.Game.planetMaximumGravity - GalvoTix.Game.planetMinimumGravity))), Color.clear);
                             }
                             else if (_currentPullStrenght < GalvoTix.Game.planetMinimumGravity)
                             {
