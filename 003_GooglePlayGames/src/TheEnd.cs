@@ -985,9 +985,9 @@ public class TheEnd : MonoBehaviour
 							// If you are swiping in the same direction as the planet's torque
 							// lerp torque quickly
 							// opposite direction slow lerp
-							if(_touchDelta.x > 0 && _planetRb.angularVelocity.z > 0)
+							if(_touchDelta.x < 0 && _planetRb.angularVelocity.z > 0)
 								lerpValue = 2.5f;
-							else if(_touchDelta.x < 0 && _planetRb.angularVelocity.z < 0)
+							else if(_touchDelta.x > 0 && _planetRb.angularVelocity.z < 0)
 								lerpValue = 2.5f;
 							else
 								lerpValue = 1.5f;
