@@ -151,6 +151,26 @@ public class DeathPauseTests
     }
 
     [Fact]
+    public void LeavingTheAppDuringTheKillCamOrGameOverKeepsItsScreenAndADoubleTapOnRestartRestartsOnce()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            game.StartRun();
+            PlanetAhead();
+            Assert.True(game.FramesUntil(GalvoTix.States.KillCam, 40));
+            game.Run("leave", "return", "frames 1");
+            Assert.Equal(GalvoTix.States.KillCam, GalvoTix.instance.CurrentState);
+            Assert.True(game.FramesUntil(GalvoTix.States.GameOver, 600));
+            game.Run("frames 60", "leave", "return", "frames 30");
+            Assert.Equal(GalvoTix.States.GameOver, GalvoTix.instance.CurrentState);
+
+            game.Run("tap Button Restart", "tap Button Restart", "frames 200");
+            Assert.Equal(GalvoTix.States.OneShot, GalvoTix.instance.CurrentState);
+            Assert.DoesNotContain("Restarting {previousState=Restarting}", game.Log);
+        }
+    }
+
+    [Fact]
     public void PauseHoldsTheCometAndScoreAndResumeCountsDownBeforePlayingOn()
     {
         using (var game = GameSession.AtMenu())

@@ -203,6 +203,34 @@ public class RunTests
     }
 
     [Fact]
+    public void AComboEndingWhileTheHudIsHiddenAddsTheSameBonusAndAThemeChangeAfterAResetStillBlends()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            // The first seconds of a run keep the HUD hidden: a combo of 200 at factor 3 still adds its bonus 400.
+            game.StartRun(2);
+            Assert.False(GalvoTix.GUI.InGameHud.IsHudActive);
+            GalvoTix.Combo.IncreaseCombo();
+            GalvoTix.Combo.IncreaseCombo(2);
+            GalvoTix.Score.AddScore(200f);
+            float score = GalvoTix.Score.ActualScore;
+            GalvoTix.GUI.InGameHud.CumulativeBicik();
+            GalvoTix.Combo.Reset();
+            Assert.Equal(score + 400f, GalvoTix.Score.ActualScore);
+
+            // A reset of the background in the middle of a blend leaves the next theme change blending.
+            var material = GalvoTix.Map.blendMaterial;
+            GalvoTix.Level.CurrentTheme = LevelManager.Theme.Lava;
+            game.Frames(10);
+            Assert.True(material.GetFloat("_Blend") > 0f);
+            GalvoTix.Map.Reset();
+            GalvoTix.Level.CurrentTheme = LevelManager.Theme.Toxic;
+            game.Frames(10);
+            Assert.True(material.GetFloat("_Blend") > 0f);
+        }
+    }
+
+    [Fact]
     public void APickupInTheCometsWayIsGrabbedCollectedAndStartsItsPerk()
     {
         using (var game = GameSession.AtMenu())
