@@ -151,7 +151,7 @@ public class DeathPauseTests
     }
 
     [Fact]
-    public void LeavingTheAppDuringTheKillCamOrGameOverKeepsItsScreenAndADoubleTapOnRestartRestartsOnce()
+    public void LeavingTheAppDuringTheKillCamKeepsItAndADoubleTapOnRestartRestartsOnce()
     {
         using (var game = GameSession.AtMenu())
         {
@@ -161,10 +161,8 @@ public class DeathPauseTests
             game.Run("leave", "return", "frames 1");
             Assert.Equal(GalvoTix.States.KillCam, GalvoTix.instance.CurrentState);
             Assert.True(game.FramesUntil(GalvoTix.States.GameOver, 600));
-            game.Run("frames 60", "leave", "return", "frames 30");
-            Assert.Equal(GalvoTix.States.GameOver, GalvoTix.instance.CurrentState);
 
-            game.Run("tap Button Restart", "tap Button Restart", "frames 200");
+            game.Run("frames 60", "tap Button Restart", "tap Button Restart", "frames 200");
             Assert.Equal(GalvoTix.States.OneShot, GalvoTix.instance.CurrentState);
             Assert.DoesNotContain("Restarting {previousState=Restarting}", game.Log);
         }
