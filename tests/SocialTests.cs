@@ -236,6 +236,24 @@ public class SocialTests
         }
     }
 
+    [Fact]
+    public void ScoresPostedWhileSignedOutGoOutOnceSignedInAndTheLeaderboardLoads()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            var facebook = GalvoTix.Social.FacebookHelper;
+            facebook.SaveScore(700);                     // signs in, then posts the score asked for
+            Assert.Equal("700", StoredScore());
+
+            facebook.Logout();
+            facebook.PostScoreToWall(300);               // signs in, then shares this score, not the stored best
+            Assert.Contains(FacebookAndroid.Dialogs, d => d.StartsWith("share ") && d.Contains("Beat my score of 300 pts"));
+
+            facebook.GetLeaderBoard();
+            Assert.Equal(new[] { FacebookAndroid.LocalUserId }, facebook.userListIds);
+        }
+    }
+
     static string StoredScore()
     {
         string score = null;

@@ -153,8 +153,8 @@ public class FacebookSocial : MonoBehaviour {
 		} else 
 		if(_nextAction == Actions.postToWall)
 		{
-			SaveScore(_tempScore);
 			PostScoreToWall(_tempScore);
+			SaveScore(_tempScore);
 		}else
 		if(_nextAction == Actions.requestPermission)
 		{			
@@ -258,6 +258,7 @@ public class FacebookSocial : MonoBehaviour {
 	public void SaveScore(int score) {		
 		if(!FacebookAndroid.isSessionValid())
 		{		
+			_tempScore = score;
 			_nextAction = Actions.postScore;			
 			Login();
 			return;
@@ -265,6 +266,7 @@ public class FacebookSocial : MonoBehaviour {
 
 		if(!CheckPermissions(true))
 		{
+			_tempScore = score;
 			_nextAction = Actions.postScore;
 			return;
 		}
@@ -408,7 +410,7 @@ public class FacebookSocial : MonoBehaviour {
 		if(string.IsNullOrEmpty(_playerId)) return;
 		
 		CheckPermissions ();
-		string path = "/YOUR_FACEBOOK_APP_ID/scores/limit=" + _maxFriendToDownload;
+		string path = "/YOUR_FACEBOOK_APP_ID/scores?limit=" + _maxFriendToDownload;
 		Facebook.instance.graphRequest(path, OnLeaderboardComplete);
 	}
 

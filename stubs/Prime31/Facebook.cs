@@ -206,17 +206,17 @@ public class Facebook
         graphRequest(graphPath, httpMethod, null, completionHandler);
     }
 
-    // Paths answered: me/scores, me/likes[/<page>] (GET, POST, DELETE) and <app>/scores[/limit=N] (GET, DELETE).
+    // Paths answered: me/scores, me/likes[/<page>] (GET, POST, DELETE) and <app>/scores[?limit=N] (GET, DELETE).
     public void graphRequest(string graphPath, HTTPVerb httpMethod, Dictionary<string, object> parameters, Action<string, object> completionHandler)
     {
         string error = null;
         object result = null;
-        string[] parts = graphPath.Trim('/').Split('/');
+        string[] parts = graphPath.Split('?')[0].Trim('/').Split('/');
         bool me = parts[0] == "me" || parts[0] == FacebookAndroid.LocalUserId;
         if (!FacebookAndroid.isSessionValid())
             error = "No active Facebook session";
-        else if (parts.Length >= 2 && parts[1] == "scores")
-            result = Scores(me, parts, httpMethod, parameters, out error);
+        else if (parts.Length == 2 && parts[1] == "scores")
+            result = Scores(me, graphPath, httpMethod, parameters, out error);
         else if (me && parts.Length >= 2 && parts[1] == "likes")
             result = Likes(parts.Length > 2 ? parts[2] : null, httpMethod);
         else
@@ -246,7 +246,7 @@ public class Facebook
         askedPage = null;
     }
 
-    object Scores(bool me, string[] parts, HTTPVerb httpMethod, Dictionary<string, object> parameters, out string error)
+    object Scores(bool me, string graphPath, HTTPVerb httpMethod, Dictionary<string, object> parameters, out string error)
     {
         error = null;
         if (httpMethod == HTTPVerb.POST)
@@ -269,8 +269,9 @@ public class Facebook
             return true;
         }
         int limit = int.MaxValue;
-        if (parts.Length > 2 && parts[2].StartsWith("limit="))
-            int.TryParse(parts[2].Substring(6), out limit);
+        int query = graphPath.IndexOf("?limit=");
+        if (query >= 0)
+            int.TryParse(graphPath.Substring(query + 7), out limit);
         var data = new List<object>();
         var ranked = new List<KeyValuePair<string, long>>(scores);
         ranked.Sort((a, b) => b.Value.CompareTo(a.Value));
