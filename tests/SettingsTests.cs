@@ -130,10 +130,19 @@ public class SettingsTests
             Assert.True(GalvoTix.Objectives.IsObjectiveCompleted("repeat", 0));
             ObjectivesTests.WaitForSavedPrefs(game);
 
-            // Started again the same day: the streak starts over.
+            // Started again the same day: the streak stays.
+            game = GameSession.AtMenu(game.Restart());
+            Assert.Equal(2, GalvoTix.Objectives.SequentDays);
+            Assert.True(GalvoTix.Objectives.IsObjectiveCompleted("repeat", 0));
+
+            // A day missed: the streak starts over, and stays over on a later start that day.
+            SecurePlayerPrefs.SetString("lastRun", DateTime.Now.AddDays(-3).ToString("D"));
+            ObjectivesTests.WaitForSavedPrefs(game);
             game = GameSession.AtMenu(game.Restart());
             Assert.Equal(0, GalvoTix.Objectives.SequentDays);
-            Assert.True(GalvoTix.Objectives.IsObjectiveCompleted("repeat", 0));
+            ObjectivesTests.WaitForSavedPrefs(game);
+            game = GameSession.AtMenu(game.Restart());
+            Assert.Equal(0, GalvoTix.Objectives.SequentDays);
         }
         finally
         {

@@ -175,8 +175,8 @@ public class SaveLoadManager : MonoBehaviour
             }
         }
 
-        // Each counter below is written only when non-zero. The same rule applies to the score
-        // values in SaveScore.
+        // Each counter below, except the day streak, is written only when non-zero. The same rule
+        // applies to the score values in SaveScore.
         if (GalvoTix.Objectives.PlanetsDestroyed != 0)
         {
             SecurePlayerPrefs.SetInt("planetsDestroyed", GalvoTix.Objectives.PlanetsDestroyed);
@@ -207,10 +207,7 @@ public class SaveLoadManager : MonoBehaviour
             SecurePlayerPrefs.SetInt("asteroidFieldsCleaned", GalvoTix.Objectives.AsteroidFieldsCleaned);
         }
 
-        if (GalvoTix.Objectives.SequentDays != 0)
-        {
-            SecurePlayerPrefs.SetInt("sequentDays", GalvoTix.Objectives.SequentDays);
-        }
+        SecurePlayerPrefs.SetInt("sequentDays", GalvoTix.Objectives.SequentDays);
 
         if (GalvoTix.Objectives.DeathCount != 0)
         {
@@ -440,7 +437,7 @@ public class SaveLoadManager : MonoBehaviour
         DateTime lastRun;
         // "lastRun" is stored with the long date format "D", which has no time of day, so it
         // parses back as midnight of that day. When the key is absent, the default is today's
-        // date, giving a delta under one day and a streak of 0.
+        // date, giving a delta under one day and the stored streak, 0 on a first start.
         if (!DateTime.TryParse(SecurePlayerPrefs.GetString("lastRun", DateTime.Now.ToString("D")), out lastRun))
         {
             GalvoTix.Objectives.SequentDays = 0;
@@ -450,15 +447,15 @@ public class SaveLoadManager : MonoBehaviour
 
         // Measured from midnight of the last run's day. Example: last run yesterday at 23:00, now
         // 10:00 today, gives 1.42 days and the streak goes up. Two calendar days later gives 2.0
-        // or more and the streak resets. A second run on the same day also resets it, because the
-        // delta is under 1.
+        // or more and the streak resets. A second run on the same day keeps it, because the delta
+        // is under 1.
         var deltaDays = (float)DateTime.Now.Subtract(lastRun).TotalDays;
 
         if (deltaDays >= 1 && deltaDays < 2)
         {
             GalvoTix.Objectives.SequentDays++;
         }
-        else
+        else if (deltaDays >= 2)
         {
             GalvoTix.Objectives.SequentDays = 0;
         }
