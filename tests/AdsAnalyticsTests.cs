@@ -34,6 +34,42 @@ public class AdsAnalyticsTests
             Assert.DoesNotContain("RevMob: showing", game.Log);
             Assert.DoesNotContain("LogManager", game.Log);   // the FPS/heap overlay ran every frame without an exception
             Assert.True(FlurryAgent.Events.Single(e => e.Key == "Session_End").Value["avgFps"] != "NaN");
+            Assert.Contains("Flurry: end timed event MainMenu\nFlurry event (timed): Store {previousState=MainMenu}", game.Log.Replace("\r", ""));
+        }
+    }
+
+    [Fact]
+    public void TheFrameRateAndScreenTimesLeaveOutTimePaused()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            Time.timeScale = 0f;                         // paused: frames without delta time
+            game.Frames(3);
+            Time.timeScale = 1f;
+            game.Frames(40);
+            GalvoTix.Log.CollectPerformanceInfo();       // the session's average fps
+            Assert.NotEqual("NaN", FlurryAgent.Events.Last(e => e.Key == "Session_End").Value["avgFps"]);
+
+            // 1 s running, 2 s paused, 1 s running (30 frames a second): 2 s stayed, 2 s delayed.
+            StatisticsCollector.StartTimer("Pause,Resume");
+            StatisticsCollector.StartTimer("Pause,Reset");
+            StatisticsCollector.StartTimer("Pause,Stop");
+            game.Frames(30);
+            foreach (var key in new[] { "Pause,Resume", "Pause,Reset", "Pause,Stop" })
+                StatisticsCollector.PauseTimer(key, true);
+            game.Frames(60);
+            StatisticsCollector.PauseTimer("Pause,Resume", false);
+            StatisticsCollector.PauseTimer("Pause,Reset", false);
+            game.Frames(30);
+            StatisticsCollector.StopTimer("Pause,Resume");
+            StatisticsCollector.ResetTimer("Pause,Reset");
+            StatisticsCollector.StopTimer("Pause,Stop");   // stopped while still paused: 1 s stayed, 3 s delayed
+            foreach (var (key, stay, delay) in new[] { ("Pause,Resume", 2f, 2f), ("Pause,Reset", 2f, 2f), ("Pause,Stop", 1f, 3f) })
+            {
+                string[] fields = StatisticsCollector.GetDataValue(key, StatisticsCollector.StatType.ScreenTime)[0].Split(',');
+                Assert.Equal(stay, float.Parse(fields[1]), 2);
+                Assert.Equal(delay, float.Parse(fields[2]), 2);
+            }
         }
     }
 

@@ -237,9 +237,9 @@ public class FlurryHelper : MonoBehaviour
     /// <param name="_prevState">old state</param>
     public void StateChangedEvent(GalvoTix.States _currentState, GalvoTix.States _prevState)
     {
-        // Each state is a timed event named after that state. A previous run of the same state is
-        // closed first.
-        _flurryInstance.endTimedEvent(_currentState.ToString());
+        // Each state is a timed event named after that state. The state being left is closed
+        // first.
+        _flurryInstance.endTimedEvent(_prevState.ToString());
         parameters.Add("previousState", _prevState.ToString());
         _flurryInstance.logEvent(_currentState.ToString(), parameters, true);
         DebugLog(_currentState.ToString());

@@ -108,7 +108,7 @@ public class LogManager : MonoBehaviour
         currentGUIOffset+=logFont.lineHeight;
         // Shows total heap, used heap and the percent used, then the change in used heap since the
         // previous one-second sample, all in kb.
-        GUI.Label(new Rect(5f, currentGUIOffset, Screen.width/factor, 0f), new GUIContent(string.Format ("Heap : {0:n0}kb / {1:n0}kb - {2:N2}% {3}{4:n0}kb", heapTotal, heapUsed, heapUsed / heapTotal * 100.0f, heapUsed - previousHeapUsed > 0 ? "+" : "-", heapUsed - previousHeapUsed)), logFont);
+        GUI.Label(new Rect(5f, currentGUIOffset, Screen.width/factor, 0f), new GUIContent(string.Format ("Heap : {0:n0}kb / {1:n0}kb - {2:N2}% {3}{4:n0}kb", heapTotal, heapUsed, heapUsed / heapTotal * 100.0f, heapUsed - previousHeapUsed > 0 ? "+" : "-", Mathf.Abs(heapUsed - previousHeapUsed))), logFont);
         currentGUIOffset+=logFont.lineHeight;
 
         if(GalvoTix.Level)
@@ -177,6 +177,9 @@ public class LogManager : MonoBehaviour
 
     void Fps()
     {
+        // A frame with time scale zero has no delta time and gives no frame rate.
+        if (Time.deltaTime == 0f) return;
+
         _updateTimeLeft -= Time.deltaTime;
         
         // The frame rate is scaled by game speed. At timeScale 1 with deltaTime 0.02 this adds 50.

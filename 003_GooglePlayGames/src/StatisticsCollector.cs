@@ -189,9 +189,12 @@ public class StatisticsCollector : MonoBehaviour
 	{
 		if ( TimerList.ContainsKey( key ) )
 		{
-			// Delay is read and removed before unpausing, so a pause still open at this point is
-			// not counted in delayAmount.
+			// The timer is unpaused before the delay is read, so a pause still open at this point
+			// is counted in delayAmount.
 			float delayAmount = 0;
+
+			//Unpause timer before eval.
+			PauseTimer( key, false );
 
 			if ( TimerDelayList.ContainsKey( key ) )
 			{
@@ -199,13 +202,10 @@ public class StatisticsCollector : MonoBehaviour
 				TimerDelayList.Remove( key );
 			}
 
-			//Unpause timer before eval.
-			PauseTimer( key, false );
-
 			// Stored as "start,length,delay" in ScreenTime; Upload splits on commas and reads
-			// exactly these three fields. Example: start 10, now 25, delay 4 gives "10,19,4".
+			// exactly these three fields. Example: start 10, now 25, delay 4 gives "10,11,4".
 			AddData( key,
-			        string.Format( "{0},{1},{2}", TimerList[key], (Time.realtimeSinceStartup - TimerList[key] + delayAmount) , delayAmount),
+			        string.Format( "{0},{1},{2}", TimerList[key], (Time.realtimeSinceStartup - TimerList[key] - delayAmount) , delayAmount),
 			        StatType.ScreenTime );
 
 			// With remove false the timer entry stays, which lets callers iterate TimerList
@@ -229,9 +229,9 @@ public class StatisticsCollector : MonoBehaviour
 			{
 				if ( TimerList.ContainsKey( key ) )
 				{
-					// The pause mark records the timer's start value, not the current time, so the
-					// delay added on unpause is the time since the timer started.
-					TimerPauseList.Add( key, TimerList[key] );
+					// The pause mark records the current time, so the delay added on unpause is the
+					// time spent paused.
+					TimerPauseList.Add( key, Time.realtimeSinceStartup );
 				}
 			}
 			else
@@ -271,17 +271,17 @@ public class StatisticsCollector : MonoBehaviour
 		{
 			float delayAmount = 0;
 			
+			//Unpause timer before eval.
+			PauseTimer( key, false );
+			
 			if ( TimerDelayList.ContainsKey( key ) )
 			{
 				delayAmount = TimerDelayList[key];
 				TimerDelayList.Remove( key );
 			}
 			
-			//Unpause timer before eval.
-			PauseTimer( key, false );
-			
 			AddData( key,
-			        string.Format( "{0},{1},{2}", TimerList[key], (Time.realtimeSinceStartup - TimerList[key] + delayAmount) , delayAmount),
+			        string.Format( "{0},{1},{2}", TimerList[key], (Time.realtimeSinceStartup - TimerList[key] - delayAmount) , delayAmount),
 			        StatType.ScreenTime );
 			
 			TimerList[key] = Time.realtimeSinceStartup;
