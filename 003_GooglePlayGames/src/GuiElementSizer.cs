@@ -26,7 +26,7 @@ public class GuiElementSizer : MonoBehaviour
         Vector3 a = GalvoTix.CameraManager.PerspectiveCamera.WorldToScreenPoint(new Vector3(bounds.min.x, bounds.max.y, 0));
         Vector3 b = GalvoTix.CameraManager.PerspectiveCamera.WorldToScreenPoint(new Vector3(bounds.max.x, bounds.min.y, 0));
 
-        return new Rect(a.x, Screen.height - a.y, b.x - a.x, b.y - a.y);
+        return new Rect(a.x, Screen.height - a.y, b.x - a.x, a.y - b.y);
     }
 
     private void Start()
@@ -54,7 +54,7 @@ public class GuiElementSizer : MonoBehaviour
 
             float x = Screen.width * percentageOfScreen - rect.width * percentage;
 
-            if (x > 0)
+            if (x < 0)
             {
                 Debug.Log("Screen height limit reached");
                 percentage = (Screen.width * percentageOfScreen) / (rect.width * .95f);
@@ -64,12 +64,12 @@ public class GuiElementSizer : MonoBehaviour
         {
             percentage = (Screen.width * percentageOfScreen) / (rect.width * .95f);
 
-            float x = Screen.width * percentageOfScreen - rect.width * percentage;
+            float x = Screen.height * percentageOfScreen - rect.height * percentage;
 
-            if (x > 0)
+            if (x < 0)
             {
                 Debug.Log("Screen width limit reached");
-                percentage = (Screen.width * percentageOfScreen) / (rect.height * .95f);
+                percentage = (Screen.height * percentageOfScreen) / (rect.height * .95f);
             }
         }
 
