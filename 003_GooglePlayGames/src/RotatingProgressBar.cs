@@ -67,16 +67,16 @@ public class RotatingProgressBar : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Fires only when _value lands exactly on _max, e.g. 3+3+4 of 10; reaching 11 does not fire.
+	/// Fires when _value reaches _max, e.g. 3+3+4 of 10; 3+3+5 of 10 stops at 10 and fires too.
 	/// </summary>
 	public void AddProgress(float value){
 		if(locked){
 			return;
 		}
 		
-		_value += value;
+		_value = Mathf.Min(_value + value, _max);
 		
-		if(!hourGlassMode && _value == _max){
+		if(!hourGlassMode && _value >= _max){
 			// The reset happens before the callback, so the handler sees an emptied bar.
 			if(autoReset){
 				ResetProgress();
