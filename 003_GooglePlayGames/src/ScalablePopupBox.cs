@@ -82,6 +82,7 @@ public class ScalablePopupBox : MonoBehaviour {
                 _top.transform.localPosition = new Vector3(_top.transform.localPosition.x, _top.transform.localPosition.y + yOffset, _top.transform.localPosition.z);
                 _bottom.transform.localPosition = new Vector3(_bottom.transform.localPosition.x, _bottom.transform.localPosition.y + yOffset, _bottom.transform.localPosition.z);
                 _tapToContinueText.transform.localPosition = new Vector3(_tapToContinueText.transform.localPosition.x, _tapToContinueText.transform.localPosition.y + yOffset, _tapToContinueText.transform.localPosition.z);
+                _textField.transform.localPosition = new Vector3(_textField.transform.localPosition.x, _textField.transform.localPosition.y + yOffset, _textField.transform.localPosition.z);
                 break;
         } // switch
     } // Align
