@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class SetColorByTheme : MonoBehaviour {
-	private LevelManager.Theme _previosTheme;
+	private LevelManager.Theme _previosTheme = LevelManager.Theme.None;
 	public Color32[] color = new Color32[4];
 	
 	/// <summary>
