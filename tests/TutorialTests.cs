@@ -156,4 +156,23 @@ public class TutorialTests
             Assert.Equal(-1, tutorial.PerkCollectedCount);
         }
     }
+
+    [Fact]
+    public void TheTutorCirclesLatestColourChangeWinsOverAnEarlierFadeStillRunning()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            var circle = ((GameObject)Object.Instantiate(Resources.Load("Prefabs/Tutorial/TutorialTutorCircle", typeof(GameObject)))).GetComponent<TutorialTutorCircle>();
+            game.Frames(1);
+            // The done fade (outer ring to clear over 1 s) is still running when the full fade (0.25 s) begins.
+            circle.DoneAnim();
+            game.Frames(3);
+            circle.FullAnim();
+            game.Frames(60);
+            Color32 outer = circle.transform.FindChild("Outer Circle").GetComponent<MeshFilter>().sharedMesh.colors32[0];
+            Color32 inner = circle.transform.FindChild("Inner Circle").GetComponent<MeshFilter>().sharedMesh.colors32[0];
+            Assert.Equal((Color32)circle.outsideDoneColor, outer);
+            Assert.Equal((Color32)circle.insideDoneColor, inner);
+        }
+    }
 }

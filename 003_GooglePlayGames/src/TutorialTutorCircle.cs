@@ -15,6 +15,8 @@ public class TutorialTutorCircle : MonoBehaviour
     private float _maxScale;
     private float _currentOuterScale = 1f;
     private float _currentInnerScale = 1f;
+    private IEnumerator _innerColorRoutine;
+    private IEnumerator _outerColorRoutine;
     public float rotate;
     public Color outsideDoneColor;
     public Color insideDoneColor;
@@ -271,8 +273,8 @@ public class TutorialTutorCircle : MonoBehaviour
     {
         if (t > 0)
         {
-            StopCoroutine("SetColorOverTime");
-            StartCoroutine(SetColorOverTime(_innerCircle.gameObject, newColor, t, delay));
+            if (_innerColorRoutine != null) StopCoroutine(_innerColorRoutine);
+            StartCoroutine(_innerColorRoutine = SetColorOverTime(_innerCircle.gameObject, newColor, t, delay));
             return;
         }
         SetMeshColor(_innerCircle.gameObject, newColor);
@@ -282,8 +284,8 @@ public class TutorialTutorCircle : MonoBehaviour
     {
         if (t > 0)
         {
-            StopCoroutine("SetColorOverTime");
-            StartCoroutine(SetColorOverTime(_outerCircle.gameObject, newColor, t, delay));
+            if (_outerColorRoutine != null) StopCoroutine(_outerColorRoutine);
+            StartCoroutine(_outerColorRoutine = SetColorOverTime(_outerCircle.gameObject, newColor, t, delay));
             return;
         }
 

@@ -26,6 +26,8 @@ namespace UnityEngine
         }
         /// <summary>Stops only the coroutines that were started with this same string.</summary>
         public void StopCoroutine(string methodName) { Coroutine.Stop(this, c => c.m_Name == methodName); }
+        /// <summary>Stops the coroutine running this same enumerator.</summary>
+        public void StopCoroutine(IEnumerator routine) { Coroutine.Stop(this, c => c.m_Routine == routine); }
         public void StopAllCoroutines() { Coroutine.Stop(this, c => true); }
 
         // ---- Invoke (game time; keeps running while the behaviour is disabled)
