@@ -13,7 +13,7 @@ public class ScalableDialogBox : ScalablePopupBox {
         // Restore the right-pointing layout first, because an earlier call may have left the box
         // mirrored.
         _top.transform.localScale = new Vector3(1, _top.transform.localScale.y, _top.transform.localScale.z);
-        _bottom.transform.localScale = new Vector3(1, _top.transform.localScale.y, _top.transform.localScale.z);
+        _bottom.transform.localScale = new Vector3(1, _bottom.transform.localScale.y, _bottom.transform.localScale.z);
         for (var i = 0; i < _middleRows.Count; i++) {
             _middleRows[i].transform.localScale = new Vector3(1, _middleRows[i].transform.localScale.y, _middleRows[i].transform.localScale.z);
         }
@@ -29,7 +29,7 @@ public class ScalableDialogBox : ScalablePopupBox {
         if (pointLeft)
         {
             _top.transform.localScale = new Vector3(-1, _top.transform.localScale.y, _top.transform.localScale.z);
-            _bottom.transform.localScale = new Vector3(-1, _top.transform.localScale.y, _top.transform.localScale.z);
+            _bottom.transform.localScale = new Vector3(-1, _bottom.transform.localScale.y, _bottom.transform.localScale.z);
             for (var i = 0; i < _middleRows.Count; i++) {
                 _middleRows[i].transform.localScale = new Vector3(-1, _middleRows[i].transform.localScale.y, _middleRows[i].transform.localScale.z); 
             }
