@@ -52,8 +52,9 @@ public class TutorialCircle : ExtendedMonoBehaviour
                 _text.Text = GalvoTix.Language.GetTranslation("tutorialScramble");
                 break;
         }
-        // Blinking is started by name, so StopCoroutine("StartBlinking") can cancel it. Each
-        // SetState call starts another instance.
+        // Blinking is started by name, so StopCoroutine("StartBlinking") can cancel it. An earlier
+        // call's blink is cancelled first, so it cannot cut the new show transition short.
+        StopCoroutine("StartBlinking");
         StartCoroutine("StartBlinking");
     }
     public virtual void SetMaterial(Material mat)
