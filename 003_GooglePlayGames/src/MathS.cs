@@ -48,7 +48,7 @@ public static class ValueExtensions
 public static class Vector3Extensions
 {
     //usage: myVector3.RotateX(angleInRadians);
-    public static void RotateX(this Vector3 v, float angle)
+    public static void RotateX(this ref Vector3 v, float angle)
     {
         // Standard 2D rotation of the (y, z) pair by angle radians.
         var sin = Mathf.Sin(angle);
@@ -60,7 +60,7 @@ public static class Vector3Extensions
     }
 
     //usage: myVector3.RotateY(angleInRadians);
-    public static void RotateY(this Vector3 v, float angle)
+    public static void RotateY(this ref Vector3 v, float angle)
     {
         // Rotation of the (x, z) pair. The sign order here differs from RotateX and RotateZ.
         var sin = Mathf.Sin(angle);
@@ -72,7 +72,7 @@ public static class Vector3Extensions
     }
 
     //usage: myVector3.RotateZ(angleInRadians);
-    public static void RotateZ(this Vector3 v, float angle)
+    public static void RotateZ(this ref Vector3 v, float angle)
     {
         // Standard 2D rotation of the (x, y) pair by angle radians.
         var sin = Mathf.Sin(angle);
