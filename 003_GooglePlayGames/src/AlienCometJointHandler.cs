@@ -22,12 +22,11 @@ public class AlienCometJointHandler : MonoBehaviour
 		
 		_initRot[0] = _joints.localRotation;
 		
-		// The loop starts at 1, so child 0 is never recorded or restored.
-		for (int i = 1; i < _joints.childCount; i++)
+		for (int i = 0; i < _joints.childCount; i++)
 		{
-			_initPos[i] = _joints.GetChild(i).transform.localPosition;
+			_initPos[i + 1] = _joints.GetChild(i).transform.localPosition;
 			
-			_initRot[i] = _joints.GetChild(i).transform.localRotation;
+			_initRot[i + 1] = _joints.GetChild(i).transform.localRotation;
 		}
 	}
 
@@ -55,11 +54,11 @@ public class AlienCometJointHandler : MonoBehaviour
 
 		_joints.localRotation = _initRot[0];
 
-		for (int i = 1; i < _joints.childCount; i++) 
+		for (int i = 0; i < _joints.childCount; i++) 
 		{
-			_joints.GetChild(i).transform.localPosition = _initPos[i];
+			_joints.GetChild(i).transform.localPosition = _initPos[i + 1];
 			
-			_joints.GetChild(i).transform.localRotation = _initRot[i];
+			_joints.GetChild(i).transform.localRotation = _initRot[i + 1];
 		}
 
 		// The joints stay parented here for five physics steps, then move to the outer comet and
