@@ -216,8 +216,8 @@ public class AsteroidField : ExtendedMonoBehaviour
             // text, and counts one cleaned field.
             if(_asteroidsLeft == 0)
             {
-                // Cumulated equals score only when nothing was pending, so this pays the final
-                // asteroid alone; otherwise the pending sum is not added here.
+                // Cumulated equals score only when nothing was pending; otherwise the earlier
+                // cleans were already paid, so only the final asteroid is added to the shown sum.
                 if (_positiveScoreCumulated == score)
                 {
                     _position = RandomPositionInDiameter();
@@ -226,7 +226,9 @@ public class AsteroidField : ExtendedMonoBehaviour
                 }
                 else
                 {
+                    _activeScoreText.SetText(_positiveScoreCumulated.ToString());
                     _activeScoreText.PlayAnimation("FadeOut");
+                    GalvoTix.Score.AddScore(score);
                 }
 
                 _position = RandomPositionInDiameter();
@@ -239,7 +241,7 @@ public class AsteroidField : ExtendedMonoBehaviour
             else
             {
                 // First positive clean of a run: adds the score and creates the text that later
-                // cleans update.
+                // cleans update; each later clean adds its own score as it comes.
                 if (_positiveScoreCumulated == score)
                 {
                     _position = RandomPositionInDiameter();
@@ -250,12 +252,13 @@ public class AsteroidField : ExtendedMonoBehaviour
                 {  
                     _activeScoreText.SetText(_positiveScoreCumulated.ToString());
                     _activeScoreText.PositionFromMainToGui = _position;
+                    GalvoTix.Score.AddScore(score);
                 }
                 else
                 {
                     _activeScoreText.SetText(_positiveScoreCumulated.ToString());
                     _activeScoreText.PlayAnimation("FadeOut");
-                    GalvoTix.Score.AddScore(_positiveScoreCumulated);
+                    GalvoTix.Score.AddScore(score);
                     _positiveScoreCumulated = 0;
                 }
             }
