@@ -26,6 +26,8 @@ public class FlaringBlackHole : MonoBehaviour {
 
     void OnEnable()
     {
+        // A pooled flare comes back at a new rotation, so its axis is taken again.
+        _lenght = _transform.forward * (_transform.localScale.z / 2);
         collider.enabled = false;
         StartCoroutine(UpdateCollider());
     }
@@ -52,7 +54,7 @@ public class FlaringBlackHole : MonoBehaviour {
 
         // One capsule sweep of radius 0.55 damages every listed destructible already inside the
         // flare; the 999 damage is meant to exceed any health.
-        RaycastHit[] hit = Physics.CapsuleCastAll(_transform.position + _lenght, _transform.position - _lenght, 0.55f, _transform.forward);
+        RaycastHit[] hit = Physics.CapsuleCastAll(_transform.position + _lenght, _transform.position - _lenght, 0.55f, _transform.forward, 0f);
         for (int h = 0; h < hit.Length; h++)
         {
             switch (hit[h].transform.tag)

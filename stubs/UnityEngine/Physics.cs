@@ -417,6 +417,7 @@ namespace UnityEngine
 
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float distance, int layerMask) { return CastAll(origin, origin, radius, direction, distance, layerMask); }
         public static RaycastHit[] CapsuleCastAll(Vector3 point1, Vector3 point2, float radius, Vector3 direction) { return CastAll(point1, point2, radius, direction, Mathf.Infinity, DefaultRaycastLayers); }
+        public static RaycastHit[] CapsuleCastAll(Vector3 point1, Vector3 point2, float radius, Vector3 direction, float distance) { return CastAll(point1, point2, radius, direction, distance, DefaultRaycastLayers); }
 
         /// <summary>A swept capsule: each collider is tested with the capsule moved along the direction to its nearest place.</summary>
         private static RaycastHit[] CastAll(Vector3 p1, Vector3 p2, float radius, Vector3 direction, float distance, int layerMask)
