@@ -217,8 +217,10 @@ public class PerkManager : MonoBehaviour
 			// The int overload of Random.Range excludes its maximum, so id stays within
 			// 0..Count-1.
 			int id = Random.Range(0, _spawnablePerks.Count);
-			_spawnablePerks[id].ActivatePerk();
-			_spawnablePerks.RemoveAt(id);
+			PerkBase perk = _spawnablePerks[id];
+			perk.ActivatePerk();
+			// Some perks already leave the pool in their OnActivated handler.
+			_spawnablePerks.Remove(perk);
 		}
 	}
 	
