@@ -134,6 +134,7 @@ public class TriggerField : ExtendedMonoBehaviour
         else
         {
             count = _resourceCount;
+            _resourceCount = 0;
         }
         
         return count;
@@ -252,6 +253,7 @@ public class TriggerField : ExtendedMonoBehaviour
 
     private void OnDisable()
     {
+        GalvoTix.instance.OnStateChanged     -= GalvoTix_OnStateChanged;
         StopCoroutine("WaitTillNextCombo");
         ReleaseScoreText();
         // A reused field starts able to give a combo only if it is a combo trigger.
@@ -320,6 +322,7 @@ public class TriggerField : ExtendedMonoBehaviour
                         // rounded up (10 left gives 3), and banks the score straight away.
                         GalvoTix.Pool.GetObjectForName("ResourceBomb", false, _transform.position, Quaternion.identity, null).GetComponent<ScatterResources>().Scatter(TakeResources(Mathf.CeilToInt(ResourceLeft * 0.3f)), resourceType);
                         _scoreGiven                             = _scoreLeft;
+                        _scoreLeft                              = 0.0f;
                         AddScore();
                         ReleaseScoreText();
                     }
@@ -330,7 +333,7 @@ public class TriggerField : ExtendedMonoBehaviour
                     {
                         // The Magneto share rounds up: 12 resources with a 0.25 effect gives 3.
                         _magnetoResources       = Mathf.CeilToInt(_resourceCount * GalvoTix.Perk.Magneto.Effect);
-                        if (comboTrigger && Random.Range(0, 100) > GalvoTix.Perk.Magneto.ComboChance)
+                        if (comboTrigger && Random.Range(0, 100) < GalvoTix.Perk.Magneto.ComboChance)
                         {
                             GiveCombo();
                         }
@@ -397,7 +400,7 @@ public class TriggerField : ExtendedMonoBehaviour
                         break;
                     
                     case "Magneto":
-                        if (MagnetoResources > 0)
+                        if (MagnetoResources > 0 && ResourceCount > 0)
                         {
                             float _diff                     = Time.realtimeSinceStartup - _resourceLastThrown;
                             if (_diff > _resourceCooldownResetTimer)
