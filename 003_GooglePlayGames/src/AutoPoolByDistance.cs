@@ -28,7 +28,7 @@ public class AutoPoolByDistance : AutoPoolBase
 	private void OnDisable()
 	{
 		CancelInvoke("CheckPosition");
-		CancelInvoke("CheckAndDestroy");
+		CancelInvoke("DestroySequence");
 		// Flags are reset on disable so a pooled instance starts fresh the next time it is
 		// enabled.
 		_suspend = false;
@@ -146,8 +146,9 @@ public class AutoPoolByDistance : AutoPoolBase
 			{
 				if (gameObject.activeSelf)
 				{
-					// Might have been destructed
-					if ((OuterComet.transformInstance.position - _transform.position).sqrMagnitude > distance || _forced)
+					// Might have been destructed; an object behind is held to maxDistanceBehind, as in CheckPosition
+					_tempVector = OuterComet.transformInstance.position - _transform.position;
+					if (_tempVector.sqrMagnitude > (maxDistanceBehind > -1 && Vector3.Dot(_transform.position, _tempVector.normalized) > 0 ? maxDistanceBehind : distance) || _forced)
 					{
 						CancelInvoke("CheckAndDestroy");
 						_lockRoutine = false;
