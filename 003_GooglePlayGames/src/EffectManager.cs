@@ -18,13 +18,13 @@ public class EffectManager : MonoBehaviour
 		useGUILayout = false;
 	}
     /// <summary>
-    /// This returns false when any collider on the given layer mask within radius 0.2 matches the
+    /// This returns false when any collider on the given layer within radius 0.2 matches the
     /// name, or the tag if tag is set.
     /// </summary>
     private bool CanSpawnEffect(Vector3 point, int layerNo, string explosionName, bool tag)
 	{
 		// send sphere check intersecting objects
-        checkResult = Physics.OverlapSphere(point, 0.2f, layerNo);
+        checkResult = Physics.OverlapSphere(point, 0.2f, 1 << layerNo);
 		
 		// check all results
         for (int i = 0; i < checkResult.Length; i++)
