@@ -22,6 +22,38 @@ public class BlackHoleOverlayTests
         }
     }
 
+    static GameObject Rock(Vector3 at)
+    {
+        var rock = new GameObject("Rock");
+        rock.tag = "Asteroid";
+        rock.AddComponent<SphereCollider>().radius = 0.3f;
+        rock.AddComponent<Rigidbody>().isKinematic = true;
+        rock.AddComponent<MeshRenderer>();
+        rock.AddComponent<Asteroid>().maximumHp = 1;
+        rock.transform.position = at;
+        return rock;
+    }
+
+    [Fact]
+    public void AFlareBreaksWhatLiesInItAlongItsAxisAndNothingBeyondIt()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            // The pooled flare is handed out once along x, and again along z.
+            Vector3 at = OuterComet.transformInstance.position + new Vector3(60f, 0f, 0f);
+            var hole = GalvoTix.Pool.GetObjectForName("HyperNova", true, at, Quaternion.LookRotation(Vector3.right, Vector3.up), null);
+            Assert.True(game.FramesUntil(() => !hole.activeSelf, 300));
+            Assert.Same(hole, GalvoTix.Pool.GetObjectForName("HyperNova", true, at, Quaternion.LookRotation(Vector3.forward, Vector3.up), null));
+            // The flare is 12 long: one rock in it, one 20 ahead of its centre.
+            var inside = Rock(at + new Vector3(0f, 0f, 3f));
+            var beyond = Rock(at + new Vector3(0f, 0f, 20f));
+            // Looked at as the sweep ends, before the flare's own trigger comes into play.
+            Assert.True(game.FramesUntil(() => hole.collider.enabled, 120));
+            Assert.False(inside.collider.enabled, "the rock in the flare breaks");
+            Assert.True(beyond.collider.enabled, "the rock beyond the flare stays");
+        }
+    }
+
     [Fact]
     public void ShowPrintsTheDebugOverlayOfTheLastFrame()
     {

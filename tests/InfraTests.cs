@@ -1,5 +1,8 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 /// <summary>
@@ -159,6 +162,79 @@ public class InfraTests
             game.Frames(1);
             Assert.False(rock.activeSelf);
             Assert.Equal(4, pool.transform.childCount);
+        }
+    }
+
+    // ------------------------------------------------------------------ the game's own helpers
+
+    [Fact]
+    public void VectorRotateExtensionsTurnTheCallersVector()
+    {
+        var v = new Vector3(1f, 0f, 0f);
+        v.RotateZ(Mathf.PI / 2f);
+        Assert.True(Vector3.Distance(new Vector3(0f, 1f, 0f), v) < 1e-4f, v.ToString());
+        v.RotateX(Mathf.PI / 2f);
+        Assert.True(Vector3.Distance(new Vector3(0f, 0f, 1f), v) < 1e-4f, v.ToString());
+        v.RotateY(Mathf.PI / 2f);
+        Assert.True(Vector3.Distance(new Vector3(1f, 0f, 0f), v) < 1e-4f, v.ToString());
+    }
+
+    [Fact]
+    public void AlienJointHandlerPutsEveryJointBackWhenEnabledAgain()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            var model = new GameObject("Alien Comet");
+            var joints = new GameObject("Joints").transform;
+            joints.parent = model.transform;
+            for (int i = 0; i < 3; i++)
+            {
+                var joint = new GameObject("joint" + i).transform;
+                joint.parent = joints;
+                joint.localPosition = new Vector3(0f, 0f, -0.2f * i);
+            }
+            model.AddComponent<AlienCometJointHandler>();
+            game.Frames(10);
+            Assert.Same(OuterComet.transformInstance, joints.parent);
+            // The joints move during play; enabled again, each one is back at its first pose.
+            for (int i = 0; i < 3; i++)
+                joints.GetChild(i).localPosition += Vector3.one;
+            model.SetActive(false);
+            model.SetActive(true);
+            for (int i = 0; i < 3; i++)
+                Assert.True(Vector3.Distance(new Vector3(0f, 0f, -0.2f * i), joints.GetChild(i).localPosition) < 1e-4f, "joint" + i);
+        }
+    }
+
+    [Fact]
+    public void AnEffectIsNotSpawnedOverTheSameEffectOnTheEffectLayer()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            var blast = new GameObject("Explosion.Planet");
+            blast.layer = 10;
+            blast.AddComponent<SphereCollider>().radius = 0.5f;
+            blast.transform.position = new Vector3(40f, 7f, 40f);
+            Func<int> shown = () => Object.FindObjectsOfType(typeof(ParticlePool)).Count(p => ((Component)p).gameObject.activeInHierarchy);
+            int before = shown();
+            GalvoTix.Effect.SpawnEffect(new Vector3(40f, 5f, 40f), "Explosion.Planet");
+            Assert.Equal(before, shown());
+            GalvoTix.Effect.SpawnEffect(new Vector3(-40f, 5f, -40f), "Explosion.Planet");
+            Assert.Equal(before + 1, shown());
+        }
+    }
+
+    [Fact]
+    public void ARecycledPlanetFieldLeavesTheStateEvent()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            var stateChanged = typeof(GalvoTix).GetField("OnStateChanged", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<int> fields = () => ((Action)stateChanged.GetValue(GalvoTix.instance)).GetInvocationList().Count(d => d.Target is TriggerField);
+            int before = fields();
+            for (int i = 0; i < 3; i++)
+                GalvoTix.Pool.Recycle(GalvoTix.Pool.GetObjectForName("Planet.Rich.Low", false, new Vector3(0f, 5f, 60f), Quaternion.identity, null));
+            Assert.Equal(before, fields());
         }
     }
 }

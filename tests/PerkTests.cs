@@ -1,4 +1,5 @@
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class PerkTests
@@ -141,6 +142,13 @@ public class PerkTests
             Assert.True(GalvoTix.Perk.HeadStart.IsActive);
             Assert.False(GalvoTix.Perk.HeadStart.IsEnabled);
             Assert.Contains("Perk_HeadStart_Activated", game.Log);
+
+            // A planet's field entered with the head start banks its whole score at once: nothing is left to give again.
+            Vector3 side = Vector3.Cross(Vector3.up, OuterComet.rigidBodyInstance.velocity.normalized);
+            var planet = GalvoTix.Pool.GetObjectForName("Planet.Rich.Low", false, OuterComet.transformInstance.position + side * 1.4f, Quaternion.identity, null);
+            var field = planet.GetComponentInChildren<TriggerField>();
+            game.Frames(2);
+            Assert.True(field.ScoreLeft <= 0f, "score left " + field.ScoreLeft);
         }
         // Below the 2500 price the head start is not offered.
         using (var game = ToOneShot(100))
@@ -149,6 +157,59 @@ public class PerkTests
             Assert.False(GalvoTix.Perk.HeadStart.IsEnabled);
             game.Run("touch began 640 600", "touch ended 640 600", "touch began 640 600", "touch ended 640 600", "frames 5");
             Assert.False(GalvoTix.Perk.HeadStart.IsActive);
+        }
+    }
+
+    [Fact]
+    public void SpawnRandomPerkTakesOnlyThePerkItStartsOutOfThePool()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            GalvoTix.Perk.Magneto.Level = 1;
+            GalvoTix.Perk.Rage.Level = 1;
+            game.Run("tap Play Button", "frames 60", "tap Play Icon", "frames 5");
+            var names = new[] { "Magneto", "Rage", "Rare" };
+            Assert.All(names, n => Assert.True(GalvoTix.Perk.IsPerkAvailable(n), n));
+            for (int left = 2; left >= 0; left--)
+            {
+                GalvoTix.Perk.SpawnRandomPerk();
+                Assert.Equal(left, names.Count(GalvoTix.Perk.IsPerkAvailable));
+            }
+        }
+    }
+
+    [Fact]
+    public void MagnetoDrainsAFieldWithinItsComboChanceAndNoFurtherThanItsLastResource()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            GalvoTix.Shop.leveledItems["coinMulti"].Level = 5;
+            game.StartRun();
+            GalvoTix.Perk.Magneto.Level = 1;
+            GalvoTix.Perk.Magneto.ActivatePerk();
+            // Rich planets beside the comet, in the magnet's reach but clear of the comet, until one holds a diamond.
+            Vector3 side = Vector3.Cross(Vector3.up, OuterComet.rigidBodyInstance.velocity.normalized);
+            TriggerField field = null;
+            for (int i = 0; i < 40 && (field == null || field.DiamondCount == 0); i++)
+            {
+                if (field != null)
+                    GalvoTix.Pool.Recycle(field.transform.parent.gameObject);
+                field = GalvoTix.Pool.GetObjectForName("Planet.Rich.Low", false, OuterComet.transformInstance.position + side * 7f, Quaternion.identity, null).GetComponentInChildren<TriggerField>();
+            }
+            Assert.Equal(1, field.DiamondCount);
+            game.Frames(6);
+            // Magneto level 1 has no combo chance.
+            Assert.True(field.CanGiveCombo);
+
+            // The field's resources are taken (as a rage kill does); a diamond stays for the comet only.
+            int taken = field.ResourceLeft;
+            Assert.Equal(taken, field.TakeResources(taken));
+            Assert.Equal(0, field.ResourceLeft);
+            int plundered = GalvoTix.Objectives.PlanetsPlundered;
+            game.Frames(30);
+            Assert.Equal(0, field.ResourceLeft);
+            Assert.Equal(1, field.DiamondCount);
+            Assert.Equal(plundered, GalvoTix.Objectives.PlanetsPlundered);
         }
     }
 }

@@ -220,4 +220,44 @@ public class RunTests
             Assert.Contains("Perk_Rage_Activated", game.Log);
         }
     }
+
+    [Fact]
+    public void AnAsteroidFieldPaysEachCleanOnceAndTheLastWithTheFieldBonus()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            game.StartRun();
+            var container = GameObject.Find("[]SpawnedObjects").transform;
+            Vector3 away = OuterComet.transformInstance.position + new Vector3(0f, 0f, -15f);
+            // Six rocks of one point each: no sum reaches 10, so the last clean pays what is pending.
+            var field = GalvoTix.Pool.GetObjectForName("Classic.Asteroid", false, away, Quaternion.identity, container);
+            float before = GalvoTix.Score.ActualScore;
+            foreach (var rock in field.GetComponentsInChildren<Asteroid>())
+                rock.DestructByUser();
+            Assert.Equal(before + 6f + 500f, GalvoTix.Score.ActualScore);
+
+            // Five points a rock: the sums reach 10 on the way, each rock still pays once.
+            field = GalvoTix.Pool.GetObjectForName("Classic.Asteroid", false, away, Quaternion.identity, container);
+            GalvoTix.Game.asteroidBonusPerAsteroid = 4;
+            before = GalvoTix.Score.ActualScore;
+            foreach (var rock in field.GetComponentsInChildren<Asteroid>())
+                rock.DestructByUser();
+            Assert.Equal(before + 30f + 500f, GalvoTix.Score.ActualScore);
+        }
+    }
+
+    [Fact]
+    public void APickupLeftBehindPastItsBehindRangeIsPooled()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            game.StartRun();
+            // Far from the origin, where a pickup between it and the comet counts as behind.
+            OuterComet.transformInstance.position += new Vector3(0f, 0f, 100f);
+            Vector3 comet = OuterComet.transformInstance.position;
+            // 35 units back: past maxDistanceBehind (875, squared) but within distance (3125).
+            var pickup = GalvoTix.Pool.GetObjectForName("Magneto", true, comet - comet.normalized * 35f, Quaternion.identity, GameObject.Find("[]SpawnedObjects").transform);
+            Assert.True(game.FramesUntil(() => !pickup.activeSelf, 75));
+        }
+    }
 }
