@@ -544,9 +544,10 @@ public class OuterComet : MonoBehaviour
                     }
                 }
 
-                // Distance is the flat speed times the step, the distance actually travelled.
+                // Distance is measured from squared speed, not speed, so score grows faster than
+                // the distance actually travelled.
                 if(!GalvoTix.Tutorial.IsInitialTutorialActive)
-                    GalvoTix.Score.AddDistance(Mathf.Sqrt(_sqrCurSpeed) * Time.fixedDeltaTime);        
+                    GalvoTix.Score.AddDistance(_sqrCurSpeed * Time.fixedDeltaTime);        
             }
         }
     }
