@@ -71,6 +71,15 @@ public class PerkTests
             game.Run("tap noHurry/Icon Part", "frames 30", "tap Button Yes", "frames 60");
             Assert.Equal(GalvoTix.States.ResourceMarket, GalvoTix.instance.CurrentState);
             Assert.Equal(0, GalvoTix.Score.AvaibleTotalResourcesActual);
+
+            // Back returns to the boosts, back again leaves them, and in the next run back pauses.
+            game.Run("key Escape", "frames 90");
+            Assert.Equal(GalvoTix.States.OneShot, GalvoTix.instance.CurrentState);
+            game.Run("key Escape", "frames 60");
+            Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
+            game.StartRun(150);
+            game.Run("key Escape", "frames 20");
+            Assert.Equal(GalvoTix.States.Paused, GalvoTix.instance.CurrentState);
         }
     }
 

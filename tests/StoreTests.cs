@@ -58,6 +58,26 @@ public class StoreTests
         }
     }
 
+    [Fact]
+    public void AfterYesOnTheTooDearPopupBackLeavesTheStoreAndThePreview()
+    {
+        using (var game = AtStore(0))
+        {
+            game.Run("tap magnet/Icon Part", "frames 10", "tap Button Yes", "frames 60", "key Escape", "frames 60");
+            Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
+
+            game.Run("tap Shop Button", "frames 60", "tap Right Arrow", "frames 40", "tap comet/Icon Part", "frames 60",
+                "tap Customization Preview/Group/TabButtons/Right Arrow", "tap Customization Preview/Group/TabButtons/Right Arrow", "frames 10",
+                "tap Button Buy", "frames 10", "tap Button Yes", "frames 60");
+            Assert.Equal(GalvoTix.States.ResourceMarket, GalvoTix.instance.CurrentState);
+            foreach (var state in new[] { GalvoTix.States.CustomizationPreview, GalvoTix.States.Store, GalvoTix.States.MainMenu })
+            {
+                game.Run("key Escape", "frames 90");
+                Assert.Equal(state, GalvoTix.instance.CurrentState);
+            }
+        }
+    }
+
     static Mesh InnerMesh(GameObject comet)
     {
         return comet.transform.FindChild("Inner Comet").GetComponent<MeshFilter>().sharedMesh;

@@ -890,6 +890,8 @@ public class CustomizationPreviewPanel : BasePanel
 			    _isBuyingResources = true;
 
                 GalvoTix.GUI.PopUp.Close();
+                GalvoTix.Input.OnBackButtonPressed += OnBackButtonPressed;
+                GalvoTix.Input.OnBackButtonPressed -= OnNoButtonPressed;
 				ptr.hitInfo.transform.GetComponent<UIButton>().SetControlState(UIButton.CONTROL_STATE.NORMAL);
 				
 				GalvoTix.instance.CurrentState = GalvoTix.States.ResourceMarket;

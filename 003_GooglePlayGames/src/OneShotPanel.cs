@@ -238,6 +238,8 @@ public class OneShotPanel : BasePanel
 			{
 				GalvoTix.Input.OnSwipeLeft += OnSwipeLeft;
 				GalvoTix.Input.OnSwipeRight += OnSwipeRight;
+				GalvoTix.Input.OnBackButtonPressed += OnBackButtonPressed;
+				GalvoTix.Input.OnBackButtonPressed -= OnNoButtonPressed;
 				ptr.hitInfo.transform.GetComponent<UIButton>().SetControlState(UIButton.CONTROL_STATE.NORMAL);
 				GalvoTix.GUI.PopUp.Close();
 				GalvoTix.instance.CurrentState = GalvoTix.States.ResourceMarket;
@@ -290,13 +292,12 @@ public class OneShotPanel : BasePanel
 	}
 
 	/// <summary>
-	/// After a decline, back routes to OnNoButtonPressed, so the next back press closes the
-	/// fallback popup instead of leaving the screen.
+	/// After a decline, back is handed back to the panel, undoing the swap made before the offer.
 	/// </summary>
 	private void OnVideoDecline()
 	{
-		GalvoTix.Input.OnBackButtonPressed -= OnBackButtonPressed;
-		GalvoTix.Input.OnBackButtonPressed += OnNoButtonPressed;
+		GalvoTix.Input.OnBackButtonPressed += OnBackButtonPressed;
+		GalvoTix.Input.OnBackButtonPressed -= OnNoButtonPressed;
 		GalvoTix.AdManager.DeregisterOnDeclineEvent(OnVideoDecline);
 		GalvoTix.AdManager.DeregisterAdColonyOnVideoFinishedEvent(OnVideoFinished);
 	}

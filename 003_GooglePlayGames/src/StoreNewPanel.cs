@@ -567,6 +567,8 @@ public class StoreNewPanel : BasePanel
 					GalvoTix.Flurry.LogEvent("You_Are_Poor_YES");
 					GalvoTix.GUI.PopUp.Close();	
 					transform.FindChild("List Camera").camera.depth = 4;
+					GalvoTix.Input.OnBackButtonPressed += OnBackButtonPressed;
+					GalvoTix.Input.OnBackButtonPressed -= OnNoButtonPressed;
 					GoToTab(2, 1f, true);
 					break;
 			}
