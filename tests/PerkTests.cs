@@ -33,6 +33,13 @@ public class PerkTests
             Assert.Equal(3000, GalvoTix.Score.AvaibleTotalResourcesActual);
             Assert.False(GalvoTix.Perk.Ouroburos.IsEnabled);
 
+            // Bought once at half price, it is sold back for what was paid.
+            GalvoTix.Shop.oneShotItems["ouroburos"].ApplyFactorForOnce(0.5f);
+            game.Run("tap ouroburos/Icon Part", "frames 30");
+            Assert.Equal(2625, GalvoTix.Score.AvaibleTotalResourcesActual);
+            game.Run("tap ouroburos/Icon Part", "frames 30");
+            Assert.Equal(3000, GalvoTix.Score.AvaibleTotalResourcesActual);
+
             game.Run("tap noHurry/Icon Part", "tap pinch/Icon Part", "frames 5");
             Assert.Equal(500, GalvoTix.Score.AvaibleTotalResourcesActual);
             Assert.True(GalvoTix.Perk.NoHurry.IsEnabled && GalvoTix.Perk.MosesOfTheUniverse.IsEnabled);

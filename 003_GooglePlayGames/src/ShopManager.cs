@@ -123,6 +123,7 @@ public class ShopManager : MonoBehaviour {
 	public class SellableShopItem : ExtendedShopItem
 	{
 		public bool isBought;
+		private int _paidPrice;
 		
 		public SellableShopItem(int price) : base(price)
 		{
@@ -134,6 +135,7 @@ public class ShopManager : MonoBehaviour {
 			// A second Buy while owned fails without charging.
 			if(!isBought && GalvoTix.Score.WithdrawResources(Price))
 			{
+				_paidPrice = Price;
 				if (_factorForOnce) {
 					_factorForOnce = false;
 					ResetFactor ();	
@@ -148,8 +150,8 @@ public class ShopManager : MonoBehaviour {
 		{
 			if(isBought)
 			{
-				// Refunds the current Price, so the factor in effect at sale time sets the refund.
-				GalvoTix.Score.DepositResources(Price);
+				// Refunds what Buy charged, whatever the factor is now.
+				GalvoTix.Score.DepositResources(_paidPrice);
 				if (_factorForOnce) {
 					_factorForOnce = false;
 					ResetFactor ();	
