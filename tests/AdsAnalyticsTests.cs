@@ -65,6 +65,47 @@ public class AdsAnalyticsTests
     }
 
     [Fact]
+    public void AVideoOfferDeclinedOrEndedUnshownHandsTheBackKeyBackToTheBoosts()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            AdColony.MakeVideoAvailable("ADCOLONY_ZONE_ID");
+            game.Run("tap Play Button", "frames 60", "tap ouroburos/Icon Part", "frames 10", "tap Button No", "frames 10", "key Escape", "frames 60");
+            Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
+
+            game.Run("tap Play Button", "frames 60", "tap ouroburos/Icon Part", "frames 10", "tap Button Yes", "frames 10");
+            AdColony.FinishVideo(false);
+            game.Frames(10);
+            Assert.DoesNotContain("Popup/MessageBox", game.Show());
+            Assert.Null(AdColony.OnVideoFinished);
+            Assert.False(GalvoTix.Shop.oneShotItems["ouroburos"].isBought);
+            game.Run("key Escape", "frames 60");
+            Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
+        }
+    }
+
+    [Fact]
+    public void AHeadStartVideoThatEndsUnshownResumesTheRunWithoutTheHeadStart()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            game.StartRun();
+            AdColony.MakeVideoAvailable("ADCOLONY_ZONE_ID");
+            GalvoTix.AdManager.headStartAdChance = 1f;
+            Assert.True(GalvoTix.AdManager.OfferHeadStart());
+            game.Run("frames 10", "tap Button Yes", "frames 10");
+            Assert.Contains("AdColony: showing video in zone ADCOLONY_ZONE_ID", game.Log);
+
+            AdColony.FinishVideo(false);
+            game.Frames(10);
+            Assert.False(GalvoTix.Game.IsPaused);
+            Assert.False(GalvoTix.Perk.HeadStart.IsActive);
+            Assert.Null(AdColony.OnVideoFinished);
+            Assert.DoesNotContain("Popup/MessageBox", game.Show());
+        }
+    }
+
+    [Fact]
     public void WithNoAdAvailableTheOffersAndTheGameOverAdFallToTheirNoAdPaths()
     {
         using (var game = new GameSession())

@@ -129,9 +129,13 @@ public class AdManager : MonoBehaviour
 		switch (_nextAdPlatform) {
 		case AdPlatform.AdColony:
 			Debug.LogWarning ("Waiting for AdColony ad to load.");
-			while (!AdColony.StatusForZone (_nextAdLocation).Equals ("active"))
+			// A null location means any zone, as in IsVideoAvailable.
+			while (_nextAdLocation == null ? !AdColony.IsVideoAvailable () : !AdColony.StatusForZone (_nextAdLocation).Equals ("active"))
 				yield return new WaitForEndOfFrame ();
-			PlayVideoAd (_nextAdLocation, _nextAdPlatform);
+			if (_nextAdLocation == null)
+				PlayVideoAd (_nextAdPlatform);
+			else
+				PlayVideoAd (_nextAdLocation, _nextAdPlatform);
 			StopCoroutine ("WaitForAdToBeReady");
 			break;
 		case AdPlatform.EveryPlay:
@@ -669,28 +673,25 @@ public bool OfferHeadStart (AdPlatform platform = AdPlatform.EveryPlay){
 	
 	void OnAdColonyHeadStartVideoFinished (bool ad_was_shown)
 	{
-		// All work, including unsubscribing, happens only when the ad was shown. Otherwise the
-		// handler stays attached and the game remains paused.
-		if (ad_was_shown) {
-			StopCoroutine ("WaitForAdToBeReady");
+		// An ad that was not shown still unpauses the game but grants no head start.
+		StopCoroutine ("WaitForAdToBeReady");
 
-			GalvoTix.GUI.PopUp.Close();
-			GalvoTix.Game.IsPaused = false;
-			OuterComet.instance.Pause(false);
+		GalvoTix.GUI.PopUp.Close();
+		GalvoTix.Game.IsPaused = false;
+		OuterComet.instance.Pause(false);
+		if (ad_was_shown)
 			GalvoTix.Perk.HeadStart.ActivatePerk();
-			GalvoTix.Spawn.ResumeSpawn ();
-			AdColony.OnVideoFinished -= OnAdColonyHeadStartVideoFinished;
-			if(_onVideoFinishedEvent != null)
-				_onVideoFinishedEvent(ad_was_shown);
-		}
+		GalvoTix.Spawn.ResumeSpawn ();
+		AdColony.OnVideoFinished -= OnAdColonyHeadStartVideoFinished;
+		if(_onVideoFinishedEvent != null)
+			_onVideoFinishedEvent(ad_was_shown);
 	}
 	void OnAdColonyYouArePoorVideoFinished (bool ad_was_shown)
 	{
-		// Same rule as the head-start handler: nothing is granted or unsubscribed unless the ad
-		// was shown.
+		// Same rule as the head-start handler: nothing is granted unless the ad was shown.
+		StopCoroutine ("WaitForAdToBeReady");
+		GalvoTix.GUI.PopUp.Close();
 		if (ad_was_shown) {
-			StopCoroutine ("WaitForAdToBeReady");
-			GalvoTix.GUI.PopUp.Close();
 			if (youArePoorItem != null) {
 				GalvoTix.Score.SetResources(youArePoorItem.Price);
 				youArePoorItem.Buy();
@@ -702,9 +703,9 @@ public bool OfferHeadStart (AdPlatform platform = AdPlatform.EveryPlay){
 				youArePoorLeveledItem.Buy();
 				youArePoorLeveledItem = null;
 			}
-			AdColony.OnVideoFinished -= OnAdColonyYouArePoorVideoFinished;
-			if(_onVideoFinishedEvent != null)
-				_onVideoFinishedEvent(ad_was_shown);
 		}
+		AdColony.OnVideoFinished -= OnAdColonyYouArePoorVideoFinished;
+		if(_onVideoFinishedEvent != null)
+			_onVideoFinishedEvent(ad_was_shown);
 	}
 }
