@@ -177,6 +177,9 @@ public class SettingsTests
             game.Run("key Escape", "frames 30");
             Assert.Equal(GalvoTix.States.Closing, GalvoTix.instance.CurrentState);
             Assert.Contains("Popup/MessageBox/Box/Desc: " + GalvoTix.Language.GetTranslation("quitGameDesc"), game.Show());
+            // A double tap while the dialog is open neither quits nor wipes the save.
+            game.Run("touch began 640 600", "frames 1", "touch ended 640 600", "frames 1", "touch began 640 600", "frames 1", "touch ended 640 600", "frames 30");
+            Assert.False(UnityEngine.EngineLoop.QuitRequested);
             game.Run("tap Button No", "frames 30");
             Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
             Assert.False(UnityEngine.EngineLoop.QuitRequested);

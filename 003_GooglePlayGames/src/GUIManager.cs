@@ -265,7 +265,7 @@ public class GUIManager : StateMachineBase
                     {
                         panelManager.GetPanel((int)UIPanelManager.PanelName.Objective).GetComponent<ObjectivesPanel>().SmoothDismiss((int)UIPanelManager.PanelName.Pause);
                     }
-                    else if (panelManager.CurrentPanel != panelManager.GetPanel((int)UIPanelManager.PanelName.GameOver))
+                    else if (panelManager.CurrentPanel != panelManager.GetPanel((int)UIPanelManager.PanelName.Pause))
                     {
                         panelManager.Dismiss(UIPanelManager.MENU_DIRECTION.Left);
                         panelManager.BringIn((int)UIPanelManager.PanelName.Pause);
@@ -284,11 +284,14 @@ public class GUIManager : StateMachineBase
                 break;
             case GalvoTix.States.Closing:
                 {
-                    // Both handlers are added on each entry into Closing. They are removed only by
-                    // "Button No", and the back button handler also by OnBackButtonPressed itself.
-                    // Entering Closing again without those paths stacks duplicate handlers.
+                    // Both handlers are added on each entry into Closing (the debug double tap only
+                    // in the editor). They are removed only by "Button No", and the back button
+                    // handler also by OnBackButtonPressed itself. Entering Closing again without
+                    // those paths stacks duplicate handlers.
                     GalvoTix.Input.OnBackButtonPressed += OnBackButtonPressed;
+#if UNITY_EDITOR
 					GalvoTix.Input.OnDoubleTap += DebugDoubleTap;
+#endif
 
                     popUp.Show(GalvoTix.Language.GetTranslation("quitGame"),
                                       GalvoTix.Language.GetTranslation("quitGameDesc"),
@@ -302,8 +305,8 @@ public class GUIManager : StateMachineBase
     }
 
     /// <summary>
-    /// While the quit dialog is open, a double tap resets the save data through DebugReset and
-    /// quits without saving.
+    /// In the editor, while the quit dialog is open, a double tap resets the save data through
+    /// DebugReset and quits without saving.
     /// </summary>
     private void DebugDoubleTap()
     {
