@@ -220,15 +220,13 @@ public class ObjectivesPanel : BasePanel
 					_scrollTransform.FindChild (string.Format ("Mover/{0}/Container/Prize", name)).GetComponent<UIStateToggleBtn> ().Text = string.Format ("[#ffd800]{0:N0}", objective.Prize);
 				}
 			}
+		}
 			
-			// This runs once per category rather than once after the loop, so with no categories
-			// the back button and title are never translated.
-			if (refreshLanguage)
-			{
-				_lastLoadedLanguage = GalvoTix.Language.CurrentLanguage;
-				_transform.FindChild("Group/Button Back").GetComponent<UIButton>().Text = GalvoTix.Language.GetTranslation("back");
-				_transform.FindChild("Group/Title").GetComponent<DynamicFontSizeSpriteText>().Text = GalvoTix.Language.GetTranslation("objectives");
-			}
+		if (refreshLanguage)
+		{
+			_lastLoadedLanguage = GalvoTix.Language.CurrentLanguage;
+			_transform.FindChild("Group/Button Back").GetComponent<UIButton>().Text = GalvoTix.Language.GetTranslation("back");
+			_transform.FindChild("Group/Title").GetComponent<DynamicFontSizeSpriteText>().Text = GalvoTix.Language.GetTranslation("objectives");
 		}
 	}
 	

@@ -383,8 +383,7 @@ public class SettingsPanel : BasePanel
         if (!GalvoTix.instance.IsLoading)
         {
             // Thresholds 0.3 and 0.7 split the slider into three bands; e.g. 0.45 picks the middle
-            // preset and eases the knob to 0.505. A value of exactly 0.7 matches no band and
-            // leaves everything unchanged.
+            // preset and eases the knob to 0.505.
             if (sensivitySlider.Value < 0.3f)
             {
                 GalvoTix.Input.Sensivity = snapPoints[0].touchSensivity;
@@ -397,7 +396,7 @@ public class SettingsPanel : BasePanel
                 GalvoTix.Input.MinDragSpeed = snapPoints[1].minDragSpeed;
                 _targetSnapPos = snapPoints[1].snapPoint;
             }
-            else if (sensivitySlider.Value > 0.7f)
+            else
             {
                 GalvoTix.Input.Sensivity = snapPoints[2].touchSensivity;
                 GalvoTix.Input.MinDragSpeed = snapPoints[2].minDragSpeed;
