@@ -34,6 +34,13 @@ public class PerkTests
             Assert.Equal(3000, GalvoTix.Score.AvaibleTotalResourcesActual);
             Assert.False(GalvoTix.Perk.Ouroburos.IsEnabled);
 
+            // Bought once at half price, it is sold back for what was paid.
+            GalvoTix.Shop.oneShotItems["ouroburos"].ApplyFactorForOnce(0.5f);
+            game.Run("tap ouroburos/Icon Part", "frames 30");
+            Assert.Equal(2625, GalvoTix.Score.AvaibleTotalResourcesActual);
+            game.Run("tap ouroburos/Icon Part", "frames 30");
+            Assert.Equal(3000, GalvoTix.Score.AvaibleTotalResourcesActual);
+
             game.Run("tap noHurry/Icon Part", "tap pinch/Icon Part", "frames 5");
             Assert.Equal(500, GalvoTix.Score.AvaibleTotalResourcesActual);
             Assert.True(GalvoTix.Perk.NoHurry.IsEnabled && GalvoTix.Perk.MosesOfTheUniverse.IsEnabled);
@@ -72,6 +79,15 @@ public class PerkTests
             game.Run("tap noHurry/Icon Part", "frames 30", "tap Button Yes", "frames 60");
             Assert.Equal(GalvoTix.States.ResourceMarket, GalvoTix.instance.CurrentState);
             Assert.Equal(0, GalvoTix.Score.AvaibleTotalResourcesActual);
+
+            // Back returns to the boosts, back again leaves them, and in the next run back pauses.
+            game.Run("key Escape", "frames 90");
+            Assert.Equal(GalvoTix.States.OneShot, GalvoTix.instance.CurrentState);
+            game.Run("key Escape", "frames 60");
+            Assert.Equal(GalvoTix.States.MainMenu, GalvoTix.instance.CurrentState);
+            game.StartRun(150);
+            game.Run("key Escape", "frames 20");
+            Assert.Equal(GalvoTix.States.Paused, GalvoTix.instance.CurrentState);
         }
     }
 
