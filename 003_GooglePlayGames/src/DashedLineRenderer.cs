@@ -124,7 +124,7 @@ public class DashedLineRenderer : MonoBehaviour
 		}
 
 		// Buffers are reallocated only when the dash count changes; otherwise only vertex
-		// positions are updated.
+		// positions are updated, unless SetColors asked for a full update.
 		if (_newVertices == null || _newVertices.Length != verticesCount)
 		{
 			fullUpdateRequired = true;
@@ -134,15 +134,11 @@ public class DashedLineRenderer : MonoBehaviour
 			// Six triangle indices per quad, that is one and a half times the vertex count.
 			_tris = new int[verticesCount/2 + verticesCount];
 		}
-		else
-		{
-			fullUpdateRequired = false;
-		}
 
 		_currentColor = _color1;
 		_currentWidth = _width1;
 
-		while (remainingDistance > 0)
+		while (remainingDistance > 0 && triCount < _newVertices.Length / 4)
 		{
 			if (dashActive)
 			{
@@ -327,6 +323,7 @@ public class DashedLineRenderer : MonoBehaviour
 		_mesh.colors32 = _newColors;
 		_mesh.uv = _uv;
 		_mesh.RecalculateNormals();
+		fullUpdateRequired = false;
 	}
 
 	public void SetWidth(float width1, float width2)
@@ -341,8 +338,7 @@ public class DashedLineRenderer : MonoBehaviour
 		_color1 = color1;
 		_color2 = color2;
 
-		// Forces colors to be rebuilt, though SetPosition resets this flag from the buffer size
-		// before using it.
+		// Forces colors to be rebuilt on the next SetPosition.
 		fullUpdateRequired = true;
 	}
 
@@ -354,11 +350,19 @@ public class DashedLineRenderer : MonoBehaviour
 
 	public void Clear()
 	{
+		if (!isInitialized)
+		{
+			Initialize();
+		}
 		_mesh.Clear();
 	}
 
 	private void OnDisable()
 	{
+		if (!isInitialized)
+		{
+			Initialize();
+		}
 		_mesh.Clear();
 	}
 }

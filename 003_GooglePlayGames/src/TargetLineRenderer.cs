@@ -80,6 +80,10 @@ public class TargetLineRenderer : MonoBehaviour
 
 	public void Clear()
 	{
+		if (!isInitialized)
+		{
+			Initialize();
+		}
 		// All vertices are moved to the origin to hide the quad while the mesh and index buffer
 		// stay in place.
 		newVertices[0] = Vector3.zero;
