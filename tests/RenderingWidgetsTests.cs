@@ -44,4 +44,61 @@ public class RenderingWidgetsTests
             Assert.Empty(mesh.vertices);
         }
     }
+
+    static Vector2[] Uvs(float u)
+    {
+        return new[] { new Vector2(u, 0f), new Vector2(u + 0.25f, 0f), new Vector2(u, 1f), new Vector2(u + 0.25f, 1f) };
+    }
+
+    /// <summary>An object drawn by a skinned renderer with the given mesh asset, and its atlas reader
+    /// (playing forever, kept at the end), not yet awake.</summary>
+    static T Animated<T>(string name, Mesh asset, System.Action<T> frames) where T : AtlasReaderBase
+    {
+        var go = Inactive(name);
+        go.AddComponent<SkinnedMeshRenderer>().sharedMesh = asset;
+        var reader = go.AddComponent<T>();
+        reader.loopCount = -1;
+        reader.destroyInTheEnd = false;
+        frames(reader);
+        go.SetActive(true);
+        return reader;
+    }
+
+    [Fact]
+    public void AtlasAnimationsDrawOnTheirOwnMeshTakeEachFramesScaleAndGoOnAfterTheGameClockStood()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            var asset = new Mesh { uv = Uvs(0f) };
+            var plain = Animated<TextureAtlasReader>("Plain A", asset, r => r.frames = new[] { new TextureAtlasReader.Frame { uvs = Uvs(0.25f) }, new TextureAtlasReader.Frame { uvs = Uvs(0.5f) } });
+            var other = Animated<TextureAtlasReader>("Plain B", asset, r => r.frames = plain.frames);
+            var irregular = Animated<IrregularAtlasReader>("Irregular", asset, r => r.frames = new[]
+            {
+                new IrregularAtlasReader.Frame { uvs = Uvs(0.25f), scale = Vector3.one },
+                new IrregularAtlasReader.Frame { uvs = Uvs(0.5f), scale = new Vector3(2f, 1f, 3f) },
+            });
+
+            // Each object shows its own frame; the shared mesh asset keeps its own UVs.
+            plain.SetFrame(0);
+            other.SetFrame(1);
+            irregular.SetFrame(1);
+            Assert.Equal(Uvs(0f), asset.uv);
+            Assert.Equal(Uvs(0.25f), plain.GetComponent<SkinnedMeshRenderer>().sharedMesh.uv);
+            Assert.Equal(Uvs(0.5f), other.GetComponent<SkinnedMeshRenderer>().sharedMesh.uv);
+            Assert.Equal(new Vector3(2f, 1f, 3f), irregular.transform.localScale);
+
+            // The game clock stands still for a while, then runs again: both animations go on.
+            plain.Play();
+            irregular.Play();
+            game.Frames(3);
+            Time.timeScale = 0f;
+            game.Frames(10);
+            Time.timeScale = 1f;
+            game.Frames(1);
+            var shown = new[] { plain.GetComponent<SkinnedMeshRenderer>().sharedMesh.uv[0], irregular.GetComponent<SkinnedMeshRenderer>().sharedMesh.uv[0] };
+            game.Frames(4);
+            Assert.NotEqual(shown[0], plain.GetComponent<SkinnedMeshRenderer>().sharedMesh.uv[0]);
+            Assert.NotEqual(shown[1], irregular.GetComponent<SkinnedMeshRenderer>().sharedMesh.uv[0]);
+        }
+    }
 }

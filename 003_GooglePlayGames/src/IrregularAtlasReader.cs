@@ -29,7 +29,8 @@ public class IrregularAtlasReader : AtlasReaderBase
 
 		if (_transform.GetComponent<SkinnedMeshRenderer>() != null)
 		{
-			_mesh = _transform.GetComponent<SkinnedMeshRenderer>().sharedMesh;
+			_mesh = (Mesh)Instantiate(_transform.GetComponent<SkinnedMeshRenderer>().sharedMesh);
+			_transform.GetComponent<SkinnedMeshRenderer>().sharedMesh = _mesh;
 		}
 		else
 		{
@@ -73,6 +74,7 @@ public class IrregularAtlasReader : AtlasReaderBase
 		_index = frame;
 		renderer.enabled = true;
 		_mesh.uv = frames[_index].uvs;
+		_transform.localScale = new Vector3(_initialScale.x * frames[_index].scale.x, _initialScale.y, _initialScale.z * frames[_index].scale.z);
 	}
 	
 	protected override IEnumerator Animate()
@@ -90,7 +92,11 @@ public class IrregularAtlasReader : AtlasReaderBase
 			if (affectedByDeltaTime)
 			{
 				// Real time is divided by timeScale so the animation slows down and speeds up with
-				// game time; a timeScale of 0 gives an infinite wait.
+				// game time; while timeScale is 0 the frame waits for the game to resume.
+				while (Time.timeScale == 0f)
+				{
+					yield return null;
+				}
 				_targetTime = Time.realtimeSinceStartup + _waitLenght/Time.timeScale;
 			}
 			else

@@ -28,7 +28,8 @@ public class TextureAtlasReader : AtlasReaderBase
 		
 		if (_transform.GetComponent<SkinnedMeshRenderer>() != null)
 		{
-			_mesh = _transform.GetComponent<SkinnedMeshRenderer>().sharedMesh;
+			_mesh = (Mesh)Instantiate(_transform.GetComponent<SkinnedMeshRenderer>().sharedMesh);
+			_transform.GetComponent<SkinnedMeshRenderer>().sharedMesh = _mesh;
 		}
 		else
 		{
@@ -98,8 +99,12 @@ public class TextureAtlasReader : AtlasReaderBase
 
 			if (affectedByDeltaTime)
 			{
-				// Real time is divided by timeScale so playback follows game speed; a timeScale of
-				// 0 gives an infinite wait.
+				// Real time is divided by timeScale so playback follows game speed; while timeScale
+				// is 0 the frame waits for the game to resume.
+				while (Time.timeScale == 0f)
+				{
+					yield return null;
+				}
 				_targetTime = Time.realtimeSinceStartup + _waitLenght/Time.timeScale;
 			}
 			else
