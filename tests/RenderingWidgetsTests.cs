@@ -101,4 +101,56 @@ public class RenderingWidgetsTests
             Assert.NotEqual(shown[1], irregular.GetComponent<SkinnedMeshRenderer>().sharedMesh.uv[0]);
         }
     }
+
+    static EZTransition[] Pop()
+    {
+        var pop = new EZTransition("Pop") { animationTypes = new[] { EZAnimation.ANIM_TYPE.Wait } };
+        pop.animParams = new[] { new AnimParams(pop) { mode = EZAnimation.ANIM_MODE.To, duration = 0.1f } };
+        return new[] { pop };
+    }
+
+    static LetterByLetterSpriteText Letters(string name, bool preload)
+    {
+        var go = Inactive(name);
+        var letters = go.AddComponent<LetterByLetterSpriteText>();
+        letters.animations = Pop();
+        letters.preloadLetters = preload;
+        letters.waitBeetweenLetters = 0f;
+        go.SetActive(true);
+        return letters;
+    }
+
+    [Fact]
+    public void TextsPlayTheirFirstAnimationWhenNoneIsNamedAndLettersHideWhatTheLastTextLeftOver()
+    {
+        using (var game = GameSession.AtMenu())
+        {
+            var go = Inactive("Floating");
+            go.AddComponent<SpriteText>();
+            var floating = go.AddComponent<Text2D>();
+            floating.animations = Pop();
+            floating.poolMethod = Text2D.PoolMethod.None;
+            go.SetActive(true);
+            bool completed = false;
+            floating.OnAnimationCompleted += () => completed = true;
+            floating.PlayAnimation();
+            game.Frames(15);
+            Assert.True(completed);
+
+            // Ten preloaded letters all shown, then a text as long with two spaces: its two unused letters hide.
+            var letters = Letters("Letters", true);
+            letters.SetText("abcdefghij");
+            letters.PlayAnimation("Pop");
+            game.Frames(30);
+            Assert.False(letters.transform.GetChild(9).GetComponent<SpriteText>().IsHidden);
+            letters.SetText("ab cd efgh");
+            Assert.True(letters.transform.GetChild(8).GetComponent<SpriteText>().IsHidden);
+            Assert.True(letters.transform.GetChild(9).GetComponent<SpriteText>().IsHidden);
+
+            // Without preloaded letters, the text makes its own.
+            var made = Letters("Made Letters", false);
+            made.SetText("ab");
+            Assert.Equal(2, made.transform.childCount);
+        }
+    }
 }

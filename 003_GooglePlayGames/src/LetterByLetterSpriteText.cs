@@ -80,8 +80,8 @@ public class LetterByLetterSpriteText : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Set when size, anchor or alignment change, so the next SetText reapplies these to a letter
-	/// sprite.
+	/// Set when size, anchor or alignment change, so the next SetText reapplies these to every
+	/// letter sprite.
 	/// </summary>
 	private bool _isDirty;
 	public void SetCharSize(float size){
@@ -119,7 +119,7 @@ public class LetterByLetterSpriteText : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Needs at least one letter in _letters, because _letters[0] is read even for empty text.
+	/// Creates letters as needed when fewer were preloaded.
 	/// </summary>
 	public void SetText(string text){
 		for(int i = 0; i < _letters.Count; i++){
@@ -145,7 +145,9 @@ public class LetterByLetterSpriteText : MonoBehaviour {
 		// Drops by one per space, so spaces never get a letter object.
 		int maxCount = text.Length;
 		
-		spriteTextHelper = _letters[0].GetComponent<SpriteText>();
+		if(_letters.Count > 0){
+			spriteTextHelper = _letters[0].GetComponent<SpriteText>();
+		}
 		
 		float halfWidth = 0;
 		for(int i = 0; i < text.Length; i++){
@@ -167,7 +169,6 @@ public class LetterByLetterSpriteText : MonoBehaviour {
 				}
 				
 				if(_isDirty || !spriteTextHelper.enabled){
-					_isDirty = false;
 					spriteTextHelper.SetCharacterSize(_spriteTextToCalculate.characterSize);
 					// With a MiddleLeft anchor the letter's position is its left edge.
 					spriteTextHelper.SetAnchor(SpriteText.Anchor_Pos.MiddleLeft);
@@ -199,9 +200,10 @@ public class LetterByLetterSpriteText : MonoBehaviour {
 		}
 		
 		_lettersToAnimate = _waitingToFinish;
+		_isDirty = false;
 		
 		// Leftover letters from a longer earlier text stay hidden.
-		if(text.Length < _letters.Count){
+		if(_lettersToAnimate < _letters.Count){
 			for(int i = _lettersToAnimate; i < _letters.Count; i++){
 				_letters[i].Hide(true);
 			}

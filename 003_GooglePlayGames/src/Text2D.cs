@@ -362,6 +362,11 @@ public class Text2D : ExtendedMonoBehaviour
         // reused or reallocated.
         StopAllAnimations();
 
+        if (anim.Length == 0)
+        {
+            anim = new[] { animations[0].name };
+        }
+
         // The index array is reused when the count matches, which avoids allocating on every play.
         if (_animationArray == null || _animationArray.Length != anim.Length)
         {
