@@ -21,9 +21,7 @@ public class ParticleSystemController : ExtendedMonoBehaviour {
   void EmitParticle() {
     if (particleSystems != null) {
       for (int i=0; i<particleSystems.Length; i++) {
-        // Off then on in the same frame toggles emission state; a null list does nothing.
-        particleSystems[i].enableEmission = false;
-        particleSystems[i].enableEmission = true;
+        particleSystems[i].Emit(1);
       }
     }
   }
