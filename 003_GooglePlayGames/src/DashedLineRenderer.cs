@@ -359,10 +359,6 @@ public class DashedLineRenderer : MonoBehaviour
 
 	private void OnDisable()
 	{
-		if (!isInitialized)
-		{
-			Initialize();
-		}
-		_mesh.Clear();
+		Clear();
 	}
 }
