@@ -1,4 +1,4 @@
-// Stands in for Unity 4's Resources folder: assets registered by the start, text files from 003_GooglePlayGames/Resources, blank placeholders.
+// Stands in for Unity 4's Resources folder: assets registered by the start, text files from src/Resources, blank placeholders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +19,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>();
         private static string _dataRoot;
 
-        /// <summary>The folder whose files Load reads ("&lt;repo&gt;/003_GooglePlayGames/Resources", or the copy the build puts
+        /// <summary>The folder whose files Load reads ("&lt;repo&gt;/src/Resources", or the copy the build puts
         /// beside the assemblies, unless set).</summary>
         public static string DataRoot
         {
@@ -30,7 +30,7 @@ namespace UnityEngine
                 if (_dataRoot == null)
                     for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
                     {
-                        string r = Path.Combine(d.FullName, "003_GooglePlayGames", "Resources");
+                        string r = Path.Combine(d.FullName, "src", "Resources");
                         if (Directory.Exists(r)) { _dataRoot = r; break; }
                     }
                 return _dataRoot;
