@@ -21,8 +21,8 @@ public class makeUnParent : MonoBehaviour
         {
             MonoBehaviour.print("ley");
             // Find returns null until the wrapper exists, which skips this frame.
-            var gameObject = GameObject.Find("[]Comet Wrapper(Clone)");
-            if (gameObject != null)
+            var cometWrapper = GameObject.Find("[]Comet Wrapper(Clone)");
+            if (cometWrapper != null)
             {
                 // Detaching first makes "Joints" a root object, so the later Find("Joints")
                 // resolves to this group by its bare name before it is reparented under the
