@@ -30,9 +30,9 @@ public class makeUnParent : MonoBehaviour
                 GameObject.Find("cometObject.Version1/Joints").transform.parent = null;
                 MonoBehaviour.print("unparented");
                 GameObject.Find("Joints").transform.parent = GameObject.Find("[]Comet Wrapper(Clone)").transform;
-                (((Renderer)(UnityEngine.Object)(GameObject.Find("Joints/joint31Sphere1").GetComponent(typeof(Renderer))))).enabled = false;
-                (((Renderer)(UnityEngine.Object)(GameObject.Find("Joints/joint39Sphere1").GetComponent(typeof(Renderer))))).enabled = false;
-                (((Renderer)(UnityEngine.Object)(GameObject.Find("Joints/joint46Sphere1").GetComponent(typeof(Renderer))))).enabled = false;
+                GameObject.Find("Joints/joint31Sphere1").GetComponent<Renderer>().enabled = false;
+                GameObject.Find("Joints/joint39Sphere1").GetComponent<Renderer>().enabled = false;
+                GameObject.Find("Joints/joint46Sphere1").GetComponent<Renderer>().enabled = false;
                 // Cleared only after the comet is found, so every frame before that keeps
                 // searching by name.
                 this.unParent = false;
