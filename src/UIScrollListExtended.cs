@@ -397,7 +397,7 @@ public class UIScrollListExtended : UIScrollList
 						{
 							itemPos = items[index].transform.localPosition.x;
 
-							if(items[index].TopLeftEdge.x + items[index].transform.localPosition.x <= minEdgeX)
+							if(items[index].TopLeftEdge.x + itemPos <= minEdgeX)
 							{
 								if(!items[index].gameObject.activeInHierarchy)
 									items[index].gameObject.SetActive(true);
