@@ -692,16 +692,16 @@ public class InGameHud : BasePanel
 		// Writes the last four decimal digits, lowest first: 1234 gives texts[0]="4" through
 		// texts[3]="1". Higher digits are not shown. The loop stops at the first digit that
 		// matches its cached value.
-		int num = 1;
+		int digit = 1;
 		int inGameResourcesForShow = GalvoTix.Score.InGameResourcesForShow;
 		for (int i = 0; i < _resourceValuesPrevious.Length; i++)
 		{
-			num = inGameResourcesForShow % 10;
+			digit = inGameResourcesForShow % 10;
 			inGameResourcesForShow /= 10;
-			if (_resourceValuesPrevious[i] != num)
+			if (_resourceValuesPrevious[i] != digit)
 			{
-				_resourceTexts[i].Text = num.ToStringLookupNatural();
-				_resourceValuesPrevious[i] = num;
+				_resourceTexts[i].Text = digit.ToStringLookupNatural();
+				_resourceValuesPrevious[i] = digit;
 				continue;
 			}
 			break;
