@@ -857,17 +857,17 @@ public class InGameHud : BasePanel
 
 	public void SpawnLevelChangedText(string text, Color color)
 	{
-		float num = 0.5f;
-		Text2D component = _transform.FindChild("Level Change Text").GetComponent<Text2D>();
-		component.gameObject.SetActive(true);
-		component.transform.position = Vector3.zero;
-		component.SetText(text);
-		component.SetColor(color);
+		float secondsPerCharacter = 0.5f;
+		Text2D levelChangeText = _transform.FindChild("Level Change Text").GetComponent<Text2D>();
+		levelChangeText.gameObject.SetActive(true);
+		levelChangeText.transform.position = Vector3.zero;
+		levelChangeText.SetText(text);
+		levelChangeText.SetColor(color);
 		// The slide starts fully left of the text's width plus 10 units. It lasts 0.5 s per
 		// character, so 10 characters take 5 s.
-		component.animations[0].animParams[0].vec = new Vector3(0f - component.Text.TotalWidth - 10f, 0f, 0f);
-		component.animations[0].animParams[0].duration = (float)component.Text.Text.Length * num;
-		component.PlayAnimation("LevelChange");
+		levelChangeText.animations[0].animParams[0].vec = new Vector3(-levelChangeText.Text.TotalWidth - 10f, 0f, 0f);
+		levelChangeText.animations[0].animParams[0].duration = levelChangeText.Text.Text.Length * secondsPerCharacter;
+		levelChangeText.PlayAnimation("LevelChange");
 	}
 
 	private void OnThemeChanged()
