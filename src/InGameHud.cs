@@ -873,20 +873,20 @@ public class InGameHud : BasePanel
 	private void OnThemeChanged()
 	{
 		// Each theme tints the two other channels to 0.6. All themes use alpha 0.25.
-		float num = 0.6f;
+		float tint = 0.6f;
 		switch (GalvoTix.Level.CurrentTheme)
 		{
 		case LevelManager.Theme.Classic:
 			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("classicTheme"), new Color(1f, 1f, 1f, 0.25f));
 			break;
 		case LevelManager.Theme.Lava:
-			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("redTheme"), new Color(1f, num, num, 0.25f));
+			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("redTheme"), new Color(1f, tint, tint, 0.25f));
 			break;
 		case LevelManager.Theme.Toxic:
-			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("greenTheme"), new Color(num, 1f, num, 0.25f));
+			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("greenTheme"), new Color(tint, 1f, tint, 0.25f));
 			break;
 		case LevelManager.Theme.Electric:
-			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("blueTheme"), new Color(num, num, 1f, 0.25f));
+			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("blueTheme"), new Color(tint, tint, 1f, 0.25f));
 			break;
 		}
 	}
