@@ -424,26 +424,26 @@ public class InGameHud : BasePanel
 		GalvoTix.Perk.NoHurry.OnDeactivated += NoHurry_Deactivated;
 		// Colliders on display-only elements are destroyed so that taps reach only the pause
 		// panel, the power-up buttons and the skip buttons.
-		List<Collider> list = new List<Collider>();
-		list.AddRange(_gemShining.GetComponentsInChildren<Collider>());
-		list.AddRange(_resourceBar.GetComponentsInChildren<Collider>());
-		list.AddRange(_comboCooldownBar.GetComponentsInChildren<Collider>());
-		list.AddRange(_inGameScoreValue.GetComponentsInChildren<Collider>());
-		list.AddRange(_cumulativeScoreValue.GetComponentsInChildren<Collider>());
-		list.AddRange(_pauseLight.GetComponentsInChildren<Collider>());
-		list.AddRange(_headStartPanel.GetComponentsInChildren<Collider>());
-		list.AddRange(_headStartResource.GetComponentsInChildren<Collider>());
-		list.AddRange(_headStartPrice.GetComponentsInChildren<Collider>());
-		list.AddRange(_countdown.GetComponentsInChildren<Collider>());
+		List<Collider> colliders = new List<Collider>();
+		colliders.AddRange(_gemShining.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_resourceBar.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_comboCooldownBar.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_inGameScoreValue.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_cumulativeScoreValue.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_pauseLight.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_headStartPanel.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_headStartResource.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_headStartPrice.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_countdown.GetComponentsInChildren<Collider>());
 		for (int i = 0; i < _resourceTexts.Length; i++)
 		{
-			list.AddRange(_resourceTexts[i].GetComponentsInChildren<Collider>());
+			colliders.AddRange(_resourceTexts[i].GetComponentsInChildren<Collider>());
 		}
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < colliders.Count; j++)
 		{
-			UnityEngine.Object.Destroy(list[j]);
+			Destroy(colliders[j]);
 		}
-		list = null;
+		colliders = null;
 	}
 
 	private void SkipKillCam()
