@@ -750,7 +750,7 @@ public class InGameHud : BasePanel
 		// With the HUD hidden, the combo's bonus is committed at once and nothing is animated.
 		if (!_isHudActive)
 		{
-			GalvoTix.Score.AddScoreNoCumulative(GalvoTix.Score.CumulativeComboScore * (float)GalvoTix.Combo.Factor - GalvoTix.Score.CumulativeComboScore);
+			GalvoTix.Score.AddScoreNoCumulative(GalvoTix.Score.CumulativeComboScore * GalvoTix.Combo.Factor - GalvoTix.Score.CumulativeComboScore);
 			GalvoTix.Score.ComboScoreActual = 0f;
 			GalvoTix.Score.CumulativeComboScore = 0f;
 			isCumulativeBicikBusy = false;
@@ -767,7 +767,7 @@ public class InGameHud : BasePanel
 		GalvoTix.Score.ComboScoreActual = 0f;
 		GalvoTix.Score.CumulativeComboScore = 0f;
 		_cumulativeScoreValue.SetText(string.Format("{0:F0}X{1}{2}", scoreForShow, comboColor, comboFactor));
-		Vector3 newPos = GalvoTix.CameraManager.UiCamera.ScreenToWorldPoint(new Vector3(0.5f * (float)Screen.width, 0.65f * (float)Screen.height, 0f));
+		Vector3 newPos = GalvoTix.CameraManager.UiCamera.ScreenToWorldPoint(new Vector3(0.5f * Screen.width, 0.65f * Screen.height, 0f));
 		newPos = _cumulativeScoreValue.transform.parent.InverseTransformPoint(newPos);
 		// The target sits at 65% of screen height, near the centre, shifted left by 1.5 text
 		// widths and pulled to z -0.5.
@@ -780,7 +780,7 @@ public class InGameHud : BasePanel
 		}
 		yield return new WaitForSeconds(0.15f);
 		// Adds only the bonus fixedScore*(factor-1). Example: 200 at factor 3 adds 400.
-		GalvoTix.Score.AddScoreNoCumulative(fixedScore * (float)comboFactor - fixedScore);
+		GalvoTix.Score.AddScoreNoCumulative(fixedScore * comboFactor - fixedScore);
 		while (scoreForShow > 0f)
 		{
 			// Counts the shown value down at twice fixedScore per second, so it reaches 0 in about
@@ -829,7 +829,7 @@ public class InGameHud : BasePanel
 		SpawnInGameText(objectPosition, text, color, effect, animation);
 		// Relies on the overload below storing the spawned text in _scoreText. That text is moved
 		// even when the call returned null.
-		if ((bool)_scoreText)
+		if (_scoreText)
 		{
 			_scoreText.transform.position += offset2D;
 			return _scoreText;
