@@ -424,26 +424,26 @@ public class InGameHud : BasePanel
 		GalvoTix.Perk.NoHurry.OnDeactivated += NoHurry_Deactivated;
 		// Colliders on display-only elements are destroyed so that taps reach only the pause
 		// panel, the power-up buttons and the skip buttons.
-		List<Collider> list = new List<Collider>();
-		list.AddRange(_gemShining.GetComponentsInChildren<Collider>());
-		list.AddRange(_resourceBar.GetComponentsInChildren<Collider>());
-		list.AddRange(_comboCooldownBar.GetComponentsInChildren<Collider>());
-		list.AddRange(_inGameScoreValue.GetComponentsInChildren<Collider>());
-		list.AddRange(_cumulativeScoreValue.GetComponentsInChildren<Collider>());
-		list.AddRange(_pauseLight.GetComponentsInChildren<Collider>());
-		list.AddRange(_headStartPanel.GetComponentsInChildren<Collider>());
-		list.AddRange(_headStartResource.GetComponentsInChildren<Collider>());
-		list.AddRange(_headStartPrice.GetComponentsInChildren<Collider>());
-		list.AddRange(_countdown.GetComponentsInChildren<Collider>());
+		List<Collider> colliders = new List<Collider>();
+		colliders.AddRange(_gemShining.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_resourceBar.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_comboCooldownBar.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_inGameScoreValue.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_cumulativeScoreValue.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_pauseLight.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_headStartPanel.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_headStartResource.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_headStartPrice.GetComponentsInChildren<Collider>());
+		colliders.AddRange(_countdown.GetComponentsInChildren<Collider>());
 		for (int i = 0; i < _resourceTexts.Length; i++)
 		{
-			list.AddRange(_resourceTexts[i].GetComponentsInChildren<Collider>());
+			colliders.AddRange(_resourceTexts[i].GetComponentsInChildren<Collider>());
 		}
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < colliders.Count; j++)
 		{
-			UnityEngine.Object.Destroy(list[j]);
+			Destroy(colliders[j]);
 		}
-		list = null;
+		colliders = null;
 	}
 
 	private void SkipKillCam()
@@ -692,16 +692,16 @@ public class InGameHud : BasePanel
 		// Writes the last four decimal digits, lowest first: 1234 gives texts[0]="4" through
 		// texts[3]="1". Higher digits are not shown. The loop stops at the first digit that
 		// matches its cached value.
-		int num = 1;
+		int digit = 1;
 		int inGameResourcesForShow = GalvoTix.Score.InGameResourcesForShow;
 		for (int i = 0; i < _resourceValuesPrevious.Length; i++)
 		{
-			num = inGameResourcesForShow % 10;
+			digit = inGameResourcesForShow % 10;
 			inGameResourcesForShow /= 10;
-			if (_resourceValuesPrevious[i] != num)
+			if (_resourceValuesPrevious[i] != digit)
 			{
-				_resourceTexts[i].Text = num.ToStringLookupNatural();
-				_resourceValuesPrevious[i] = num;
+				_resourceTexts[i].Text = digit.ToStringLookupNatural();
+				_resourceValuesPrevious[i] = digit;
 				continue;
 			}
 			break;
@@ -750,7 +750,7 @@ public class InGameHud : BasePanel
 		// With the HUD hidden, the combo's bonus is committed at once and nothing is animated.
 		if (!_isHudActive)
 		{
-			GalvoTix.Score.AddScoreNoCumulative(GalvoTix.Score.CumulativeComboScore * (float)GalvoTix.Combo.Factor - GalvoTix.Score.CumulativeComboScore);
+			GalvoTix.Score.AddScoreNoCumulative(GalvoTix.Score.CumulativeComboScore * GalvoTix.Combo.Factor - GalvoTix.Score.CumulativeComboScore);
 			GalvoTix.Score.ComboScoreActual = 0f;
 			GalvoTix.Score.CumulativeComboScore = 0f;
 			isCumulativeBicikBusy = false;
@@ -767,7 +767,7 @@ public class InGameHud : BasePanel
 		GalvoTix.Score.ComboScoreActual = 0f;
 		GalvoTix.Score.CumulativeComboScore = 0f;
 		_cumulativeScoreValue.SetText(string.Format("{0:F0}X{1}{2}", scoreForShow, comboColor, comboFactor));
-		Vector3 newPos = GalvoTix.CameraManager.UiCamera.ScreenToWorldPoint(new Vector3(0.5f * (float)Screen.width, 0.65f * (float)Screen.height, 0f));
+		Vector3 newPos = GalvoTix.CameraManager.UiCamera.ScreenToWorldPoint(new Vector3(0.5f * Screen.width, 0.65f * Screen.height, 0f));
 		newPos = _cumulativeScoreValue.transform.parent.InverseTransformPoint(newPos);
 		// The target sits at 65% of screen height, near the centre, shifted left by 1.5 text
 		// widths and pulled to z -0.5.
@@ -780,7 +780,7 @@ public class InGameHud : BasePanel
 		}
 		yield return new WaitForSeconds(0.15f);
 		// Adds only the bonus fixedScore*(factor-1). Example: 200 at factor 3 adds 400.
-		GalvoTix.Score.AddScoreNoCumulative(fixedScore * (float)comboFactor - fixedScore);
+		GalvoTix.Score.AddScoreNoCumulative(fixedScore * comboFactor - fixedScore);
 		while (scoreForShow > 0f)
 		{
 			// Counts the shown value down at twice fixedScore per second, so it reaches 0 in about
@@ -829,7 +829,7 @@ public class InGameHud : BasePanel
 		SpawnInGameText(objectPosition, text, color, effect, animation);
 		// Relies on the overload below storing the spawned text in _scoreText. That text is moved
 		// even when the call returned null.
-		if ((bool)_scoreText)
+		if (_scoreText)
 		{
 			_scoreText.transform.position += offset2D;
 			return _scoreText;
@@ -857,36 +857,36 @@ public class InGameHud : BasePanel
 
 	public void SpawnLevelChangedText(string text, Color color)
 	{
-		float num = 0.5f;
-		Text2D component = _transform.FindChild("Level Change Text").GetComponent<Text2D>();
-		component.gameObject.SetActive(true);
-		component.transform.position = Vector3.zero;
-		component.SetText(text);
-		component.SetColor(color);
+		float secondsPerCharacter = 0.5f;
+		Text2D levelChangeText = _transform.FindChild("Level Change Text").GetComponent<Text2D>();
+		levelChangeText.gameObject.SetActive(true);
+		levelChangeText.transform.position = Vector3.zero;
+		levelChangeText.SetText(text);
+		levelChangeText.SetColor(color);
 		// The slide starts fully left of the text's width plus 10 units. It lasts 0.5 s per
 		// character, so 10 characters take 5 s.
-		component.animations[0].animParams[0].vec = new Vector3(0f - component.Text.TotalWidth - 10f, 0f, 0f);
-		component.animations[0].animParams[0].duration = (float)component.Text.Text.Length * num;
-		component.PlayAnimation("LevelChange");
+		levelChangeText.animations[0].animParams[0].vec = new Vector3(-levelChangeText.Text.TotalWidth - 10f, 0f, 0f);
+		levelChangeText.animations[0].animParams[0].duration = levelChangeText.Text.Text.Length * secondsPerCharacter;
+		levelChangeText.PlayAnimation("LevelChange");
 	}
 
 	private void OnThemeChanged()
 	{
 		// Each theme tints the two other channels to 0.6. All themes use alpha 0.25.
-		float num = 0.6f;
+		float tint = 0.6f;
 		switch (GalvoTix.Level.CurrentTheme)
 		{
 		case LevelManager.Theme.Classic:
 			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("classicTheme"), new Color(1f, 1f, 1f, 0.25f));
 			break;
 		case LevelManager.Theme.Lava:
-			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("redTheme"), new Color(1f, num, num, 0.25f));
+			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("redTheme"), new Color(1f, tint, tint, 0.25f));
 			break;
 		case LevelManager.Theme.Toxic:
-			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("greenTheme"), new Color(num, 1f, num, 0.25f));
+			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("greenTheme"), new Color(tint, 1f, tint, 0.25f));
 			break;
 		case LevelManager.Theme.Electric:
-			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("blueTheme"), new Color(num, num, 1f, 0.25f));
+			SpawnLevelChangedText(GalvoTix.Language.GetTranslation("blueTheme"), new Color(tint, tint, 1f, 0.25f));
 			break;
 		}
 	}
