@@ -18,24 +18,24 @@ public class OneShotPanel : BasePanel
 
 	private void Start()
 	{
-		Transform transform = _transform.FindChild("Group").transform;
+		Transform group = _transform.FindChild("Group");
 		Vector3 localPosition = new Vector3(0f, 3.962989f, -1f);
 		// Rows stack downward from y≈3.96 in 2.5-unit steps, so the third row sits near y = -1.04;
 		// more items than the panel fits will run off it.
 		foreach (KeyValuePair<string, ShopManager.SellableShopItem> oneShotItem in GalvoTix.Shop.oneShotItems)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(_oneShotItem) as GameObject;
-			gameObject.GetComponentInChildren<UIStateToggleBtn>().AddInputDelegate(OnPressDelegate);
-			gameObject.transform.parent = transform;
-			gameObject.transform.localPosition = localPosition;
+			GameObject row = UnityEngine.Object.Instantiate(_oneShotItem) as GameObject;
+			row.GetComponentInChildren<UIStateToggleBtn>().AddInputDelegate(OnPressDelegate);
+			row.transform.parent = group;
+			row.transform.localPosition = localPosition;
 			// The row is named after the key because OnPressDelegate reads the tapped icon's
 			// parent name and uses it to index oneShotItems.
-			gameObject.name = oneShotItem.Key;
-			GameObject gameObject2 = UnityEngine.Object.Instantiate(iconPreFab) as GameObject;
-			gameObject2.GetComponent<UIStateToggleBtn>().SetToggleState(oneShotItem.Key);
-			gameObject2.transform.parent = gameObject.transform.FindChild("Icon Part");
-			gameObject2.transform.localPosition = new Vector3(0f, 0.07f, -0.2f);
-			gameObject2.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
+			row.name = oneShotItem.Key;
+			GameObject icon = UnityEngine.Object.Instantiate(iconPreFab) as GameObject;
+			icon.GetComponent<UIStateToggleBtn>().SetToggleState(oneShotItem.Key);
+			icon.transform.parent = row.transform.FindChild("Icon Part");
+			icon.transform.localPosition = new Vector3(0f, 0.07f, -0.2f);
+			icon.transform.localScale = new Vector3(0.5f, 0.5f, 0.5f);
 			localPosition = new Vector3(0f, localPosition.y - 2.5f, -1f);
 		}
 		GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionEndDelegate(OnBringInForwardEnd);
@@ -89,11 +89,11 @@ public class OneShotPanel : BasePanel
 			// still shows.
 			if (GalvoTix.AdManager.isAdsEnabled && UnityEngine.Random.Range(0f, 1f) < 0.05f)
 			{
-				int num = UnityEngine.Random.Range(0, 4);
-				int num2 = 0;
+				int giftIndex = UnityEngine.Random.Range(0, 4);
+				int index = 0;
 				foreach (KeyValuePair<string, ShopManager.SellableShopItem> oneShotItem in GalvoTix.Shop.oneShotItems)
 				{
-					if (num2 == num)
+					if (index == giftIndex)
 					{
 						// Funds are topped up by the price, the item is bought, and the old
 						// balance is restored, so the gift costs nothing however Buy() spends.
@@ -102,16 +102,15 @@ public class OneShotPanel : BasePanel
 						oneShotItem.Value.Buy();
 						GalvoTix.Score.SetResources(avaibleTotalResourcesActual);
 						string key = oneShotItem.Key;
-						string text = key;
-						if (text != null)
+						if (key != null)
 						{
-							if (!(text == "ouroburos"))
+							if (key != "ouroburos")
 							{
-								if (!(text == "pinch"))
+								if (key != "pinch")
 								{
-									if (!(text == "fertility"))
+									if (key != "fertility")
 									{
-										if (text == "noHurry")
+										if (key == "noHurry")
 										{
 											GalvoTix.Perk.NoHurry.IsEnabled = true;
 										}
@@ -131,12 +130,12 @@ public class OneShotPanel : BasePanel
 								GalvoTix.Perk.Ouroburos.IsEnabled = true;
 							}
 						}
-						UIStateToggleBtn component = _transform.FindChild("Group/" + key + "/Icon Part").GetComponent<UIStateToggleBtn>();
-						component.SetToggleState("Selected");
-						component.SetState(component.GetStateIndex("Selected"));
+						UIStateToggleBtn iconPart = _transform.FindChild("Group/" + key + "/Icon Part").GetComponent<UIStateToggleBtn>();
+						iconPart.SetToggleState("Selected");
+						iconPart.SetState(iconPart.GetStateIndex("Selected"));
 						break;
 					}
-					num2++;
+					index++;
 				}
 				// Swipes stay off while the gift popup is up; GiftDialog puts them back on tap.
 				GalvoTix.Input.OnSwipeLeft -= OnSwipeLeft;
@@ -189,14 +188,14 @@ public class OneShotPanel : BasePanel
 	{
 		foreach (KeyValuePair<string, ShopManager.SellableShopItem> oneShotItem in GalvoTix.Shop.oneShotItems)
 		{
-			UIStateToggleBtn component = GameObject.Find(string.Format("Group/{0}/Icon Part", oneShotItem.Key)).GetComponent<UIStateToggleBtn>();
+			UIStateToggleBtn iconPart = GameObject.Find(string.Format("Group/{0}/Icon Part", oneShotItem.Key)).GetComponent<UIStateToggleBtn>();
 			if (refreshLanguage)
 			{
 				_transform.FindChild(string.Format("Group/{0}/Desc Part/Title", oneShotItem.Key)).GetComponent<SpriteText>().Text = GalvoTix.Language.GetTranslation(oneShotItem.Key);
 				_transform.FindChild(string.Format("Group/{0}/Desc Part/Desc", oneShotItem.Key)).GetComponent<SpriteText>().Text = GalvoTix.Language.GetTranslation(oneShotItem.Key + "Desc");
 			}
 			_transform.FindChild(string.Format("Group/{0}/Icon Part/Price/Price Value", oneShotItem.Key)).GetComponent<SpriteText>().Text = oneShotItem.Value.Price.ToString("N0");
-			component.SetToggleState("Normal");
+			iconPart.SetToggleState("Normal");
 			oneShotItem.Value.isBought = false;
 		}
 	}
@@ -232,7 +231,7 @@ public class OneShotPanel : BasePanel
 			return;
 		}
 		string name = ptr.hitInfo.transform.name;
-		if (!(name == "Button No"))
+		if (name != "Button No")
 		{
 			if (name == "Button Yes")
 			{
@@ -270,9 +269,9 @@ public class OneShotPanel : BasePanel
 			{
 				continue;
 			}
-			UIStateToggleBtn component = _transform.FindChild("Group/" + oneShotItem.Key + "/Icon Part").GetComponent<UIStateToggleBtn>();
-			component.SetToggleState("Selected");
-			component.SetState(component.GetStateIndex("Selected"));
+			UIStateToggleBtn iconPart = _transform.FindChild("Group/" + oneShotItem.Key + "/Icon Part").GetComponent<UIStateToggleBtn>();
+			iconPart.SetToggleState("Selected");
+			iconPart.SetState(iconPart.GetStateIndex("Selected"));
 			switch (oneShotItem.Key)
 			{
 			case "ouroburos":
@@ -309,52 +308,51 @@ public class OneShotPanel : BasePanel
 			return;
 		}
 		string name = ptr.hitInfo.transform.name;
-		string text = name;
-		if (text == null)
+		if (name == null)
 		{
 			return;
 		}
-		if (!(text == "Play Icon"))
+		if (name != "Play Icon")
 		{
-			if (!(text == "Back Icon"))
+			if (name != "Back Icon")
 			{
-				if (!(text == "+ Button"))
+				if (name != "+ Button")
 				{
 					// An icon tap with StateNum != 0 tries to buy the boost. StateNum 0, which is
 					// what the toggle becomes after tapping a selected icon, refunds it through
 					// Sell() and disables the perk.
-					UIStateToggleBtn component = ptr.hitInfo.transform.GetComponent<UIStateToggleBtn>();
-					string name2 = ptr.hitInfo.transform.parent.name;
-					if (component.StateNum != 0)
+					UIStateToggleBtn iconPart = ptr.hitInfo.transform.GetComponent<UIStateToggleBtn>();
+					string itemKey = ptr.hitInfo.transform.parent.name;
+					if (iconPart.StateNum != 0)
 					{
-						if (!GalvoTix.Shop.oneShotItems[name2].Buy())
+						if (!GalvoTix.Shop.oneShotItems[itemKey].Buy())
 						{
 							GalvoTix.Input.OnBackButtonPressed -= OnBackButtonPressed;
 							GalvoTix.Input.OnBackButtonPressed += OnNoButtonPressed;
 							// The shortfall is price minus actual funds; price 500 with 320 held
 							// offers 180. If no rewarded video is offered, the "you are poor"
 							// popup appears instead.
-							if (!GalvoTix.AdManager.OfferStartDust(GalvoTix.Shop.oneShotItems[name2].Price - GalvoTix.Score.AvaibleTotalResourcesActual, GalvoTix.Shop.oneShotItems[name2], AdManager.AdPlatform.EveryPlay))
+							if (!GalvoTix.AdManager.OfferStartDust(GalvoTix.Shop.oneShotItems[itemKey].Price - GalvoTix.Score.AvaibleTotalResourcesActual, GalvoTix.Shop.oneShotItems[itemKey], AdManager.AdPlatform.EveryPlay))
 							{
 								GalvoTix.Input.OnSwipeLeft -= OnSwipeLeft;
 								GalvoTix.Input.OnSwipeRight -= OnSwipeRight;
-								GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), string.Format(GalvoTix.Language.GetTranslation("youArePoorDesc"), GalvoTix.Shop.oneShotItems[name2].Price - GalvoTix.Score.AvaibleTotalResourcesActual), GalvoTix.Language.GetTranslation("yes"), GalvoTix.Language.GetTranslation("no"), YouArePoorDialog);
+								GalvoTix.GUI.PopUp.Show(GalvoTix.Language.GetTranslation("youArePoor"), string.Format(GalvoTix.Language.GetTranslation("youArePoorDesc"), GalvoTix.Shop.oneShotItems[itemKey].Price - GalvoTix.Score.AvaibleTotalResourcesActual), GalvoTix.Language.GetTranslation("yes"), GalvoTix.Language.GetTranslation("no"), YouArePoorDialog);
 								// The icon is reset to Normal because the tap toggled it, even
 								// though nothing was bought.
-								component.SetToggleState("Normal");
-								component.SetState(component.GetStateIndex("Normal"));
+								iconPart.SetToggleState("Normal");
+								iconPart.SetState(iconPart.GetStateIndex("Normal"));
 							}
 							else
 							{
-								component.SetToggleState("Normal");
-								component.SetState(component.GetStateIndex("Normal"));
+								iconPart.SetToggleState("Normal");
+								iconPart.SetState(iconPart.GetStateIndex("Normal"));
 								GalvoTix.AdManager.RegisterOnDeclineEvent(OnVideoDecline);
 								GalvoTix.AdManager.RegisterAdColonyOnVideoFinishedEvent(OnVideoFinished);
 							}
 						}
 						else
 						{
-							switch (name2)
+							switch (itemKey)
 							{
 							case "ouroburos":
 								GalvoTix.Perk.Ouroburos.IsEnabled = true;
@@ -369,14 +367,14 @@ public class OneShotPanel : BasePanel
 								GalvoTix.Perk.NoHurry.IsEnabled = true;
 								break;
 							}
-							component.SetToggleState("Selected");
-							component.SetState(component.GetStateIndex("Selected"));
+							iconPart.SetToggleState("Selected");
+							iconPart.SetState(iconPart.GetStateIndex("Selected"));
 						}
 					}
 					else
 					{
-						GalvoTix.Shop.oneShotItems[name2].Sell();
-						switch (name2)
+						GalvoTix.Shop.oneShotItems[itemKey].Sell();
+						switch (itemKey)
 						{
 						case "ouroburos":
 							GalvoTix.Perk.Ouroburos.IsEnabled = false;
