@@ -47,13 +47,13 @@ public class PopUpPanel : BasePanel
 		base.gameObject.SetActive(true);
 		_transform.FindChild("Dimmer").gameObject.SetActive(true);
 		_transform.FindChild("MessageBox").gameObject.SetActive(true);
-		UIPanel componentInChildren = GetComponentInChildren<UIPanel>();
+		UIPanel panel = GetComponentInChildren<UIPanel>();
 		// The UI camera mask is narrowed to the popup's layers while it is open; Close restores
 		// the wider mask. Pointers must be set up again after each mask change.
 		GalvoTix.GUI.UiManager.uiCameras[0].mask = 524288;
 		GalvoTix.GUI.UiManager.SetupPointers();
-		(GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Desc") as GameObject).GetComponent<SpriteText>().Text = message;
-		(GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Title") as GameObject).GetComponent<SpriteText>().Text = title;
+		GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Desc").GetComponent<SpriteText>().Text = message;
+		GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Title").GetComponent<SpriteText>().Text = title;
 		_okButton.gameObject.SetActive(false);
 		if (rightText != null)
 		{
@@ -82,7 +82,7 @@ public class PopUpPanel : BasePanel
 		// The object is deactivated and then reactivated around the transition start, so the
 		// BringInForward transition plays from the start each time.
 		base.gameObject.SetActive(false);
-		componentInChildren.StartTransition(UIPanelManager.SHOW_MODE.BringInForward);
+		panel.StartTransition(UIPanelManager.SHOW_MODE.BringInForward);
 		GC.Collect();
 		base.gameObject.SetActive(true);
 	}
@@ -102,11 +102,11 @@ public class PopUpPanel : BasePanel
 		base.gameObject.SetActive(true);
 		_transform.FindChild("Dimmer").gameObject.SetActive(true);
 		_transform.FindChild("MessageBox").gameObject.SetActive(true);
-		UIPanel componentInChildren = GetComponentInChildren<UIPanel>();
+		UIPanel panel = GetComponentInChildren<UIPanel>();
 		GalvoTix.GUI.UiManager.uiCameras[0].mask = 524288;
 		GalvoTix.GUI.UiManager.SetupPointers();
-		(GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Desc") as GameObject).GetComponent<SpriteText>().Text = message;
-		(GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Title") as GameObject).GetComponent<SpriteText>().Text = title;
+		GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Desc").GetComponent<SpriteText>().Text = message;
+		GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Title").GetComponent<SpriteText>().Text = title;
 		_noButton.gameObject.SetActive(false);
 		_yesButton.gameObject.SetActive(false);
 		if (okButtonText != null)
@@ -126,7 +126,7 @@ public class PopUpPanel : BasePanel
 			_okButton.gameObject.SetActive(false);
 		}
 		base.gameObject.SetActive(false);
-		componentInChildren.StartTransition(UIPanelManager.SHOW_MODE.BringInForward);
+		panel.StartTransition(UIPanelManager.SHOW_MODE.BringInForward);
 		GC.Collect();
 		base.gameObject.SetActive(true);
 	}
@@ -143,16 +143,16 @@ public class PopUpPanel : BasePanel
 			base.gameObject.SetActive(true);
 			_transform.FindChild("Dimmer").gameObject.SetActive(true);
 			_transform.FindChild("MessageBox").gameObject.SetActive(true);
-			UIPanel componentInChildren = GetComponentInChildren<UIPanel>();
+			UIPanel panel = GetComponentInChildren<UIPanel>();
 			GalvoTix.GUI.UiManager.uiCameras[0].mask = 524288;
 			GalvoTix.GUI.UiManager.SetupPointers();
-			(GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Desc") as GameObject).GetComponent<SpriteText>().Text = message;
-			(GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Title") as GameObject).GetComponent<SpriteText>().Text = title;
+			GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Desc").GetComponent<SpriteText>().Text = message;
+			GameObject.Find("/[]UI Camera/Popup/MessageBox/Box/Title").GetComponent<SpriteText>().Text = title;
 			_noButton.gameObject.SetActive(false);
 			_yesButton.gameObject.SetActive(false);
 			_okButton.gameObject.SetActive(false);
 			base.gameObject.SetActive(false);
-			componentInChildren.StartTransition(UIPanelManager.SHOW_MODE.BringInForward);
+			panel.StartTransition(UIPanelManager.SHOW_MODE.BringInForward);
 			GC.Collect();
 			base.gameObject.SetActive(true);
 		}
