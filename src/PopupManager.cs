@@ -12,7 +12,7 @@ public class PopupManager : ExtendedMonoBehaviour
 
     /// <summary>
     /// Start point for every pooled pop-up, local to the UI camera's transform given as the parent
-    /// at line 28.
+    /// in AddAchievementToQueue.
     /// </summary>
     private readonly Vector3 popupPosition = new Vector3(2.62f, -10, 0);
 
