@@ -1,4 +1,4 @@
-// Stands in for the game's missing build-stamp tagging attribute (GameManager.buildTimeStamp); it only marks the field.
+// Tags a field with a category (GameManager.buildTimeStamp as the version); it only marks the field.
 using System;
 
 public enum RTETagCategory
