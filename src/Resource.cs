@@ -138,7 +138,7 @@ public class Resource : MonoBehaviour {
 					// quarticOut eases 0 to 1.
 					_t = _duration-(_targetTime - Time.realtimeSinceStartup);
 					_transform.position = MathS.Vector3Lerp(_startPosition, _targetPosition,
-					                                      EZAnimation.quarticOut(_t, 00f, 1f, _duration));
+					                                      EZAnimation.quarticOut(_t, 0f, 1f, _duration));
 				} else {
 					State = States.MoveToGem;
 				}
