@@ -159,11 +159,11 @@ public class ObjectivesPanel : BasePanel
 		}
 		
 		// Every transform under the list, including nested row parts, is moved to layer 21.
-		Transform[] tempArray = scrollList.transform.GetComponentsInChildren<Transform>();
+		Transform[] listTransforms = scrollList.transform.GetComponentsInChildren<Transform>();
 
-		for (int i = 0; i < tempArray.Length; i++)		
+		for (int i = 0; i < listTransforms.Length; i++)		
 		{
-			tempArray[i].gameObject.layer = 21;
+			listTransforms[i].gameObject.layer = 21;
 		}
 		
 		if (scrollList)
