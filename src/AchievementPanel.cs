@@ -7,11 +7,10 @@ public class AchievementPanel : BasePanel
 {
     private UIScrollListExtended scrollList;
     public GameObject itemPrefab;
-    private static Dictionary<string, int> gx;
 
     void Start()
     {
-        ((UIButton)_transform.FindChild("Group/Button Next").GetComponent<UIButton>()).AddInputDelegate(OnPressDelegate);
+        _transform.FindChild("Group/Button Next").GetComponent<UIButton>().AddInputDelegate(OnPressDelegate);
         scrollList = _transform.FindChild("Group/UIList").GetComponent<UIScrollListExtended>();
         // Labels are loaded on Start, because OnEnable skips loading while the game is still
         // loading.
@@ -53,7 +52,7 @@ public class AchievementPanel : BasePanel
 
     IEnumerator AddAchivement()
     {
-        AnimParams animParams = (AnimParams)base.gameObject.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).animParams[2];
+        AnimParams animParams = base.gameObject.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).animParams[2];
         // Waits until the third show animation of the panel has ended, plus 0.1 s, so items appear
         // after the panel has come in.
         yield return new WaitForSeconds(animParams.delay + animParams.duration + 0.1f);
