@@ -247,7 +247,6 @@ public class ComboManager : MonoBehaviour
 		}
 	}
 
-    private static Dictionary<string, int> gi;
 	
 	private void OnEnable()
 	{
