@@ -149,10 +149,10 @@ public class AudioManager : MonoBehaviour {
 	
 	public void StartPlaying() {
 		for (int n = 0; n < _SFXSources.Count; n++) {
-			if (_SFXSources[n]!=null && _SFXSources[n].gameObject.activeSelf && _SFXSources[n].enabled==true) _SFXSources[n].Play();
+			if (_SFXSources[n]!=null && _SFXSources[n].gameObject.activeSelf && _SFXSources[n].enabled) _SFXSources[n].Play();
 		}
 		for (int n = 0; n < _MusicSources.Count; n++) {
-			if (_MusicSources[n]!=null && _MusicSources[n].gameObject.activeSelf && _MusicSources[n].enabled==true) _MusicSources[n].Play();
+			if (_MusicSources[n]!=null && _MusicSources[n].gameObject.activeSelf && _MusicSources[n].enabled) _MusicSources[n].Play();
 		}
 	}
     
@@ -204,7 +204,7 @@ public class AudioManager : MonoBehaviour {
         			if (_SFXSources[n]!=null) {
         				_SFXSources[n].volume=_SFXVolume;
         				if (_sfxMuted) _SFXSources[n].Stop();
-	        			else if (!_SFXSources[n].isPlaying && _SFXSources[n].enabled==true) _SFXSources[n].Play();
+	        			else if (!_SFXSources[n].isPlaying && _SFXSources[n].enabled) _SFXSources[n].Play();
         			} else {
         				// Destroyed sources compare equal to null in Unity; they are pruned here
         				// and n is stepped back so the next entry is not skipped.
@@ -218,7 +218,7 @@ public class AudioManager : MonoBehaviour {
         			if (_MusicSources[n]!=null) {
 	        			_MusicSources[n].volume=_musicVolume;
 	        			if (_musicMuted) _MusicSources[n].Stop();
-	        			else if (!_MusicSources[n].isPlaying && _MusicSources[n].enabled==true) _MusicSources[n].Play();
+	        			else if (!_MusicSources[n].isPlaying && _MusicSources[n].enabled) _MusicSources[n].Play();
         			} else {
         				_MusicSources.Remove(_MusicSources[n]);
         				n--;
@@ -255,7 +255,7 @@ public class AudioManager : MonoBehaviour {
 			if (!_tempGameObject) return;
 			
 			// Get the audio source
-			_audioSource = _tempGameObject.audio as AudioSource;
+			_audioSource = _tempGameObject.audio;
 			
 			// Set the relevant properties
 			_audioSource.clip = _lastSoundPlayed;
@@ -268,7 +268,7 @@ public class AudioManager : MonoBehaviour {
 			_SFXSources.Add(_audioSource);
 			
 			// Set the relevant properties of the script component
-			_audioSourceObject = (AudioSourceObject)_tempGameObject.GetComponent(typeof(AudioSourceObject));
+			_audioSourceObject = _tempGameObject.GetComponent<AudioSourceObject>();
 			_audioSourceObject.AutoPitch = pitchByTimeScale;
 			
 			// Play the sound
@@ -287,7 +287,7 @@ public class AudioManager : MonoBehaviour {
 			if (!_tempGameObject) return;
 			
 			// Get the audio source
-			_audioSource = _tempGameObject.audio as AudioSource;
+			_audioSource = _tempGameObject.audio;
 			
 			// Set the relevant properties
 			_audioSource.clip = _lastSoundPlayed;
@@ -298,7 +298,7 @@ public class AudioManager : MonoBehaviour {
 			_SFXSources.Add(_audioSource);
 			
 			// Set the relevant properties of the script component
-			_audioSourceObject = (AudioSourceObject)_tempGameObject.GetComponent(typeof(AudioSourceObject));
+			_audioSourceObject = _tempGameObject.GetComponent<AudioSourceObject>();
 			_audioSourceObject.AutoPitch = pitchByTimeScale;
 			
 			// Play the sound
