@@ -8,7 +8,7 @@ public class BasePanel : ExtendedMonoBehaviour
     /// <summary>
     /// True when the current language differs from the last loaded language.
     /// </summary>
-    protected bool RefreshLanguage { get { return (_lastLoadedLanguage == GalvoTix.Language.CurrentLanguage) ? false : true; } }
+    protected bool RefreshLanguage { get { return _lastLoadedLanguage != GalvoTix.Language.CurrentLanguage; } }
 
 	void Awake () 
 	{
