@@ -13,7 +13,7 @@ public class AlienMonsterPlanet : MonoBehaviour {
   // Cache
   private Transform _transform;
   private Transform _target;
-  private Vector3 _lookAtAngle;
+  private Vector3 _lookAtOffset;
   private Quaternion _prevAngle;
   private Quaternion _lookAngle;
 
@@ -28,7 +28,7 @@ public class AlienMonsterPlanet : MonoBehaviour {
   void Awake() {
     _transform = transform;
     // Offset added to the target position so the face aims 15 units above it.
-    _lookAtAngle = Vector3.up * 15f;
+    _lookAtOffset = Vector3.up * 15f;
   }
 
   void OnEnable() {
@@ -43,7 +43,7 @@ public class AlienMonsterPlanet : MonoBehaviour {
       animation["OpenMouth"].speed = 2f;
     }
     if (_target) {
-      _transform.LookAt(_target.position + _lookAtAngle);
+      _transform.LookAt(_target.position + _lookAtOffset);
     }
   }
   
@@ -88,7 +88,7 @@ public class AlienMonsterPlanet : MonoBehaviour {
         _progress = 1f;
       }
       _prevAngle = transform.rotation;
-      _transform.LookAt(_target.position + _lookAtAngle);
+      _transform.LookAt(_target.position + _lookAtOffset);
       _lookAngle = transform.rotation;
       transform.rotation = _prevAngle;
       _transform.rotation = Quaternion.Lerp(_prevAngle, _lookAngle, _progress);
@@ -104,7 +104,7 @@ public class AlienMonsterPlanet : MonoBehaviour {
         speed *= -1f;
       }
       _prevAngle = transform.rotation;
-      _transform.LookAt(_target.position + _lookAtAngle);
+      _transform.LookAt(_target.position + _lookAtOffset);
       _lookAngle = transform.rotation;
       transform.rotation = _prevAngle;
       _transform.rotation = Quaternion.Lerp(_prevAngle, Quaternion.Euler(new Vector3(_lookAngle.eulerAngles.x, _lookAngle.eulerAngles.y, 
