@@ -257,9 +257,7 @@ public class ComboManager : MonoBehaviour
 
     void instance_OnStateChanged()
     {
-        var currentState = GalvoTix.instance.CurrentState;
-
-        switch ( currentState )
+        switch ( GalvoTix.instance.CurrentState )
         {
             case GalvoTix.States.Restarting:
                 Reset();
