@@ -826,7 +826,7 @@ public class CustomizationPreviewPanel : BasePanel
                     {
 						GalvoTix.Flurry.YouArePoorEvent(itemKey, GalvoTix.Shop.customizationItems[itemKey].Price, GalvoTix.Score.AvaibleTotalResourcesActual);
 
-						if (!GalvoTix.AdManager.OfferStartDust(GalvoTix.Shop.customizationItems[itemKey].Price - GalvoTix.Score.AvaibleTotalResourcesActual, (ShopManager.ShopItem)GalvoTix.Shop.customizationItems[itemKey], AdManager.AdPlatform.EveryPlay))
+						if (!GalvoTix.AdManager.OfferStartDust(GalvoTix.Shop.customizationItems[itemKey].Price - GalvoTix.Score.AvaibleTotalResourcesActual, GalvoTix.Shop.customizationItems[itemKey], AdManager.AdPlatform.EveryPlay))
 						{
 							YouArePoor(GalvoTix.Shop.customizationItems[itemKey].Price);
 							UpdateText();
