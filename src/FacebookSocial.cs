@@ -120,10 +120,10 @@ public class FacebookSocial : MonoBehaviour {
 		// Counts as logged in locally only once a player id has been read from an earlier score
 		// fetch.
 		_isLoggedInLocal = !string.IsNullOrEmpty(_playerId);
-		var permissions = CheckPermissions();
+		var hasPermissions = CheckPermissions();
 		// With permissions missing, CheckPermissions asks for them, and the queued action waits
 		// for ReauthSuccess.
-		if(permissions) // Wait permission validation
+		if(hasPermissions) // Wait permission validation
 		{
 			GetMyInfo(); // Get user score			
 
@@ -529,7 +529,7 @@ public class FacebookSocial : MonoBehaviour {
 
 	}
 	
-	IEnumerator LoadAvatar(int userCount, string url)
+	IEnumerator LoadAvatar(int userIndex, string url)
 	{
 		WWW www = new WWW(url);
 		yield return www;
@@ -543,11 +543,11 @@ public class FacebookSocial : MonoBehaviour {
 		}
 		// Writes by the row index captured at start. Sort only after onLeaderboardAvatarsLoaded,
 		// or avatars land on the wrong rows.
-		userListAvatars[userCount] = www.texture;
+		userListAvatars[userIndex] = www.texture;
 		
 		if(onUserAvatarLoaded!=null)
 		{
-			onUserAvatarLoaded(userCount); // Send user number finish
+			onUserAvatarLoaded(userIndex); // Send user number finish
 		}	
 		
 		// Fires the all-loaded callback once, when the last download finishes.
