@@ -36,7 +36,7 @@ public class FlurryHelper : MonoBehaviour
             parameters.Add("fullPrice", fullPrice.ToString());
             parameters.Add("discountFactor", discountFactor.ToString());
             parameters.Add("price", actualPrice.ToString());
-            parameters.Add("currency", isRealMoney == true ? "realMoney" : "Stardusts");
+            parameters.Add("currency", isRealMoney ? "realMoney" : "Stardusts");
             _flurryInstance.logEvent("Transaction_Successful", parameters);
             DebugLog("Transaction_Successful");
         }
@@ -46,7 +46,7 @@ public class FlurryHelper : MonoBehaviour
             parameters.Add("fullPrice", fullPrice.ToString());
             parameters.Add("discountFactor", discountFactor.ToString());
             parameters.Add("price", actualPrice.ToString());
-            parameters.Add("currency", isRealMoney == true ? "realMoney" : "Stardusts");
+            parameters.Add("currency", isRealMoney ? "realMoney" : "Stardusts");
             _flurryInstance.logEvent("Transaction_Failed", parameters);
             DebugLog("Transaction_Failed");
         }
