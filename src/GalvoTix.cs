@@ -491,7 +491,7 @@ public class GalvoTix : StateMachineBase {
 		QualitySettings.SetQualityLevel((int)qualityLevel, true);
 
 		// Nothing below runs until the splash screen reports it is ready.
-		while(dss.isReady != true) {
+		while(!dss.isReady) {
 			yield return null;
 		}
 		dss = null;
@@ -543,7 +543,7 @@ public class GalvoTix : StateMachineBase {
 		Popup.enabled = true;
 		
 		Instantiate(cometPrefab);
-		var temp = Pool.GetObjectForTag("Space", true, Vector3.zero, Quaternion.identity);
+		Pool.GetObjectForTag("Space", true, Vector3.zero, Quaternion.identity);
 		
 		Spawn.Initialize();
 		CameraManager.SetTarget(OuterComet.gameObjectInstance);
