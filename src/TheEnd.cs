@@ -821,9 +821,9 @@ public class TheEnd : MonoBehaviour
 			
 			tempText.animations[0].animParams[1].vec2 = tempText.transform.localPosition;
 			
-			tempText.GetComponent<Text2D>().PositionFromMainToGui = _cometPlanet.transform.position;
+			tempText.PositionFromMainToGui = _cometPlanet.transform.position;
 			tempText.animations[0].animParams[1].vec = tempText.transform.localPosition + tempText.animations[0].animParams[0].vec;
-			tempText.GetComponent<Text2D>().SetAnimations(tempText.animations, true);
+			tempText.SetAnimations(tempText.animations, true);
 		}
 		
 		_letterByLetterTexts[_currentLineIndex].PlayAnimation(
