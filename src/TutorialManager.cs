@@ -1256,9 +1256,9 @@ public class TutorialManager : ExtendedMonoBehaviour
     /// </summary>
     private void ShowTextWithArrow(string text, float x, float y, bool pointLeft = false)
     {
-        var isEnabled = TutorialArrowContainer.gameObject.activeSelf;
+        var isContainerActive = TutorialArrowContainer.gameObject.activeSelf;
 
-        if (!isEnabled)
+        if (!isContainerActive)
         {
             TutorialArrowContainer.gameObject.SetActive(true);
         }
@@ -1289,7 +1289,7 @@ public class TutorialManager : ExtendedMonoBehaviour
             scale = TutorialArrow.Transitions[0].list[0].animParams[0].vec;
             TutorialArrow.Transitions[0].list[0].animParams[0].vec = new Vector3(Mathf.Abs(scale.x), scale.y, scale.z);
         }
-        TutorialArrowContainer.gameObject.SetActive(isEnabled);
+        TutorialArrowContainer.gameObject.SetActive(isContainerActive);
         
         // Screen coordinates are turned into world space at depth 5 in front of the UI camera.
         TutorialArrowContainer.transform.position = GalvoTix.CameraManager.UiCamera.ScreenToWorldPoint(new Vector3(x, y, 5));
