@@ -1822,12 +1822,12 @@ public class TutorialManager : ExtendedMonoBehaviour
     /// </summary>
     private IEnumerator LoadTutorialTextureRoutine()
     {
-        var temp = Resources.Load("Textures/Sprite Atlases/Tutorial", typeof (Texture)) as Texture;
+        var tutorialAtlas = Resources.Load("Textures/Sprite Atlases/Tutorial", typeof (Texture)) as Texture;
         var _tempGameObject = Instantiate(Resources.Load("Prefabs/Tutorial/DoubleTap", typeof (GameObject))) as GameObject;
         var renderers = _tempGameObject.GetComponentsInChildren<Renderer>();
         for (var i = 0; i < renderers.Length; i++)
         {
-            renderers[i].sharedMaterial.mainTexture = temp;
+            renderers[i].sharedMaterial.mainTexture = tutorialAtlas;
         }
         Destroy(_tempGameObject);
         yield return null;
@@ -1836,7 +1836,7 @@ public class TutorialManager : ExtendedMonoBehaviour
         renderers = _tempGameObject.GetComponentsInChildren<Renderer>();
         for (var i = 0; i < renderers.Length; i++)
         {
-            renderers[i].sharedMaterial.mainTexture = temp;
+            renderers[i].sharedMaterial.mainTexture = tutorialAtlas;
         }
         Destroy(_tempGameObject);
         yield return null;
@@ -1845,12 +1845,12 @@ public class TutorialManager : ExtendedMonoBehaviour
         renderers = _tempGameObject.GetComponentsInChildren<Renderer>();
         for (var i = 0; i < renderers.Length; i++)
         {
-            renderers[i].sharedMaterial.mainTexture = temp;
+            renderers[i].sharedMaterial.mainTexture = tutorialAtlas;
         }
         Destroy(_tempGameObject);
         yield return null;
 
-        temp = null;
+        tutorialAtlas = null;
         yield return null;
     }
 
