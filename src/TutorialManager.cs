@@ -2041,9 +2041,9 @@ public class TutorialManager : ExtendedMonoBehaviour
 	/// and sets its state; an active one is just moved to the new target. Returns false only for
 	/// the None state.
 	/// </summary>
-	public bool SpawnIndicator(TutorialCircle.States indicatorIndex, Transform parent)
+	public bool SpawnIndicator(TutorialCircle.States indicatorState, Transform parent)
     {
-        if (indicatorIndex != TutorialCircle.States.None)
+        if (indicatorState != TutorialCircle.States.None)
         {
             if (_tutorialCircle == null || !_tutorialCircle.gameObject.activeSelf)
             {
@@ -2051,14 +2051,14 @@ public class TutorialManager : ExtendedMonoBehaviour
                 _tutorialCircle = _indicator.GetComponent<TutorialCircle>();
                 _indicatorSnap = _indicator.GetComponent<SnapToGameObject>();
                 _indicatorSnap.Offset = new Vector3(0, 3f, 0);
-                SwitchIndicatorParent(indicatorIndex, parent);
+                SwitchIndicatorParent(indicatorState, parent);
 
                 return true;
             }
 
             if (_tutorialCircle.gameObject.activeSelf)
             {
-                SwitchIndicatorParent(indicatorIndex, parent);
+                SwitchIndicatorParent(indicatorState, parent);
                 return true;
             }
         }
@@ -2066,12 +2066,12 @@ public class TutorialManager : ExtendedMonoBehaviour
         return false;
     }
 
-    private void SwitchIndicatorParent(TutorialCircle.States indicatorIndex, Transform parent)
+    private void SwitchIndicatorParent(TutorialCircle.States indicatorState, Transform parent)
     {
         if (_indicatorSnap)
         {
             _indicatorSnap.SnapTarget = parent;
-            _tutorialCircle.SetState(indicatorIndex);
+            _tutorialCircle.SetState(indicatorState);
         }
     }
     #endregion
