@@ -1467,10 +1467,10 @@ public class TutorialManager : ExtendedMonoBehaviour
                 activeObjectCount = 0;
                 for (var i = 0; i < checkResult.Length; i++)
                 {
-                    var temp = checkResult[i].transform;
+                    var hitTransform = checkResult[i].transform;
                     // Only TouchArea and AsteroidArea tags are counted; any other hit is skipped
                     // by continue.
-                    switch (temp.tag)
+                    switch (hitTransform.tag)
                     {
                         case "TouchArea":
                             break;
