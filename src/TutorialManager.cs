@@ -1256,9 +1256,9 @@ public class TutorialManager : ExtendedMonoBehaviour
     /// </summary>
     private void ShowTextWithArrow(string text, float x, float y, bool pointLeft = false)
     {
-        var isEnabled = TutorialArrowContainer.gameObject.activeSelf;
+        var isContainerActive = TutorialArrowContainer.gameObject.activeSelf;
 
-        if (!isEnabled)
+        if (!isContainerActive)
         {
             TutorialArrowContainer.gameObject.SetActive(true);
         }
@@ -1289,7 +1289,7 @@ public class TutorialManager : ExtendedMonoBehaviour
             scale = TutorialArrow.Transitions[0].list[0].animParams[0].vec;
             TutorialArrow.Transitions[0].list[0].animParams[0].vec = new Vector3(Mathf.Abs(scale.x), scale.y, scale.z);
         }
-        TutorialArrowContainer.gameObject.SetActive(isEnabled);
+        TutorialArrowContainer.gameObject.SetActive(isContainerActive);
         
         // Screen coordinates are turned into world space at depth 5 in front of the UI camera.
         TutorialArrowContainer.transform.position = GalvoTix.CameraManager.UiCamera.ScreenToWorldPoint(new Vector3(x, y, 5));
@@ -1467,10 +1467,10 @@ public class TutorialManager : ExtendedMonoBehaviour
                 activeObjectCount = 0;
                 for (var i = 0; i < checkResult.Length; i++)
                 {
-                    var temp = checkResult[i].transform;
+                    var hitTransform = checkResult[i].transform;
                     // Only TouchArea and AsteroidArea tags are counted; any other hit is skipped
                     // by continue.
-                    switch (temp.tag)
+                    switch (hitTransform.tag)
                     {
                         case "TouchArea":
                             break;
@@ -1822,12 +1822,12 @@ public class TutorialManager : ExtendedMonoBehaviour
     /// </summary>
     private IEnumerator LoadTutorialTextureRoutine()
     {
-        var temp = Resources.Load("Textures/Sprite Atlases/Tutorial", typeof (Texture)) as Texture;
+        var tutorialAtlas = Resources.Load("Textures/Sprite Atlases/Tutorial", typeof (Texture)) as Texture;
         var _tempGameObject = Instantiate(Resources.Load("Prefabs/Tutorial/DoubleTap", typeof (GameObject))) as GameObject;
         var renderers = _tempGameObject.GetComponentsInChildren<Renderer>();
         for (var i = 0; i < renderers.Length; i++)
         {
-            renderers[i].sharedMaterial.mainTexture = temp;
+            renderers[i].sharedMaterial.mainTexture = tutorialAtlas;
         }
         Destroy(_tempGameObject);
         yield return null;
@@ -1836,7 +1836,7 @@ public class TutorialManager : ExtendedMonoBehaviour
         renderers = _tempGameObject.GetComponentsInChildren<Renderer>();
         for (var i = 0; i < renderers.Length; i++)
         {
-            renderers[i].sharedMaterial.mainTexture = temp;
+            renderers[i].sharedMaterial.mainTexture = tutorialAtlas;
         }
         Destroy(_tempGameObject);
         yield return null;
@@ -1845,12 +1845,12 @@ public class TutorialManager : ExtendedMonoBehaviour
         renderers = _tempGameObject.GetComponentsInChildren<Renderer>();
         for (var i = 0; i < renderers.Length; i++)
         {
-            renderers[i].sharedMaterial.mainTexture = temp;
+            renderers[i].sharedMaterial.mainTexture = tutorialAtlas;
         }
         Destroy(_tempGameObject);
         yield return null;
 
-        temp = null;
+        tutorialAtlas = null;
         yield return null;
     }
 
@@ -2041,9 +2041,9 @@ public class TutorialManager : ExtendedMonoBehaviour
 	/// and sets its state; an active one is just moved to the new target. Returns false only for
 	/// the None state.
 	/// </summary>
-	public bool SpawnIndicator(TutorialCircle.States indicatorIndex, Transform parent)
+	public bool SpawnIndicator(TutorialCircle.States indicatorState, Transform parent)
     {
-        if (indicatorIndex != TutorialCircle.States.None)
+        if (indicatorState != TutorialCircle.States.None)
         {
             if (_tutorialCircle == null || !_tutorialCircle.gameObject.activeSelf)
             {
@@ -2051,14 +2051,14 @@ public class TutorialManager : ExtendedMonoBehaviour
                 _tutorialCircle = _indicator.GetComponent<TutorialCircle>();
                 _indicatorSnap = _indicator.GetComponent<SnapToGameObject>();
                 _indicatorSnap.Offset = new Vector3(0, 3f, 0);
-                SwitchIndicatorParent(indicatorIndex, parent);
+                SwitchIndicatorParent(indicatorState, parent);
 
                 return true;
             }
 
             if (_tutorialCircle.gameObject.activeSelf)
             {
-                SwitchIndicatorParent(indicatorIndex, parent);
+                SwitchIndicatorParent(indicatorState, parent);
                 return true;
             }
         }
@@ -2066,12 +2066,12 @@ public class TutorialManager : ExtendedMonoBehaviour
         return false;
     }
 
-    private void SwitchIndicatorParent(TutorialCircle.States indicatorIndex, Transform parent)
+    private void SwitchIndicatorParent(TutorialCircle.States indicatorState, Transform parent)
     {
         if (_indicatorSnap)
         {
             _indicatorSnap.SnapTarget = parent;
-            _tutorialCircle.SetState(indicatorIndex);
+            _tutorialCircle.SetState(indicatorState);
         }
     }
     #endregion
