@@ -43,8 +43,7 @@ public class ScorePickup : PerkBase
 		// same in between.
 		GalvoTix.Score.AddScore(Effect);
 
-        string text = Effect.ToString();
-		GalvoTix.GUI.InGameHud.SpawnInGameText(OuterComet.transformInstance.position, text, new string[] {"ZibankSmall"});
+		GalvoTix.GUI.InGameHud.SpawnInGameText(OuterComet.transformInstance.position, Effect.ToString(), new string[] {"ZibankSmall"});
 		
 		base.ActivatePerk();
 		// Activate then deactivate right away, so listeners get both events in one frame.
