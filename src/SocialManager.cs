@@ -70,9 +70,9 @@ public class SocialManager : MonoBehaviour
         AndroidJavaObject appList = packageManager.Call<AndroidJavaObject>("getInstalledPackages", 0);
         // Walks every installed package with one JNI call per entry, so cost grows with the number
         // of installed apps.
-        int num = appList.Call<int>("size");
+        int packageCount = appList.Call<int>("size");
 
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < packageCount; i++)
         {
             AndroidJavaObject appInfo = appList.Call<AndroidJavaObject>("get", i);
             string packageNew = appInfo.Get<string>("packageName");
