@@ -479,20 +479,20 @@ public class SpawnManager : MonoBehaviour
 	{
 		// This first roll is overwritten whenever a subset has more than one entry. Single-entry
 		// containers always return their only item.
-		float num = UnityEngine.Random.Range(0f, _maximumChance);
-		float num2 = 0f;
+		float roll = UnityEngine.Random.Range(0f, _maximumChance);
+		float cumulativeChance = 0f;
 		if (_spawnables[spawnIndex].subSet.Length > 1)
 		{
-			num = UnityEngine.Random.Range(0f, _spawnables[spawnIndex].maxChance);
-			num2 = 0f;
+			roll = UnityEngine.Random.Range(0f, _spawnables[spawnIndex].maxChance);
+			cumulativeChance = 0f;
 			for (int i = 0; i < _spawnables[spawnIndex].subSet.Length; i++)
 			{
-				float num3 = num2 + _spawnables[spawnIndex].subSet[i].chance;
-				if (num >= num2 && num < num3)
+				float nextCumulativeChance = cumulativeChance + _spawnables[spawnIndex].subSet[i].chance;
+				if (roll >= cumulativeChance && roll < nextCumulativeChance)
 				{
 					return _spawnables[spawnIndex].subSet[i];
 				}
-				num2 = num3;
+				cumulativeChance = nextCumulativeChance;
 			}
 			return null;
 		}
@@ -501,32 +501,32 @@ public class SpawnManager : MonoBehaviour
 
 	private Spawnable SelectRandomSpawn()
 	{
-		float num = UnityEngine.Random.Range(0f, _maximumChance);
-		float num2 = 0f;
+		float roll = UnityEngine.Random.Range(0f, _maximumChance);
+		float cumulativeChance = 0f;
 		for (int i = 0; i < _spawnables.Length; i++)
 		{
-			float num3 = num2 + _spawnables[i].chance;
+			float nextCumulativeChance = cumulativeChance + _spawnables[i].chance;
 			// The last container gets an extra 1 of width. This catches a roll equal to
 			// _maximumChance, which the half-open range checks would otherwise miss.
 			if (_spawnables.Length == i + 1)
 			{
-				num3 += 1f;
+				nextCumulativeChance += 1f;
 			}
-			if (num >= num2 && num < num3)
+			if (roll >= cumulativeChance && roll < nextCumulativeChance)
 			{
 				_tempSpawnableContainer = _spawnables[i];
 				if (_tempSpawnableContainer.subSet.Length > 1)
 				{
-					num = UnityEngine.Random.Range(0f, _tempSpawnableContainer.maxChance);
-					num2 = 0f;
+					roll = UnityEngine.Random.Range(0f, _tempSpawnableContainer.maxChance);
+					cumulativeChance = 0f;
 					for (int j = 0; j < _tempSpawnableContainer.subSet.Length; j++)
 					{
-						num3 = num2 + _tempSpawnableContainer.subSet[j].chance;
-						if (num >= num2 && num < num3)
+						nextCumulativeChance = cumulativeChance + _tempSpawnableContainer.subSet[j].chance;
+						if (roll >= cumulativeChance && roll < nextCumulativeChance)
 						{
 							return _tempSpawnableContainer.subSet[j];
 						}
-						num2 = num3;
+						cumulativeChance = nextCumulativeChance;
 					}
 					// Returns null when every sub-chance is zero or the roll falls past the summed
 					// sub-chances. The Spawn loop treats null as a retry.
@@ -534,7 +534,7 @@ public class SpawnManager : MonoBehaviour
 				}
 				return _spawnables[i].subSet[0];
 			}
-			num2 = num3;
+			cumulativeChance = nextCumulativeChance;
 		}
 		return null;
 	}
