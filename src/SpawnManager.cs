@@ -442,9 +442,7 @@ public class SpawnManager : MonoBehaviour
 				_direction = -target.transform.right;
 				break;
 			}
-			Vector3 position = OuterComet.transformInstance.position;
-			Vector3 direction = _direction;
-			_newPos = position + direction * _spawnDistance;
+			_newPos = OuterComet.transformInstance.position + _direction * _spawnDistance;
 			break;
 		}
 		case FollowMode.Manual:
@@ -701,10 +699,7 @@ public class SpawnManager : MonoBehaviour
 					// Pickups are placed 10 units further along the comet's direction and spread
 					// over twice the spawner's width and depth.
 					_intendedPosition = _transform.position + OuterComet.instance.CurrentDirection * 10f;
-					Vector3 intendedPosition = _intendedPosition;
-					float x = intendedPosition.x + UnityEngine.Random.Range(0f - _xLenght * 2f, _xLenght * 2f);
-					Vector3 intendedPosition2 = _intendedPosition;
-					_intendedPosition = new Vector3(x, 5f, intendedPosition2.z + UnityEngine.Random.Range(0f - _zLenght * 2f, _zLenght * 2f));
+					_intendedPosition = new Vector3(_intendedPosition.x + UnityEngine.Random.Range(0f - _xLenght * 2f, _xLenght * 2f), 5f, _intendedPosition.z + UnityEngine.Random.Range(0f - _zLenght * 2f, _zLenght * 2f));
 					break;
 				}
 				case "HyperNova":
