@@ -379,7 +379,7 @@ public class SpawnManager : MonoBehaviour
 						// float.MaxValue minus the other six chances, so a roll in
 						// SelectRandomSpawn almost always lands on index 6 while the perk-collect
 						// tutorial waits for a pickup.
-						_spawnables[6].chance = 3.40282347E+38f - _spawnables[0].chance - _spawnables[1].chance - _spawnables[2].chance - _spawnables[3].chance - _spawnables[4].chance - _spawnables[5].chance;
+						_spawnables[6].chance = float.MaxValue - _spawnables[0].chance - _spawnables[1].chance - _spawnables[2].chance - _spawnables[3].chance - _spawnables[4].chance - _spawnables[5].chance;
 						RecalculateSpawnChances();
 						_tutorialPerkSpawnDelay = 5f;
 					}
