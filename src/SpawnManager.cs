@@ -807,12 +807,12 @@ public class SpawnManager : MonoBehaviour
 				continue;
 			}
 			// Uses realtime, so the interval ignores Time.timeScale.
-			float target = Time.realtimeSinceStartup + _spawnInterval;
+			float nextSpawnTime = Time.realtimeSinceStartup + _spawnInterval;
 			do
 			{
 				yield return new WaitForFixedUpdate();
 			}
-			while (target - Time.realtimeSinceStartup > 0f);
+			while (nextSpawnTime - Time.realtimeSinceStartup > 0f);
 		}
 	}
 
