@@ -848,7 +848,7 @@ public class SpawnManager : MonoBehaviour
 
 	private void OnDrawGizmos()
 	{
-		if ((bool)_transform)
+		if (_transform)
 		{
 			Gizmos.DrawWireSphere(_intendedPosition, _castArea);
 			Gizmos.color = Color.cyan;
