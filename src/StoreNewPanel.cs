@@ -77,9 +77,9 @@ public class StoreNewPanel : BasePanel
 	void Start()
 	{
         /*GO BACK*/
-		((UIButton)_transform.FindChild("Group/Button Back").GetComponent<UIButton>()).AddInputDelegate(OnPressDelegate);
+		_transform.FindChild("Group/Button Back").GetComponent<UIButton>().AddInputDelegate(OnPressDelegate);
 
-		tabList = (BatchInsertUIScrollList)_transform.FindChild("Group/Tab List").GetComponent<BatchInsertUIScrollList>();
+		tabList = _transform.FindChild("Group/Tab List").GetComponent<BatchInsertUIScrollList>();
 		
 		tabList.BeginBatch();
 
@@ -116,12 +116,12 @@ public class StoreNewPanel : BasePanel
 			}
 		}
 
-		_resourceText = (SpriteText)transform.FindChild("TopCenter/Resource/control_text").GetComponent<SpriteText>();
+		_resourceText = transform.FindChild("TopCenter/Resource/control_text").GetComponent<SpriteText>();
 
-		((UIButton)_transform.FindChild("TopCenter/Resource/+ Button").GetComponent<UIButton>()).AddInputDelegate(OnPressDelegate);
+		_transform.FindChild("TopCenter/Resource/+ Button").GetComponent<UIButton>().AddInputDelegate(OnPressDelegate);
 
-		((UIButton)_transform.FindChild("Group/TabButtons/Left Arrow").GetComponent<UIButton>()).AddInputDelegate(OnPressDelegate);
-		((UIButton)_transform.FindChild("Group/TabButtons/Right Arrow").GetComponent<UIButton>()).AddInputDelegate(OnPressDelegate);
+		_transform.FindChild("Group/TabButtons/Left Arrow").GetComponent<UIButton>().AddInputDelegate(OnPressDelegate);
+		_transform.FindChild("Group/TabButtons/Right Arrow").GetComponent<UIButton>().AddInputDelegate(OnPressDelegate);
 
 		Load(true);
 	}
