@@ -379,7 +379,7 @@ public class SpawnManager : MonoBehaviour
 						// float.MaxValue minus the other six chances, so a roll in
 						// SelectRandomSpawn almost always lands on index 6 while the perk-collect
 						// tutorial waits for a pickup.
-						_spawnables[6].chance = 3.40282347E+38f - _spawnables[0].chance - _spawnables[1].chance - _spawnables[2].chance - _spawnables[3].chance - _spawnables[4].chance - _spawnables[5].chance;
+						_spawnables[6].chance = float.MaxValue - _spawnables[0].chance - _spawnables[1].chance - _spawnables[2].chance - _spawnables[3].chance - _spawnables[4].chance - _spawnables[5].chance;
 						RecalculateSpawnChances();
 						_tutorialPerkSpawnDelay = 5f;
 					}
@@ -442,9 +442,7 @@ public class SpawnManager : MonoBehaviour
 				_direction = -target.transform.right;
 				break;
 			}
-			Vector3 position = OuterComet.transformInstance.position;
-			Vector3 direction = _direction;
-			_newPos = position + direction * _spawnDistance;
+			_newPos = OuterComet.transformInstance.position + _direction * _spawnDistance;
 			break;
 		}
 		case FollowMode.Manual:
@@ -479,20 +477,20 @@ public class SpawnManager : MonoBehaviour
 	{
 		// This first roll is overwritten whenever a subset has more than one entry. Single-entry
 		// containers always return their only item.
-		float num = UnityEngine.Random.Range(0f, _maximumChance);
-		float num2 = 0f;
+		float roll = UnityEngine.Random.Range(0f, _maximumChance);
+		float cumulativeChance = 0f;
 		if (_spawnables[spawnIndex].subSet.Length > 1)
 		{
-			num = UnityEngine.Random.Range(0f, _spawnables[spawnIndex].maxChance);
-			num2 = 0f;
+			roll = UnityEngine.Random.Range(0f, _spawnables[spawnIndex].maxChance);
+			cumulativeChance = 0f;
 			for (int i = 0; i < _spawnables[spawnIndex].subSet.Length; i++)
 			{
-				float num3 = num2 + _spawnables[spawnIndex].subSet[i].chance;
-				if (num >= num2 && num < num3)
+				float nextCumulativeChance = cumulativeChance + _spawnables[spawnIndex].subSet[i].chance;
+				if (roll >= cumulativeChance && roll < nextCumulativeChance)
 				{
 					return _spawnables[spawnIndex].subSet[i];
 				}
-				num2 = num3;
+				cumulativeChance = nextCumulativeChance;
 			}
 			return null;
 		}
@@ -501,32 +499,32 @@ public class SpawnManager : MonoBehaviour
 
 	private Spawnable SelectRandomSpawn()
 	{
-		float num = UnityEngine.Random.Range(0f, _maximumChance);
-		float num2 = 0f;
+		float roll = UnityEngine.Random.Range(0f, _maximumChance);
+		float cumulativeChance = 0f;
 		for (int i = 0; i < _spawnables.Length; i++)
 		{
-			float num3 = num2 + _spawnables[i].chance;
+			float nextCumulativeChance = cumulativeChance + _spawnables[i].chance;
 			// The last container gets an extra 1 of width. This catches a roll equal to
 			// _maximumChance, which the half-open range checks would otherwise miss.
 			if (_spawnables.Length == i + 1)
 			{
-				num3 += 1f;
+				nextCumulativeChance += 1f;
 			}
-			if (num >= num2 && num < num3)
+			if (roll >= cumulativeChance && roll < nextCumulativeChance)
 			{
 				_tempSpawnableContainer = _spawnables[i];
 				if (_tempSpawnableContainer.subSet.Length > 1)
 				{
-					num = UnityEngine.Random.Range(0f, _tempSpawnableContainer.maxChance);
-					num2 = 0f;
+					roll = UnityEngine.Random.Range(0f, _tempSpawnableContainer.maxChance);
+					cumulativeChance = 0f;
 					for (int j = 0; j < _tempSpawnableContainer.subSet.Length; j++)
 					{
-						num3 = num2 + _tempSpawnableContainer.subSet[j].chance;
-						if (num >= num2 && num < num3)
+						nextCumulativeChance = cumulativeChance + _tempSpawnableContainer.subSet[j].chance;
+						if (roll >= cumulativeChance && roll < nextCumulativeChance)
 						{
 							return _tempSpawnableContainer.subSet[j];
 						}
-						num2 = num3;
+						cumulativeChance = nextCumulativeChance;
 					}
 					// Returns null when every sub-chance is zero or the roll falls past the summed
 					// sub-chances. The Spawn loop treats null as a retry.
@@ -534,7 +532,7 @@ public class SpawnManager : MonoBehaviour
 				}
 				return _spawnables[i].subSet[0];
 			}
-			num2 = num3;
+			cumulativeChance = nextCumulativeChance;
 		}
 		return null;
 	}
@@ -701,10 +699,7 @@ public class SpawnManager : MonoBehaviour
 					// Pickups are placed 10 units further along the comet's direction and spread
 					// over twice the spawner's width and depth.
 					_intendedPosition = _transform.position + OuterComet.instance.CurrentDirection * 10f;
-					Vector3 intendedPosition = _intendedPosition;
-					float x = intendedPosition.x + UnityEngine.Random.Range(0f - _xLenght * 2f, _xLenght * 2f);
-					Vector3 intendedPosition2 = _intendedPosition;
-					_intendedPosition = new Vector3(x, 5f, intendedPosition2.z + UnityEngine.Random.Range(0f - _zLenght * 2f, _zLenght * 2f));
+					_intendedPosition = new Vector3(_intendedPosition.x + UnityEngine.Random.Range(0f - _xLenght * 2f, _xLenght * 2f), 5f, _intendedPosition.z + UnityEngine.Random.Range(0f - _zLenght * 2f, _zLenght * 2f));
 					break;
 				}
 				case "HyperNova":
@@ -812,12 +807,12 @@ public class SpawnManager : MonoBehaviour
 				continue;
 			}
 			// Uses realtime, so the interval ignores Time.timeScale.
-			float target = Time.realtimeSinceStartup + _spawnInterval;
+			float nextSpawnTime = Time.realtimeSinceStartup + _spawnInterval;
 			do
 			{
 				yield return new WaitForFixedUpdate();
 			}
-			while (target - Time.realtimeSinceStartup > 0f);
+			while (nextSpawnTime - Time.realtimeSinceStartup > 0f);
 		}
 	}
 
@@ -853,7 +848,7 @@ public class SpawnManager : MonoBehaviour
 
 	private void OnDrawGizmos()
 	{
-		if ((bool)_transform)
+		if (_transform)
 		{
 			Gizmos.DrawWireSphere(_intendedPosition, _castArea);
 			Gizmos.color = Color.cyan;
