@@ -699,7 +699,7 @@ public class SpawnManager : MonoBehaviour
 					// Pickups are placed 10 units further along the comet's direction and spread
 					// over twice the spawner's width and depth.
 					_intendedPosition = _transform.position + OuterComet.instance.CurrentDirection * 10f;
-					_intendedPosition = new Vector3(_intendedPosition.x + UnityEngine.Random.Range(0f - _xLenght * 2f, _xLenght * 2f), 5f, _intendedPosition.z + UnityEngine.Random.Range(0f - _zLenght * 2f, _zLenght * 2f));
+					_intendedPosition = new Vector3(_intendedPosition.x + UnityEngine.Random.Range(-_xLenght * 2f, _xLenght * 2f), 5f, _intendedPosition.z + UnityEngine.Random.Range(-_zLenght * 2f, _zLenght * 2f));
 					break;
 				}
 				case "HyperNova":
@@ -710,39 +710,39 @@ public class SpawnManager : MonoBehaviour
 				case "LowValuePlanet":
 				case "MidValuePlanet":
 				case "HiValuePlanet":
-					_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(0f - _xLenght, _xLenght), 5f, _transform.position.z + UnityEngine.Random.Range(0f - _zLenght, _zLenght));
+					_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(-_xLenght, _xLenght), 5f, _transform.position.z + UnityEngine.Random.Range(-_zLenght, _zLenght));
 					break;
 				case "SpecialPlanet":
 					if (GalvoTix.Tutorial.isSpecialPlanetCompleted || !GalvoTix.Tutorial.IsEnabled)
 					{
-						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(0f - _xLenght, _xLenght), 5f, _transform.position.z + UnityEngine.Random.Range(0f - _zLenght, _zLenght));
+						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(-_xLenght, _xLenght), 5f, _transform.position.z + UnityEngine.Random.Range(-_zLenght, _zLenght));
 					}
 					else if (GalvoTix.Tutorial.CanShowNewTutorialObject())
 					{
 						// In a tutorial step, the item is placed near the spawner's centre line so
 						// the player meets it head-on. Integer Random.Range(-1, 1) gives only -1
 						// or 0.
-						_intendedPosition = new Vector3(_transform.position.x + (float)UnityEngine.Random.Range(-1, 1), 5f, _transform.position.z + UnityEngine.Random.Range(0f - _zLenght, _zLenght));
+						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(-1, 1), 5f, _transform.position.z + UnityEngine.Random.Range(-_zLenght, _zLenght));
 					}
 					break;
 				case "AsteroidArea":
 					if (GalvoTix.Tutorial.IsAsteroidFieldCompleted || !GalvoTix.Tutorial.IsEnabled)
 					{
-						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(0f - _xLenght, _xLenght), 5f, _transform.position.z + UnityEngine.Random.Range(0f - _zLenght, _zLenght));
+						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(-_xLenght, _xLenght), 5f, _transform.position.z + UnityEngine.Random.Range(-_zLenght, _zLenght));
 					}
 					else if (GalvoTix.Tutorial.CanShowNewTutorialObject())
 					{
-						_intendedPosition = new Vector3(_transform.position.x + (float)UnityEngine.Random.Range(-1, 1), 5f, _transform.position.z + UnityEngine.Random.Range(0f - _zLenght, _zLenght));
+						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(-1, 1), 5f, _transform.position.z + UnityEngine.Random.Range(-_zLenght, _zLenght));
 					}
 					break;
 				case "Meteor":
 					if (GalvoTix.Tutorial.isMeteorCompleted || !GalvoTix.Tutorial.IsEnabled)
 					{
-						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(0f - _xLenght, _xLenght), 5f, _transform.position.z + UnityEngine.Random.Range(0f - _zLenght, _zLenght));
+						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(-_xLenght, _xLenght), 5f, _transform.position.z + UnityEngine.Random.Range(-_zLenght, _zLenght));
 					}
 					else if (GalvoTix.Tutorial.CanShowNewTutorialObject())
 					{
-						_intendedPosition = new Vector3(_transform.position.x + (float)UnityEngine.Random.Range(-1, 1), 5f, _transform.position.z + UnityEngine.Random.Range(0f - _zLenght, _zLenght));
+						_intendedPosition = new Vector3(_transform.position.x + UnityEngine.Random.Range(-1, 1), 5f, _transform.position.z + UnityEngine.Random.Range(-_zLenght, _zLenght));
 					}
 					break;
 				}
