@@ -247,7 +247,6 @@ public class ComboManager : MonoBehaviour
 		}
 	}
 
-	
 	private void OnEnable()
 	{
 		GalvoTix.Perk.NoHurry.OnActivated += noHurry_OnActivated;
